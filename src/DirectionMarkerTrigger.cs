@@ -1,4 +1,3 @@
-using Metaview.VideoStream;
 using UnityEngine;
 
 /// <summary>

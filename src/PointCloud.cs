@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Rendering;
 using UnityEngine.UI;
 using StringIntMap = System.Collections.Generic.Dictionary<string, int>;
 using StringByteArrayMap = System.Collections.Generic.Dictionary<string, byte[]>;
 using StringIntArrayMap = System.Collections.Generic.Dictionary<string, int[]>;
+using Converter = Draverix.ConverterByteFloat;
 
 public class PointCloud : MonoBehaviour {
     public static int MAX_POINTS = 65535 * 10;

@@ -4,14 +4,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using Draverix;
-using UnityEngine.Networking;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using UnityEngine.Rendering;
 using Michsky.UI.Shift;
 
 using Logger = Draverix.Logger;
+using beltarix_cframe_pcd = Draverix.inno_cframe_pcd;
 
 
 

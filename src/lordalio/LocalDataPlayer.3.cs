@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using UnityEngine;
 using UnityEngine.UI;
+using Draverix;
 
 namespace lordalio
 {
@@ -392,7 +393,7 @@ namespace lordalio
             Array.Clear(packetHeader_16Bytes, 0, 16);
             len_16 = 0;
             LANMsg_len = 0;
-            InnoItemType = 0;
+            BeltarixItemType = 0;
             snaplen = 0;
             linkType = 0;
             itemNunber = 0;
@@ -401,6 +402,16 @@ namespace lordalio
             line = 0;
             Array.Clear(data_pcap, 0, data_pcap.Length);
             frameID_pcap = preFrameID_pcap = 0;
+        }
+
+        /// <summary>
+        /// The four bytes of v, lowest first, as a packet stores its sizes and counts.
+        /// </summary>
+        byte[] ConvertHex(uint v)
+        {
+            byte[] bytes = new byte[4];
+            System.Buffers.Binary.BinaryPrimitives.WriteUInt32LittleEndian(bytes, v);
+            return bytes;
         }
 
         private byte[] CanReturnByteArray_Pcap(byte[] data, int realCount, int innoItemType)
@@ -596,7 +607,7 @@ namespace lordalio
                             fs.Position = (long)(chunk.posOfChun[0] + (ulong)chunk.messageLen + 4);
                             //读取chunkinfo的部分
                             Draverix.Utils.Instance.ReadChunk_info(fs, ref chun_info_Array);
-                            if (this.chunkInfoDataArray == null || !Draverix.QuedingArrayCompare(this.chun_info_Array[0].chunkInfoDataArray, this.chunkInfoDataArray))
+                            if (this.chunkInfoDataArray == null || !Draverix.Utils.QuedingArrayCompare(this.chun_info_Array[0].chunkInfoDataArray, this.chunkInfoDataArray))
                                 this.chunkInfoDataArray = this.chun_info_Array[0].chunkInfoDataArray;
                             byte[] null_index = new byte[message_data_index.Count];
                             for (int i = 0; i < chun_info_Array[0].chunk_msg_cnt; i++)
@@ -606,11 +617,11 @@ namespace lordalio
                                 alreadyLen += chun_info_Array[0].record_Structcount;
                             }
                             alreadyLen += (uint)(chun_info_Array[0].record_Structcount * chun_info_Array[0].chunk_msg_cnt);
-                            if (this.indexDataheaderArray == null || !Draverix.QuedingArrayCompare(this.indexDataheaderArray[0].dataArray, chun_info_Array[0].indexDataHeaderArray[0].dataArray))
+                            if (this.indexDataheaderArray == null || !Draverix.Utils.QuedingArrayCompare(this.indexDataheaderArray[0].dataArray, chun_info_Array[0].indexDataHeaderArray[0].dataArray))
                                 this.indexDataheaderArray = chun_info_Array[0].indexDataHeaderArray;
                             else if (chunkInfoDataArray != null)
                             {
-                                if (Draverix.QuedingArrayCompare(chunkInfoDataArray, chun_info_Array[0].chunkInfoDataArray))
+                                if (Draverix.Utils.QuedingArrayCompare(chunkInfoDataArray, chun_info_Array[0].chunkInfoDataArray))
                                 {
                                     chunk_info_dataCount += chun_info_Array[0].chunkInfoDataArray.Length;
                                 }
@@ -729,6 +740,14 @@ namespace lordalio
 
             }//if (File.Exists(openfile))
         }//public IEnumerable<Draverix.inno_cframe_pcd> Getcframe_Pcd()
+
+        /// <summary>
+        /// Frames of the point-cloud topic of a ROS bag, from frame offset.
+        /// </summary>
+        public IEnumerable<Draverix.inno_cframe_pcd> Getcframe_Bag(string openfile, long offset, bool flag)
+        {
+            throw new NotImplementedException("issue G");
+        }
 
         public IEnumerable<Draverix.inno_cframe_pcd> Getcframe_CSV(string openfile)
         {

@@ -2,13 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using DarkTonic.MasterAudio;
 using Draverix;
-using PacketDotNet;
-using SharpPcap;
 using UnityEngine;
 using UnityEngine.UI;
 using ConverterByteFloat = Draverix.ConverterByteFloat;
+using beltarix_cframe_pcd = Draverix.inno_cframe_pcd;
+using beltarix_point_pcd = Draverix.inno_point_pcd;
 
 
 namespace lordalio
@@ -768,7 +767,7 @@ namespace lordalio
 					    foreach (var v in Getcframe_Bag(FilePath, ReadFileOffset, false))
 						    yield return v;
 					    break;
-				    case "beltarix_pc":
+				    case "inno_pc":
 					    bool fileFromPCAP = false;
 					    using (System.IO.FileStream fs = new System.IO.FileStream(FilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
 					    {
@@ -794,7 +793,7 @@ namespace lordalio
 					    }
 					    if (fileFromPCAP)
 					    {
-						    foreach (var v in PlayBeltarix_PC(FilePath))
+						    foreach (var v in PlayInno_PC(FilePath))
 							    yield return v;
 					    }
 					    else
@@ -803,7 +802,7 @@ namespace lordalio
 							    yield return v;
 					    }
 					    break;
-				    case "beltarix_pc_xyz":
+				    case "inno_pc_xyz":
 					    foreach (var v in Set_Rectangular_CoordinateValue())
 						    yield return v;
 					    break;

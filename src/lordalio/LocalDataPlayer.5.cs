@@ -318,6 +318,76 @@ namespace lordalio
             }
         }
 
+        /// <summary>
+        /// Source of Set_Spherical_CoordinateValue. A pcap gives its reassembled packets (byte[])
+        /// and then the 70-byte end marker. An .inno_pc file gives one inno_cframe per run of
+        /// type-1 packets with the same frame id, read from byte offset; each record of item size
+        /// (header offset 42) starts with the packed inno_cpoint fields.
+        /// </summary>
+        public IEnumerable Getcframe_Velnovik(string path, long offset)
+        {
+            if (path.ToLower().EndsWith(".pcap"))
+            {
+                foreach (byte[] packet in ReadFileAsIEnumerable(path))
+                {
+                    yield return packet;
+                }
+                yield break;
+            }
+            if (!path.ToLower().EndsWith(".inno_pc"))
+            {
+                throw new NotImplementedException("issue P");
+            }
+            using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
+            {
+                fs.Seek(offset, SeekOrigin.Begin);
+                byte[] header = new byte[54];
+                List<inno_cpoint> points = new List<inno_cpoint>();
+                inno_cframe frame = new inno_cframe();
+                // 54-byte headers as the recorder writes them; a short read, a wrong magic number
+                // or a size beyond the file ends the stream.
+                while (fs.Read(header, 0, 54) == 54 && Utils.Instance.Inno_BitConvertToUint16(header, 0) == 0x176A)
+                {
+                    uint size = Utils.Instance.Inno_BitConvertToUint32(header, 10);
+                    if (size < 54 || size - 54 > fs.Length - fs.Position)
+                    {
+                        break;
+                    }
+                    byte[] body = new byte[size - 54];
+                    fs.ReadExactly(body);
+                    if (header[38] != 1)
+                    {
+                        continue;
+                    }
+                    ulong id = Utils.Instance.Inno_BitConvertToUint64(header, 26);
+                    if (id != frame.innocframeheaer.idx && points.Count > 0)
+                    {
+                        frame.innocframeheaer.item_number = (uint)points.Count;
+                        frame.cpoints = points.ToArray();
+                        yield return frame;
+                        points.Clear();
+                    }
+                    if (points.Count == 0)
+                    {
+                        frame.innocframeheaer.idx = id;
+                        frame.innocframeheaer.ts_us_start = BitConverter.ToDouble(header, 16);
+                    }
+                    int count = header[39] | header[40] << 8 | header[41] << 16;
+                    int itemSize = Utils.Instance.Inno_BitConvertToUint16(header, 42);
+                    for (int i = 0; i < count; i++)
+                    {
+                        points.Add(System.Runtime.InteropServices.MemoryMarshal.Read<inno_cpoint>(body.AsSpan(i * itemSize)));
+                    }
+                }
+                if (points.Count > 0)
+                {
+                    frame.innocframeheaer.item_number = (uint)points.Count;
+                    frame.cpoints = points.ToArray();
+                    yield return frame;
+                }
+            }
+        }
+
         public IEnumerable<inno_cframe_pcd> PlayInno_PC(string inno_pcPath)
         {
 ResetInnopcAttributes();

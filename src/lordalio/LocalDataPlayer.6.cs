@@ -866,6 +866,23 @@ namespace lordalio
         }
 
         /// <summary>
+        /// A capture written on a big-endian machine holds its link type high byte first, so a
+        /// value that is neither 1 nor 113 is read again in that order. Leaves the stream after
+        /// the 24-byte global header.
+        /// </summary>
+        void CheckPcapLinkType(ref FileStream fs, ref int linkType)
+        {
+            if (linkType != 1 && linkType != 113)
+            {
+                byte[] header = new byte[24];
+                fs.Seek(0, SeekOrigin.Begin);
+                fs.ReadAtLeast(header, 24, false);
+                linkType = System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(header.AsSpan(20));
+            }
+            fs.Seek(24, SeekOrigin.Begin);
+        }
+
+        /// <summary>
         /// Copies only when the whole range fits both arrays. Negative or oversized ranges are
         /// ignored without an error, leaving the destination unchanged.
         /// </summary>

@@ -1,7 +1,6 @@
 using System.IO;
 using System.IO.Compression;
 using System;
-using TRS.GifTool;
 using System.Collections;
 using UnityEngine;
 using TMPro;
@@ -158,6 +157,14 @@ namespace lordalio
             DoByCommandLine();
         }
 
+        /// <summary>
+        /// Selects and plays the files named on the command line.
+        /// </summary>
+        void DoByCommandLine()
+        {
+            // issue P
+        }
+
         float aa;
         /// <summary>
         /// Frame is cleared once a second, so it counts frames within the current second only.
@@ -305,9 +312,19 @@ namespace lordalio
             }
             DilateQuantification.Instance.PauseStore = true;
         }
+
+        /// <summary>
+        /// Clears the pacing state before a reader starts, so the first frame is shown at once.
+        /// realFrameid is kept: the slider handlers set it just before.
+        /// </summary>
+        void RePlay()
+        {
+            Beltarix_ts_Old = Beltarix_ts_Now = Beltarix_ts_Delta = Beltarix_Unity_Delta = 0;
+            Unity_ts_Old = Unity_ts_Now = Unity_ts_Delta = 0;
+        }
         private int[] reflectance_POINTs;
         string[] mutipleFiles;
-        List<inno_cframe_pcd> innopc_cframeList;
+        List<inno_cframe_pcd> innopc_cframeList = new List<inno_cframe_pcd>();
         uint item_number_pcap;
         /// <summary>
         /// 逐帧获取inno_pc_tools的reflectance类型数组中数据时的帧ID
@@ -319,7 +336,7 @@ namespace lordalio
         string first3_char;
         long pointCount;
         Draverix.Connection[] connectionArray;
-        int galrania_conn_id;
+        int innovusion_conn_id;
         string frame_IDName;
         string frame_IDName_pic;
         inno_cframe_pcd innocframepcd;
@@ -338,8 +355,14 @@ namespace lordalio
         message_header message_header;
         byte[] message_header_lenArray;
         Connect_data connectdata;
-        byte[] conn_data_lenArray;
+        byte[] conn_data_lenArray = new byte[4];
         uint alreadyLen;
+        /// <summary>
+        /// Bag message positions by message offset, the index bytes and the last message data.
+        /// </summary>
+        Dictionary<int, uint> message_data_index = new Dictionary<int, uint>();
+        byte[] message_data_index_array;
+        byte[] Message_Data_array;
         chunk_info[] chun_info_Array;
         byte[] lenArray;
         byte[] message_lenArrayx;
@@ -365,13 +388,13 @@ namespace lordalio
         byte[] stdmsg_frameidArray;
         byte[] img_format_lenArr;
         int img_format_len;
-        byte[] img_formatArr;
+        byte[] img_formatArr = new byte[0];
         string pic_format;
         byte[] imgByteLenArr;
         int imgByteLen;
         byte[] imgByteArr;
         StdMsgs stdMsgs;
-        byte[] indexDataData_array;
+        byte[] indexDataData_array = new byte[12];
         stdMsgsPointField[] stdMsgsPointFields;
         byte[] name_len_array;
         byte[] name_array;
@@ -394,8 +417,8 @@ namespace lordalio
         /// <summary>
         /// pcap的时间偏移量
         /// </summary>
-        byte[] time_offset_Array;
-        List<byte[]> usefullDataArrList;
+        byte[] time_offset_Array = new byte[12];
+        List<byte[]> usefullDataArrList = new List<byte[]> { new byte[65535], new byte[65535] };
 
         int lineID_1;
         int lineID_2;
@@ -437,15 +460,15 @@ namespace lordalio
 
 
         /* 上一个inno动点开始时间-ms */
-        private double Inno_ts_Old;
+        private double Beltarix_ts_Old;
         /* 当前inno动点开始时间-ms */
-        private double Inno_ts_Now;
+        private double Beltarix_ts_Now;
 
         /* inno动点点云时间差ms */
-        private double Inno_ts_Delta;
+        private double Beltarix_ts_Delta;
 
         /* 当次(unity和inno时间差)-(每帧动态延时时间)ms */
-        private double Inno_Unity_Delta;
+        private double Beltarix_Unity_Delta;
 
 
         InnoDataPacket innodatapacket;
@@ -463,18 +486,18 @@ namespace lordalio
         bool isFirstInnoDataPacket;
 
         int caplen;
-        byte[] pcapHeader_24;
-        byte[] packetHeader_16Bytes;
+        byte[] pcapHeader_24 = new byte[24];
+        byte[] packetHeader_16Bytes = new byte[16];
         int len_16;
         int LANMsg_len;
-        byte InnoItemType;
+        byte BeltarixItemType;
         int snaplen;
         int linkType;
 
         uint itemNunber;
         ushort item_size;
         uint size;
-        byte[] data_pcap;
+        byte[] data_pcap = new byte[65535];
 
         ulong frameID_pcap;
         ulong preFrameID_pcap;
@@ -717,6 +740,14 @@ namespace lordalio
                 OutputSinglePCD(FilePath, (uint)FrameIndex_ForRecord);
             }
         }
+
+        /// <summary>
+        /// Writes frame frameIndex of the file to a PCD file.
+        /// </summary>
+        public void OutputSinglePCD(string path, uint frameIndex)
+        {
+            throw new NotImplementedException("issue F");
+        }
         /// <summary>
         /// 获取文件总帧数
         /// </summary>
@@ -776,6 +807,48 @@ namespace lordalio
             }
             Global.Instance.Notifications("警告：", "未支持的点云文件", "Attention:", "Unsupported file!", true);
             return default;
+        }
+
+        public LocalFileMsg GetFilesMsg_PCD(string openfile)
+        {
+            throw new NotImplementedException("issue F");
+        }
+
+        public LocalFileMsg GetFileMsg_CSV(string openfile)
+        {
+            throw new NotImplementedException("issue F");
+        }
+
+        public LocalFileMsg GetFileMsg_BAG(string openfile, bool flag)
+        {
+            throw new NotImplementedException("issue G");
+        }
+
+        public int GetFrameCount_BAG(string openfile, bool flag)
+        {
+            throw new NotImplementedException("issue G");
+        }
+
+        /// <summary>
+        /// Whether the file is an Apollo record. Every unknown extension is asked, so until records
+        /// are read (issue R) the answer is false and the file is reported unsupported.
+        /// </summary>
+        public bool JudgeFileIsApollo(string openfile)
+        {
+            return false;
+        }
+
+        public LocalFileMsg GetFileMsg_Apollo(string openfile)
+        {
+            throw new NotImplementedException("issue R");
+        }
+
+        /// <summary>
+        /// Frames of the record FilePath on the chosen channel from ReadFileOffset; null ends it.
+        /// </summary>
+        public IEnumerable OpenApolloFileAndRead()
+        {
+            throw new NotImplementedException("issue R");
         }
         public LocalFileMsg GetFilesMsg_innopc_innopcxyz(string openfile)
         {

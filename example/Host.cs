@@ -1,0 +1,190 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Crosstales.FB;
+using Exoa.TutorialEngine;
+using UnityEngine;
+
+/// <summary>
+/// Unity's part of the user's input: one action per line (see README), delivered to the scene.
+/// </summary>
+public static class Host
+{
+    const int FrameMilliseconds = 16;
+
+    /// <summary>
+    /// Runs one frame and keeps the pace of about 60 frames a second.
+    /// </summary>
+    public static void Frame()
+    {
+        PlayerLoopStandIn.Frame();
+        Thread.Sleep(FrameMilliseconds);
+    }
+
+    /// <summary>
+    /// Runs frames for that many seconds (or until the program quits).
+    /// </summary>
+    public static void Wait(double seconds)
+    {
+        var end = DateTime.Now.AddSeconds(seconds);
+        do
+        {
+            Frame();
+        }
+        while (DateTime.Now < end && !PlayerLoopStandIn.QuitRequested);
+    }
+
+    /// <summary>
+    /// Carries out one input line; false on quit.
+    /// </summary>
+    public static bool Do(string line)
+    {
+        try
+        {
+            return Act(line.Trim());
+        }
+        catch (Exception e)
+        {
+            // As Unity does, an exception in a handler is logged and the program goes on.
+            Debug.LogError(e.InnerException ?? e);
+            return true;
+        }
+    }
+
+    static bool Act(string line)
+    {
+        if (line.Length == 0 || line.StartsWith("#"))
+        {
+            return true;
+        }
+        string[] words = line.Split(' ', 2);
+        string rest = words.Length > 1 ? words[1] : "";
+        string[] args = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        switch (words[0])
+        {
+            case "quit":
+                return false;
+            case "wait":
+                Wait(Number(rest));
+                break;
+            case "choose":
+                FileBrowser.Instance.HostAnswer(rest);
+                break;
+            case "tutorial":
+                TutorialLoader.HostCompleteTutorial();
+                break;
+            case "mouse":
+                Input.SetMousePosition(new Vector3(Number(args[0]), Number(args[1]), 0));
+                break;
+            case "down":
+            case "up":
+                Input.SetMouseButton(args.Length > 0 ? (int)Number(args[0]) : 0, words[0] == "down");
+                break;
+            case "drag":
+                Input.SetMousePosition(new Vector3(Number(args[0]), Number(args[1]), 0));
+                Frame();
+                Input.SetMouseButton(0, true);
+                Frame();
+                Input.SetMousePosition(new Vector3(Number(args[2]), Number(args[3]), 0));
+                Frame();
+                Input.SetMouseButton(0, false);
+                Frame();
+                break;
+            case "key":
+                var key = (KeyCode)Enum.Parse(typeof(KeyCode), rest, true);
+                Input.SetKey(key, true);
+                Frame();
+                Input.SetKey(key, false);
+                break;
+            case "type":
+                Type(args[0], rest.Substring(args[0].Length).Trim());
+                break;
+            case "slide":
+                Slide(args[0], Number(args[1]));
+                break;
+            default:
+                Call(words[0], rest);
+                break;
+        }
+        Frame();
+        return true;
+    }
+
+    /// <summary>
+    /// A UI event: the named handler of a scene component is called, as a button does.
+    /// </summary>
+    static void Call(string target, string arg)
+    {
+        var (component, name) = Find(target);
+        var method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+            .Where(m => m.Name == name && m.GetParameters().Length <= 1)
+            .OrderByDescending(m => m.GetParameters().Length == (arg.Length > 0 ? 1 : 0)).First();
+        var parameters = method.GetParameters();
+        object[] values = parameters.Length == 0 ? Array.Empty<object>() : new[] { Argument(parameters[0].ParameterType, arg) };
+        object result = method.Invoke(component, values);
+        if (result is System.Collections.IEnumerator routine)
+        {
+            component.StartCoroutine(routine);
+        }
+    }
+
+    static object Argument(Type type, string arg)
+    {
+        if (typeof(Component).IsAssignableFrom(type))
+        {
+            return Scene.Get(arg).GetComponent(type);
+        }
+        if (type == typeof(GameObject))
+        {
+            return Scene.Get(arg);
+        }
+        if (type.IsEnum)
+        {
+            return Enum.Parse(type, arg, true);
+        }
+        return Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>
+    /// Text typed into an input field, then its end-of-edit event.
+    /// </summary>
+    static void Type(string target, string text)
+    {
+        var field = (TMPro.TMP_InputField)Value(target);
+        field.text = text;
+        field.onEndEdit?.Invoke(text);
+    }
+
+    /// <summary>
+    /// A slider moved to a value.
+    /// </summary>
+    static void Slide(string target, float value)
+    {
+        object slider = Value(target);
+        var ui = slider is Michsky.UI.Shift.SliderManager manager ? manager.mainSlider : (UnityEngine.UI.Slider)slider;
+        ui.value = value;
+    }
+
+    static object Value(string target)
+    {
+        var (component, name) = Find(target);
+        var field = component.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        return field.GetValue(component);
+    }
+
+    static (MonoBehaviour, string) Find(string target)
+    {
+        int dot = target.LastIndexOf('.');
+        string objectName = target.Substring(0, dot);
+        var go = Scene.Get(objectName.Split('.').Last());
+        var component = go.GetComponents<MonoBehaviour>().First();
+        return (component, target.Substring(dot + 1));
+    }
+
+    static float Number(string text)
+    {
+        return float.Parse(text, CultureInfo.InvariantCulture);
+    }
+}

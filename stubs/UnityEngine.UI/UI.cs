@@ -1,0 +1,64 @@
+// Stands in for UnityEngine.UI: plain components holding their values. Text writes
+// "<object name>: <text>" to standard output when its text changes (the headless screen).
+using System;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    public class Graphic : MonoBehaviour
+    {
+        public Color color = Color.white;
+    }
+
+    public class MaskableGraphic : Graphic { }
+
+    public class Image : MaskableGraphic
+    {
+        public Sprite sprite;
+        public float fillAmount = 1f;
+    }
+
+    public class Text : MaskableGraphic
+    {
+        string value = "";
+
+        public virtual string text
+        {
+            get { return value; }
+            set
+            {
+                if (this.value == value) return;
+                this.value = value;
+                Console.WriteLine(name + ": " + value);
+            }
+        }
+    }
+
+    public class Selectable : MonoBehaviour { }
+
+    /// <summary>
+    /// A slider whose value stays within [minValue, maxValue] (rounded when wholeNumbers);
+    /// onValueChanged fires when the value changes, also from a new min or max.
+    /// </summary>
+    public class Slider : Selectable
+    {
+        public class SliderEvent : UnityEvent<float> { }
+
+        float min, max = 1, current;
+        bool whole;
+        public SliderEvent onValueChanged = new SliderEvent();
+
+        public float minValue { get { return min; } set { min = value; Set(current, true); } }
+        public float maxValue { get { return max; } set { max = value; Set(current, true); } }
+        public bool wholeNumbers { get { return whole; } set { whole = value; Set(current, true); } }
+        public float value { get { return current; } set { Set(value, true); } }
+        void Set(float input, bool notify)
+        {
+            float v = Mathf.Clamp(input, min, max);
+            if (whole) v = Mathf.Round(v);
+            if (current == v) return;
+            current = v;
+            if (notify) onValueChanged.Invoke(v);
+        }
+    }
+}
