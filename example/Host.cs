@@ -101,6 +101,9 @@ public static class Host
             case "type":
                 Type(args[0], rest.Substring(args[0].Length).Trim());
                 break;
+            case "set":
+                Set(args[0], rest.Substring(args[0].Length).Trim());
+                break;
             case "slide":
                 Slide(args[0], Number(args[1]));
                 break;
@@ -165,6 +168,16 @@ public static class Host
         object slider = Value(target);
         var ui = slider is Michsky.UI.Shift.SliderManager manager ? manager.mainSlider : (UnityEngine.UI.Slider)slider;
         ui.value = value;
+    }
+
+    /// <summary>
+    /// A value set in the Inspector, e.g. `set UDPClient.recordDataType inno_pc`.
+    /// </summary>
+    static void Set(string target, string text)
+    {
+        var (component, name) = Find(target);
+        var field = component.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        field.SetValue(component, Argument(field.FieldType, text));
     }
 
     static object Value(string target)

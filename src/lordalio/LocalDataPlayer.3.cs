@@ -473,7 +473,7 @@ namespace lordalio
         /// <param name="openfile"></param>
         /// <param name="offset"></param>
         /// <returns name="innocframepcd"></returns>
-        public IEnumerable<Draverix.inno_cframe_pcd> Getcframe_Pcd(string openfile, long offset)
+        public IEnumerable<Draverix.inno_cframe_pcd> Getcframe_Bag(string openfile, long offset, bool flag)
         {
             long nChunkPos = 0L;
             int count = 0;
@@ -739,14 +739,14 @@ namespace lordalio
                 }//using (var fs = new FileStream(openfile, FileMode.Open, FileAccess.Read))
 
             }//if (File.Exists(openfile))
-        }//public IEnumerable<Draverix.inno_cframe_pcd> Getcframe_Pcd()
+        }//public IEnumerable<Draverix.inno_cframe_pcd> Getcframe_Bag()
 
         /// <summary>
-        /// Frames of the point-cloud topic of a ROS bag, from frame offset.
+        /// Frames of a PCD file, from frame offset.
         /// </summary>
-        public IEnumerable<Draverix.inno_cframe_pcd> Getcframe_Bag(string openfile, long offset, bool flag)
+        public IEnumerable<Draverix.inno_cframe_pcd> Getcframe_Pcd(string openfile, long offset)
         {
-            throw new NotImplementedException("issue G");
+            throw new NotImplementedException("issue F");
         }
 
         public IEnumerable<Draverix.inno_cframe_pcd> Getcframe_CSV(string openfile)
