@@ -137,7 +137,9 @@ public static class Host
     {
         if (typeof(Component).IsAssignableFrom(type))
         {
-            return Scene.Get(arg).GetComponent(type);
+            // A UI element no script field names (e.g. a button's own label) is made on first use.
+            var go = Scene.Get(arg) ?? new GameObject(arg);
+            return go.GetComponent(type) ?? go.AddComponent(type);
         }
         if (type == typeof(GameObject))
         {

@@ -36,6 +36,8 @@ public static class Scene
     public static void Build(string dataFolder = null)
     {
         PlayerLoopStandIn.Reset();
+        // A fresh dialog, without the handlers of the last scene's objects.
+        Crosstales.FB.FileBrowser.Instance = new Crosstales.FB.FileBrowser();
         Objects.Clear();
         dataFolder ??= Environment.GetEnvironmentVariable("METAVIEW_DATA") ?? FindStreamingAssets();
         Application.dataPath = Path.GetDirectoryName(dataFolder);
@@ -60,10 +62,40 @@ public static class Scene
         {
             Fill(behaviour);
         }
+        CameraView(Get("CamViewConfig").GetComponent<CamViewConfig>());
+        Drawing();
         foreach (var go in roots)
         {
             go.SetActive(true);
         }
+    }
+
+    /// <summary>
+    /// Inspector values of the drawing parts: the 12 channel colours, the debug icons (named as
+    /// PointCloud's toggles expect) in their starting colours, channel group A shown, the slider
+    /// ranges (point size 0..20, decay in tenths of a second) and the camera image's material.
+    /// </summary>
+    static void Drawing()
+    {
+        var cloud = Of<PointCloud>();
+        Color[] marks = { Color.green, cloud.Color_CustomBlue, Color.yellow, cloud.Color_CustomRed, Color.cyan };
+        for (int i = 0; i < 12; i++)
+        {
+            float h = i / 12f;
+            cloud.ChannelColor_X.Add(new Color(Mathf.Clamp01(Mathf.Abs(h * 6 - 3) - 1), Mathf.Clamp01(2 - Mathf.Abs(h * 6 - 2)), Mathf.Clamp01(2 - Mathf.Abs(h * 6 - 4))));
+            Make("Channel" + i + "Icon", cloud.transform).AddComponent<UnityEngine.UI.Image>().color = cloud.ChannelColor_X[i];
+            if (i < 5) Make("Facet" + i + "Icon", cloud.transform).AddComponent<UnityEngine.UI.Image>().color = marks[i];
+            if (i < 4) Make("ROI" + i + "Icon", cloud.transform).AddComponent<UnityEngine.UI.Image>().color = marks[i];
+        }
+        cloud.AxisXIcon.color = cloud.Color_Shift;
+        cloud.AxisYIcon.color = cloud.AxisZIcon.color = Color.grey;
+        cloud.ChannelGroupB.SetActive(false);
+        cloud.ChannelGroupC.SetActive(false);
+        var refs = Of<GlobalRef>();
+        refs.PixelSizeSlider.mainSlider.maxValue = 20;
+        refs.DynamicPointsDecaySlider.mainSlider.maxValue = 20;
+        refs.StaticPointsDecaySlider.mainSlider.maxValue = 200;
+        Of<CamViewConfig>().CameraImage.sharedMaterial = new Material(Shader.Find("Standard"));
     }
 
     /// <summary>
@@ -157,6 +189,23 @@ public static class Scene
     }
 
     /// <summary>
+    /// The camera view's Inspector values: the preview quad's material (CameraImage's is set in Drawing),
+    /// the player drawing on CameraImage, the no-signal image, the sliders' ranges (FOV degrees, LiDAR fps,
+    /// fly-back mode, delay seconds, skipped frames).
+    /// </summary>
+    static void CameraView(CamViewConfig view)
+    {
+        view.NoSignal = new Texture2D(2, 2) { name = "NoSignal" };
+        view.ImageAfter.material = new Material(Shader.Find("Standard"));
+        view.UMP.RenderingObjects = new[] { view.CameraImage.gameObject };
+        foreach (var (slider, min, max, whole) in new[] { (view.CamFOVSlider, 1, 179, false), (view.LiDARFrameRateSlider, 1, 30, true),
+            (view.FiltrationFlyBackSlider, 0, 2, true), (view.DelaySyncSlider, -2, 2, false), (view.CamFrameSkipSlider, 0, 10, true) })
+        {
+            (slider.mainSlider.minValue, slider.mainSlider.maxValue, slider.mainSlider.wholeNumbers) = (min, max, whole);
+        }
+    }
+
+    /// <summary>
     /// The orientation gizmo: the marker camera, three axis parts and three LiDAR models (each model's
     /// collider object is named LiDAR_Main, as the hover test expects), on the DirectionMarker layer.
     /// </summary>
@@ -164,8 +213,11 @@ public static class Scene
     {
         int layer = LayerMask.NameToLayer("DirectionMarker");
         var marks = marker.GetComponent<DirectionMarker>();
-        var cameraObject = Make("MarkerCamera", null);
+        // The marker camera rides on the main camera, so the gizmo follows the view.
+        var cameraObject = Make("MarkerCamera", Get("Main Camera").transform);
         marks.MarkerCamera = cameraObject.AddComponent<Camera>();
+        (marks.AxisUp, marks.AxisRight, marks.AxisFront, marks.AxisHover) = (Color.green, Color.red, Color.blue, Color.yellow);
+        (marks.LiDAR_Main_Origin, marks.LiDAR_Main_Hover) = (Color.gray, Color.yellow);
         cameraObject.SetActive(true);
         marker.transform.SetParent(cameraObject.transform, false);
         marker.transform.localPosition = new Vector3(0, -0.18f, 0.36f);

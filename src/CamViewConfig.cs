@@ -428,6 +428,8 @@ public class CamViewConfig : MonoBehaviour
             CameraMatDst = new Mat(CamTexture.height, CamTexture.width, CvType.CV_8UC3);
         }
 
+        // The undistort loop is started with the first frame handed to it.
+        t ??= Task.Run(UndistortLoop);
         if (newCameraMatCreated == false)
         {
             Utils.texture2DToMat(CamTexture, CameraMat);
@@ -536,11 +538,11 @@ public class CamViewConfig : MonoBehaviour
         if (!string.IsNullOrEmpty(SysConfig.Instance.WebCamPosition))
         {
             values = SysConfig.Instance.WebCamPosition.Split('/').ToList();
-            // float.Parse throws on a malformed entry, and fewer than three parts throws on
-            // indexing, which ends the coroutine and skips every setting after it.
-            x = float.Parse(values[0]);
-            y = float.Parse(values[1]);
-            z = float.Parse(values[2]);
+            // An empty or malformed entry reads as 0; fewer than three parts throws on indexing,
+            // which ends the coroutine and skips every setting after it.
+            float.TryParse(values[0], out x);
+            float.TryParse(values[1], out y);
+            float.TryParse(values[2], out z);
             RelativeXPInputField.text = x.ToString();
             RelativeYPInputField.text = y.ToString();
             RelativeZPInputField.text = z.ToString();
@@ -554,9 +556,9 @@ public class CamViewConfig : MonoBehaviour
         if (!string.IsNullOrEmpty(SysConfig.Instance.WebCamRotation))
         {
             values = SysConfig.Instance.WebCamRotation.Split('/').ToList();
-            x = float.Parse(values[0]);
-            y = float.Parse(values[1]);
-            z = float.Parse(values[2]);
+            float.TryParse(values[0], out x);
+            float.TryParse(values[1], out y);
+            float.TryParse(values[2], out z);
             RelativeXRInputField.text = x.ToString();
             RelativeYRInputField.text = y.ToString();
             RelativeZRInputField.text = z.ToString();
@@ -782,7 +784,7 @@ public class CamViewConfig : MonoBehaviour
 
     [HideInInspector] public cali_fusion CaliData;
     string CaliDataPath;
-    private TextMeshProUGUI CaliDataName;
+    public TextMeshProUGUI CaliDataName;
 
     private cali_fusion ProJsonToObject(string jsonStr)
     {
@@ -793,8 +795,8 @@ public class CamViewConfig : MonoBehaviour
 
     void onOpenFilesComplete(bool selected, string singleFile, string[] files)
     {
-        // The file browser event is shared; results requested by other users are ignored here.
-        if (LocalDataController.Instance.CurrentFileUser != LocalDataController.FileUser.CamInternalCalibration
+        // The file browser event is shared; a cancel and other users' results are ignored here.
+        if (!selected || LocalDataController.Instance.CurrentFileUser != LocalDataController.FileUser.CamInternalCalibration
             && LocalDataController.Instance.CurrentFileUser != LocalDataController.FileUser.CamExternalCalibration)
         {
             return;
@@ -819,7 +821,7 @@ public class CamViewConfig : MonoBehaviour
         while (matQueueTask)
         {
             // Works only in colour mode 4 and only when the player callback has supplied a fresh
-            // frame; otherwise the loop spins without waiting.
+            // frame; it waits a millisecond between checks.
             if (CameraMat != null && Global.Instance.ColorMode == 4 && newCameraMatCreated)
             {
                 Mat temp = new Mat(CameraMat.rows(), CameraMat.cols(), CvType.CV_8UC3);
@@ -829,6 +831,7 @@ public class CamViewConfig : MonoBehaviour
                 newCameraMatCreated = false;
                 test++;
             }
+            System.Threading.Thread.Sleep(1);
         }
     }
 

@@ -35,7 +35,7 @@ public class Global : MonoBehaviour
     public TMP_Text NotificationTitle;
     public TMP_Text NotificationMessage;
     public TMP_Text BoxSelectedData;
-    public GameObject PasswordModal;
+    public Michsky.UI.Shift.ModalWindowManager PasswordModal;
 
     private void Awake()
     {
@@ -60,7 +60,7 @@ public class Global : MonoBehaviour
     /// </summary>
     public void PW_GetUserPassword()
     {
-        PasswordModal.SetActive(true);
+        PasswordModal.ModalWindowIn();
     }
 
     /// <summary>

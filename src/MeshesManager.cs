@@ -552,10 +552,11 @@ public class MeshesManager : MonoBehaviour
                                 //存csv
 
                                 dis = Vector3.Distance(Vector3.zero, v).ToString("F2");
-                                // Columns are written as y before x, and z goes into the
-                                // FrameIndex column; the row has no intensity column.
-                                CSVRecorder.Add((selected) + "," + y + "," + x + "," + FrameIndex + "," + ReflectionIntensity + "," + Channel + "," + Row + "," + Col + "," + IsROI + "," + dis);
+                                // Columns are written as y before x (v.y is the sensor's x), and z
+                                // goes into the FrameIndex column.
+                                CSVRecorder.Add((selected) + "," + y + "," + x + "," + FrameIndex + "," + ReflectionIntensity + "," + PointsMeshInstances[i][j].intensities[k] + "," + Channel + "," + Row + "," + Col + "," + IsROI + "," + dis);
 
+                                if (selected < 1000) data += CSVRecorder[selected] + "\n";
                                 selected++;
 
                                 if (Global.Instance.HightlightMode)
@@ -740,9 +741,8 @@ public class MeshesManager : MonoBehaviour
         }
         PSSlider.mainSlider.value = 0;
         startLine = 0;
-        // endLine is inclusive, so a long list first shows rows 0..16, which is MaxShowLine + 1
-        // lines.
-        endLine = selectedDataList.Count <= MaxShowLine ? selectedDataList.Count - 1 : MaxShowLine;
+        // endLine is inclusive, so a long list first shows rows 0..15.
+        endLine = selectedDataList.Count <= MaxShowLine ? selectedDataList.Count - 1 : MaxShowLine - 1;
         if (selectedDataList.Count == 0)
         {
             Global.Instance.BoxSelectedDataNew("");
@@ -764,7 +764,7 @@ public class MeshesManager : MonoBehaviour
     public void UI_DragSlider()
     {
         // The slider runs from 0 to 1 over the scrollable range. With 116 rows and a value of 0.5,
-        // posStart = (int)(0.5 × 100) = 50, so rows 50..66 are shown.
+        // posStart = (int)(0.5 × 100) = 50, so rows 50..65 are shown.
         int posStart = (int)(PSSlider.mainSlider.value * (selectedDataList.Count - MaxShowLine));
         //要顯示的開始、結束行
         startLine = posStart;
@@ -779,12 +779,12 @@ public class MeshesManager : MonoBehaviour
             }
             else
             {
-                endLine = posStart + MaxShowLine;
+                endLine = posStart + MaxShowLine - 1;
             }
         }
         else
         {
-            endLine = posStart + MaxShowLine;
+            endLine = posStart + MaxShowLine - 1;
 
             if (posStart + MaxShowLine > selectedDataList.Count)
             {
@@ -810,7 +810,7 @@ public class MeshesManager : MonoBehaviour
         // 40 rows, Next from 16 goes to 24..39.
         startLine = startLine + (Next ? MaxShowLine : -MaxShowLine);
         startLine = Mathf.Clamp(startLine, 0, selectedDataList.Count - MaxShowLine);
-        endLine = startLine + MaxShowLine;
+        endLine = startLine + MaxShowLine - 1;
         endLine = Mathf.Clamp(endLine, 0, selectedDataList.Count - 1);
         System.Text.StringBuilder sbtemp = new System.Text.StringBuilder();
         for (int i = startLine; i <= endLine; i++)
@@ -871,19 +871,19 @@ public class MeshesManager : MonoBehaviour
                                 {
                                     closestPoint = temp;
                                     SinglePointInformations.SPI_Position = closestPoint;
-                                    SinglePointInformations.SPI_Reflectance = PointsMeshInstances[i][j].intensities[k];
+                                    SinglePointInformations.SPI_Reflectance = PointsMeshInstances[i][j].reflectances[k];
                                     SinglePointInformations.SPI_FrameIndex = PointsMeshInstances[i][j].FrameIndex;
                                 }
                                 else
                                 {
                                     // Among the points inside the rectangle, the one nearest the
-                                    // camera wins, and its intensity and frame index are stored
+                                    // camera wins, and its reflectance and frame index are stored
                                     // with it.
                                     if (Vector3.Distance(camPos, temp) < Vector3.Distance(camPos, closestPoint))
                                     {
                                         closestPoint = temp;
                                         SinglePointInformations.SPI_Position = closestPoint;
-                                        SinglePointInformations.SPI_Reflectance = PointsMeshInstances[i][j].intensities[k];
+                                        SinglePointInformations.SPI_Reflectance = PointsMeshInstances[i][j].reflectances[k];
                                         SinglePointInformations.SPI_FrameIndex = PointsMeshInstances[i][j].FrameIndex;
                                     }
                                 }

@@ -14,14 +14,15 @@ public class MetaviewTutorials : MonoBehaviour
     /// </summary>
     public void StartTutorial(string tutorial) {
         TutorialController.IsSkippable = true;
+        // Removed first so a second start before completion doesn't add a second handler.
+        TutorialEvents.OnTutorialComplete -= OnTutorialCompleted;
         TutorialEvents.OnTutorialComplete += OnTutorialCompleted;
         TutorialLoader.instance.Load(tutorial, true);
     }
 
     void OnTutorialCompleted()
     {
-        // Unsubscribes so repeated StartTutorial calls don't stack handlers and open the homepage
-        // several times.
+        // Unsubscribes so the homepage opens once per StartTutorial.
         TutorialEvents.OnTutorialComplete -= OnTutorialCompleted;
         PanelState.Instance.OpenTopPanel(PanelState.TopPanels.Homepage);
     }

@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// Main-camera views and the box selection in the 3-D view: a left-button drag selects the points
-/// inside the dragged screen rectangle (MeshesManager.FindPointsInRect_Cor).
+/// inside the dragged screen rectangle (MeshesManager.FindPointsInRect_Cor), a click picks one point
+/// and a right-button drag fits a plane (MeshesManager.FindPointsInRectToRANSAC).
 /// </summary>
 public class MouseRViz : MonoBehaviour
 {
@@ -37,7 +38,7 @@ public class MouseRViz : MonoBehaviour
 
     void Update()
     {
-        if (Input.GetMouseButtonDown(0))
+        if (Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1))
         {
             downMousePosition = Input.mousePosition;
         }
@@ -49,6 +50,18 @@ public class MouseRViz : MonoBehaviour
             {
                 FindPoints = MeshesManager.Instance.StartCoroutine(MeshesManager.Instance.FindPointsInRect_Cor());
             }
+            // A click picks the point nearest the camera within 5 pixels of it.
+            else if (upMousePosition == downMousePosition)
+            {
+                Vector3 pick = MeshesManager.Instance.GetFirstPointsInRect(Camera.main, upMousePosition - new Vector3(5, 5, 0), upMousePosition + new Vector3(5, 5, 0));
+                Debug.Log("Picked point " + pick + " reflectance " + MeshesManager.Instance.SinglePointInformations.SPI_Reflectance);
+            }
+        }
+        // A right-button drag fits a plane to the points inside the rectangle.
+        if (Input.GetMouseButtonUp(1))
+        {
+            upMousePosition = Input.mousePosition;
+            MeshesManager.Instance.StartCoroutine(MeshesManager.Instance.FindPointsInRectToRANSAC(Camera.main, downMousePosition, upMousePosition));
         }
     }
 

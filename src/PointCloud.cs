@@ -112,7 +112,7 @@ public class PointCloud : MonoBehaviour {
 
     public bool Facet4 = true;
     public Color Color_CustomRed = new Color(1, 0.2f, 0, 1);
-    public Color Color_CustomBlue = new Color(1, 0.2f, 0, 1);
+    public Color Color_CustomBlue = new Color(0, 0.2f, 1, 1);
     public Color Color_Shift = new Color(0.387f, 0.773f, 1f, 1f);
     public List<Color> ChannelColor_X = new List<Color>();
 
@@ -327,9 +327,9 @@ public class PointCloud : MonoBehaviour {
         CurrentFramePMI.intensities = pa.intAttributeDic["intensity"];
         CurrentFramePMI.reflectances = reflectance;
         int hUval;
-        // Only render modes 0 and 1 replace colorModeValue. In every other mode it keeps the array
-        // of the last frame that set it, and it refers to the caller's array rather than a copy.
-        if(Global.Instance.RenderMode == 0)
+        // Render mode 1 colours by intensity, the others by reflectance (render mode 2 reads it in
+        // colour mode 3). colorModeValue refers to the caller's array rather than a copy.
+        if(Global.Instance.RenderMode != 1)
         {
             
             colorModeValue = reflectance;
@@ -779,6 +779,7 @@ public class PointCloud : MonoBehaviour {
     }
     public void UpdateMesh(int topic, int FrameIndex, int[] reflectance, float[] distance)
     {
+        UpdateMesh(topic, FrameIndex, reflectance, distance != null, new Draverix.PointAttributes(numPoints));
     }
     /// <summary>
     /// This reuses ppc and CurrentFramePMI from the last loaded frame. With SlowMotionUpdateLength

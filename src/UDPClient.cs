@@ -107,6 +107,9 @@ public class UDPClient : MonoBehaviour
         cframeQueue = new Queue<inno_cframe_pcd>();
         xyzrQueue = new Queue<byte[]>();
         GeneraDelegate();
+        // The scene's IP and port fields hand their text to Lidar_IP / Lidar_Port when edited.
+        GlobalRef.Instance.LiDARIPInputField.onEndEdit.AddListener(v => Lidar_IP = v);
+        GlobalRef.Instance.LiDARPortInputField.onEndEdit.AddListener(v => Lidar_Port = v);
     }
     private void Start()
     {
@@ -141,8 +144,6 @@ public class UDPClient : MonoBehaviour
 
     public void EnConnectInnoLidarOpenLive()
     {
-        StartCoroutine(Coroution_EnConnectInnoLidarOpenLive());
-
         IntPtr ptr;
         try
         {
@@ -179,6 +180,8 @@ public class UDPClient : MonoBehaviour
         }
   
 
+        // Connect only once the library answers; otherwise the password flow above runs.
+        StartCoroutine(Coroution_EnConnectInnoLidarOpenLive());
         string sdkVersion = Marshal.PtrToStringAnsi(ptr);
 
         SysConfig.Instance.SDK = sdkVersion;
@@ -254,8 +257,9 @@ public class UDPClient : MonoBehaviour
             {
                 Debug.Log("Failed to get model...");
                 Global.Instance.Notifications("无法获取雷达状态", "请检查输入雷达端口", "Failed to get model", "Please Check the port");
-                DisConnectSDKServerState();
-                canRecvMsg = false;
+                // Close the opened handle and go no further, so the port is free for the next try.
+                DisConnectLidarOpenLive();
+                yield break;
             }
 
             if (RecordLogMsg) 
@@ -344,6 +348,8 @@ public class UDPClient : MonoBehaviour
     public string fileName;
     [HideInInspector]
     public int lidarType = -1;
+    // Item type of the live stream, for the gizmo's LiDAR model (lidarType is set only while recording).
+    int liveType = -1;
 
     void In_InnoDataPacketCallback(int lidar_handle, IntPtr context, IntPtr pData)
     {
@@ -497,7 +503,7 @@ public class UDPClient : MonoBehaviour
         if (UseSDKRecord)
         {
             UseSDKRecord = false;
-            fs_recordData.Close();
+            fs_recordData?.Close();
             fs_recordData = null;
             recordstate = 0;
             Debug.Log("录制已停止");
@@ -640,7 +646,7 @@ public class UDPClient : MonoBehaviour
 
             if(checktype)
             {
-                switch (lidarType)
+                switch (liveType)
                 {
                     case -1:
                     case 1:
@@ -664,7 +670,7 @@ public class UDPClient : MonoBehaviour
                         break;
                 }
 
-                Debug.Log("lidarType: " + lidarType);
+                Debug.Log("lidarType: " + liveType);
                 checktype = false;
             }
 
@@ -738,6 +744,7 @@ public class UDPClient : MonoBehaviour
                 if (Utils.Instance.Inno_BitConvertToUint16(message_, 0) != 0x176A) continue;//检查包头
                 payload_type = message_[15];
                 byte pcsType = message_[38];
+                liveType = pcsType;
                 uint frmid = (uint)Utils.Instance.Inno_BitConvertToUint64(message_, 26);
                 //当前中断的包为新帧
 
@@ -871,9 +878,17 @@ public class UDPClient : MonoBehaviour
 
     PointAttributes pa;
 
+    /// <summary>
+    /// SDK replication: copies the SDK library found beside the program to /usr/lib, where the system
+    /// loader finds it; needs the root password, so without one nothing is done.
+    /// </summary>
     public void CheckSDKEnv()
     {
-     
+        string name = CheckSDKNameEnv(AppContext.BaseDirectory);
+        if (name == "" || string.IsNullOrEmpty(Global.Instance.UserPW))
+            return;
+        string args = "-c \"sudo -S -p '' cp '" + Path.Combine(AppContext.BaseDirectory, name) + "' /usr/lib/\"";
+        Debug.Log(CreateProcess(args, Global.Instance.UserPW).Item2);
     }
 
 
@@ -923,10 +938,17 @@ public class UDPClient : MonoBehaviour
         process.StartInfo = processStartInfo;
         process.Start();
 
-        using (StreamWriter writer = process.StandardInput)
+        try
         {
-            if (writer.BaseStream.CanWrite)
-                writer.WriteLine(Global.Instance.UserPW);
+            using (StreamWriter writer = process.StandardInput)
+            {
+                if (writer.BaseStream.CanWrite)
+                    writer.WriteLine(Global.Instance.UserPW);
+            }
+        }
+        catch (IOException)
+        {
+            // sudo ended without reading the password (missing, or credentials cached): the output decides
         }
 
         string output = "";

@@ -4,15 +4,17 @@ using System.Collections.Generic;
 namespace Draverix
 {
     /// <summary>
-    /// Bag header record: where the index section starts.
+    /// Bag header record: where the index section starts; with the earliest message time (whole
+    /// seconds) that the index's chunk-info records give.
     /// </summary>
     public struct bag_header
     {
         public ulong index_pos;
+        public uint start_time;
     }
 
     /// <summary>
-    /// Header of a chunk record.
+    /// Header of a chunk record; messageLen = the record's bytes after its header-length field.
     /// </summary>
     public struct message_header
     {
@@ -36,7 +38,9 @@ namespace Draverix
     }
 
     /// <summary>
-    /// Chunk-info record with its entries.
+    /// The index data records after one chunk: their summed header lengths (record_Structcount), their
+    /// number (data_Structcount; each has two u32 lengths), their 12-byte entries (chunk_msg_cnt), where
+    /// they start, the entries and the headers.
     /// </summary>
     public struct chunk_info
     {
@@ -49,7 +53,7 @@ namespace Draverix
     }
 
     /// <summary>
-    /// One chunk-info entry: a message offset within the chunk.
+    /// One index entry: the message data record's position in the file.
     /// </summary>
     public struct chunk_info_data
     {
@@ -72,11 +76,14 @@ namespace Draverix
     }
 
     /// <summary>
-    /// A connection record: the topic its messages belong to.
+    /// A connection record: its id, topic and message type, with its number of messages in the bag.
     /// </summary>
     public struct Connection
     {
+        public uint conn;
         public string topic;
+        public string type;
+        public int count;
     }
 
     /// <summary>
@@ -98,8 +105,6 @@ namespace Draverix
     /// </summary>
     public struct stdMsgs_Header
     {
-        public uint seq;
-        public uint frame_id;
     }
 
     /// <summary>

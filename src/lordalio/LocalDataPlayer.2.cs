@@ -20,15 +20,14 @@ namespace lordalio
     {
         /// <summary>
         /// Coroutine that plays a list of files as one sequence, one file per slider step, starting
-        /// at realFrameid. The slider runs from 1 to files.Length - 1, so with N files the last
-        /// file is never reached by the loop. Each frame's points are split into two meshes when
-        /// falcon_roi_mode is on.
+        /// at realFrameid. The list ends with the empty entry after the trailing ';', so the slider
+        /// runs from 1 to files.Length - 1, the number of files. Each frame's points are split into
+        /// two meshes when falcon_roi_mode is on.
         /// </summary>
         IEnumerator Readfile_MultiPcd_(string[] files)
         {
             innopc_cframeList.Clear();
-            // With one file MaxFrameCount is 0 and the loop body never runs; with zero files it
-            // becomes -1.
+            // Without the trailing ';' the last file would be left out.
             MaxFrameCount = files.Length - 1;
             Slider_DataPlayer.mainSlider.maxValue = MaxFrameCount;
             // realFrameid is 1-based because file j is read from files[j - 1]; 0 is treated as
@@ -37,8 +36,10 @@ namespace lordalio
             for (int j = realFrameid; j <= MaxFrameCount; j += 1)
             {
                 FilePath = files[j - 1];
-                foreach (beltarix_cframe_pcd cframe in Getcframe_Pcd(FilePath, ReadFileOffset))
+                // Each file is one slider step and is read whole, whatever offset a single file left.
+                foreach (beltarix_cframe_pcd cframe in Getcframe_Pcd(FilePath, 0))
                 {
+                    currentLocalFilesFrame = cframe;
                     // A fresh attribute set per frame. The facet and intensity arrays are indexed
                     // by the source point index i, not by the split index, so they must hold at
                     // least MAXPOINTS entries.
@@ -147,10 +148,8 @@ namespace lordalio
                     else
                     {
                         Unity_ts_Now = System.DateTime.Now.Ticks;
-                        // DateTime ticks are 100 ns each, so dividing by 1e9 gives 1/100 of the
-                        // real elapsed seconds. For example, 1 s elapsed is 1e7 ticks, which gives
-                        // 0.01.
-                        Unity_ts_Delta = (Unity_ts_Now - Unity_ts_Old) / 1e9;
+                        // DateTime ticks are 100 ns each.
+                        Unity_ts_Delta = (Unity_ts_Now - Unity_ts_Old) / TimeSpan.TicksPerSecond;
                         // Only speeds below 1 stretch the wait: at 0.5 a 0.1 s gap becomes 0.2 s.
                         // Faster speeds are handled by skipping frames in the parsers, not here.
                         if (LocalDataController.Instance.PlaySpeed < 1f)
@@ -219,8 +218,8 @@ namespace lordalio
 
             }
 
-            // Reaching the end without a pause starts playback again from realFrameid.
-            if (!Pause) Player_Play();
+            // Reaching the end without a pause starts playback again from the first file.
+            if (!Pause) { realFrameid = 1; Player_Play(); }
 
         }
         //生成CframeXYZ
@@ -350,9 +349,9 @@ namespace lordalio
                         {
                             cframeheader.idx = frame_idx;
                             cframeheader.ts_us_start = ts_start_us;
-                            // When starting mid-file, the first frame found is assumed to be
-                            // partial, so it is parsed but not yielded.
-                            currentcframe = (offset == 0) ? true : false;
+                            // offset is a frame's first packet (GetIDPStartIndex), so that frame
+                            // is whole and shown.
+                            currentcframe = true;
                         }
 
 
@@ -554,7 +553,7 @@ namespace lordalio
                         {
                             cframeheader.idx = frame_idx;
                             cframeheader.ts_us_start = ts_start_us;
-                            currentcframe = (offset == 0) ? true : false;
+                            currentcframe = true;
                         }
 
 

@@ -476,7 +476,7 @@ namespace lordalio
         public IEnumerable<Draverix.inno_cframe_pcd> Getcframe_Bag(string openfile, long offset, bool flag)
         {
             long nChunkPos = 0L;
-            int count = 0;
+            int count = 0, frames = 0;
             int hold_count = 1;
             bool bIsFind = false;
             ResetBagMsgData();
@@ -486,7 +486,7 @@ namespace lordalio
                 {
                     if (Draverix.Utils.Instance.Bagheader(fs, ref bag_header) == 0)
                     {
-                        fs.Position = 4096; alreadyLen = 4096;
+                        alreadyLen = (uint)fs.Position;
                         while (alreadyLen < fs.Length - 8)
                         {
                             fs.Read(conn_data_lenArray, 0, 4);
@@ -506,12 +506,12 @@ namespace lordalio
                                     chunk.posOfChun.Add(alreadyLen);
 
                                     //读取Chuck后的chunk_info如果成功返回报文和time stamp index长度
-                                    fs.Position = (long)(alreadyLen + chunk.messageLen + 4);
+                                    fs.Position = (long)(alreadyLen + message_header.messageLen + 4);
                                     Draverix.Utils.Instance.ReadChunk_info(fs, ref chun_info_Array);
                                     //计算需要读取的Connect和Message_data数据长度
                                     //循环计算chunk的位置和chunk_info的位置及长度保存
 
-                                    chunk.chunk_infoPos.Add(alreadyLen + chunk.messageLen + 4);
+                                    chunk.chunk_infoPos.Add(alreadyLen + message_header.messageLen + 4);
                                     if (chunk.chuckLen.Count == 0)
                                     {
                                         for (int i = 0; i < chun_info_Array.Length; i++)
@@ -532,8 +532,9 @@ namespace lordalio
                                         }
                                     }
 
-                                    alreadyLen = (uint)(alreadyLen + 4 + (ulong)chunk.messageLen + (ulong)chun_info_Array[0].record_Structcount + (ulong)chun_info_Array[0].chunk_msg_cnt * 12 + (ulong)chun_info_Array[0].data_Structcount * 8);
+                                    alreadyLen = (uint)(alreadyLen + 4 + (ulong)message_header.messageLen + (ulong)chun_info_Array[0].record_Structcount + (ulong)chun_info_Array[0].chunk_msg_cnt * 12 + (ulong)chun_info_Array[0].data_Structcount * 8);
                                 }
+                                else break;
                             }
                             //没有读到Chunk
                             else
@@ -553,9 +554,8 @@ namespace lordalio
                             {
                                 fs.Read(time_offset_Array, 0, 8);
                                 fs.Read(conn_data_lenArray, 0, 4);
-                                offset = Draverix.Utils.Instance.Inno_BitConvertToint32(conn_data_lenArray);
-                                nChunkPos = chunk.chunk_infoPos[0] + 4 + chun_info_Array[0].data_Structcount * 8 + offset;
-                                fs.Position = nChunkPos + 4;
+                                nChunkPos = chun_info_Array[0].chunkInfoDataArray[count].ChunkOffset;
+                                fs.Position = nChunkPos;
                                 Draverix.LogS.Instance.Group(Draverix.LogS.Sample.Other, 1).AddS("nChunkPos " + nChunkPos + " offset " + offset);
                                 Draverix.LogS.Instance.printLog(Draverix.LogS.Sample.Other);
                                 //读取chunk
@@ -576,6 +576,8 @@ namespace lordalio
                                     //这个topic why condition 决定了默认只有一个 innovusion topic 多了取最后一个 
                                     if (conn.topic == "/lslidar_point_cloud" || conn.topic == "/innovusion_pointcloud" || first3_char == "/in" || first3_char == "/Pc" || first3_char == "/pc")
                                     {
+                                        // frames before the start frame (offset) are passed over
+                                        if (++frames < offset) break;
                                         //点数据
                                         var packetWaitForDecode = Draverix.Utils.Instance.Innovusion_decode(ref innocframepcd, ref arrayLength);
                                         pointCount = innocframepcd.point_size;
@@ -592,7 +594,6 @@ namespace lordalio
                                         alreadyLen += (uint)(4 + messageLen);
                                         Draverix.LogS.Instance.Group(Draverix.LogS.Sample.Other, 1).AddS(alreadyLen.ToString());
                                         Draverix.LogS.Instance.printLog(Draverix.LogS.Sample.Other);
-                                        yield break;
                                     }
                                     //这个topic why condition 决定了默认只有一个 innovusion topic 多了取最后一个 
                                 }//foreach (Draverix.Connection conn in connectionArray)
@@ -612,7 +613,6 @@ namespace lordalio
                             byte[] null_index = new byte[message_data_index.Count];
                             for (int i = 0; i < chun_info_Array[0].chunk_msg_cnt; i++)
                             {
-                                null_index.CopyTo(message_data_index_array, alreadyLen);
                                 message_data_index[i] = alreadyLen;
                                 alreadyLen += chun_info_Array[0].record_Structcount;
                             }
@@ -641,17 +641,18 @@ namespace lordalio
                                 if (!bIsFind)
                                 {
                                     fs.Jp_Read(conn_data_lenArray, 0, 4);
-                                    fs.Position = nChunkPos + (long)alreadyLen + 1 + item.ChunkOffset + 4;
+                                    fs.Position = item.ChunkOffset;
                                     //读取chunk
                                     Draverix.Utils.Instance.ReadMessage_Data(fs);
+                                    connectionArray = Draverix.Utils.Instance.GetConnectiorArray();
                                     foreach (Draverix.Connection conn in connectionArray)
                                     {
                                         innovusion_conn_id++;
                                         first3_char = conn.topic.Substring(0, 3);
-                                        pic_format = conn.topic.Substring(10, 4);
                                         //这个topic why condition 决定了默认只有一个 innovusion topic 多了取最后一个 
                                         if (conn.topic == "/lslidar_point_cloud" || conn.topic == "/innovusion_pointcloud" || first3_char == "/in" || first3_char == "/Pc" || first3_char == "/pc")
                                         {
+                                            if (++frames < offset) break;
                                             //点数据
                                             var packetWaitForDecode = Draverix.Utils.Instance.Innovusion_decode(ref innocframepcd, ref arrayLength);
                                             inno_cpoints = innocframepcd.points;
@@ -660,7 +661,6 @@ namespace lordalio
                                             yield return innocframepcd;
                                             innocframepcd = new Draverix.inno_cframe_pcd();
                                             innocframepcd.points = new Draverix.inno_cpoint[250000];
-                                            bIsFind = true;
                                         }//这个topic why condition 决定了默认只有一个 innovusion topic 多了取最后一个 
                                     }//foreach (Draverix.Connection conn in connectionArray)
                                 }
@@ -674,15 +674,15 @@ namespace lordalio
                             #endregion
 
                             #region 处理多个bag的情况
-                            for (int i = 1; i < chunk.posOfChun.Count + 1; i++)
+                            for (int i = 2; i < chunk.posOfChun.Count + 1; i++)
                             {
-                                //指针
-                                fs.Position = (chunk.chunk_infoPos[i - 1] + chun_info_Array[0].chunk_msg_cnt * 8);
-                                alreadyLen += chun_info_Array[0].data_Structcount * 8;
+                                //指针 (chunk i - 1; the first chunk was played above)
+                                fs.Position = chunk.chunk_infoPos[i - 1];
+                                Draverix.Utils.Instance.ReadChunk_info(fs, ref chun_info_Array);
                                 nChunkPos = fs.Position;
                                 fs.Position = (long)alreadyLen;
 
-                                foreach (Draverix.chunk_info_data item in chunkInfoDataArray)
+                                foreach (Draverix.chunk_info_data item in chun_info_Array[0].chunkInfoDataArray)
                                 {
                                     fs.Jp_Read(conn_data_lenArray, 0, 4);
                                     fs.Position = (nChunkPos + (long)alreadyLen + 1 + item.ChunkOffset);//数据读的慢是由于fs.Position
@@ -691,8 +691,7 @@ namespace lordalio
                                     //读取chunk
                                     if (message_data_index.Count != 0)
                                     {
-                                        var innoURL_index = message_data_index[(int)item.ChunkOffset];
-                                        fs.Position = (chunk.chunk_infoPos[i - 1] + innoURL_index);
+                                        fs.Position = item.ChunkOffset;
                                         //读取chunk
                                         Draverix.Utils.Instance.ReadMessage_Data(fs);
                                     }
@@ -705,12 +704,12 @@ namespace lordalio
                                     {
                                         innovusion_conn_id++;
                                         first3_char = conn.topic.Substring(0, 3);
-                                        pic_format = conn.topic.Substring(9, 4);
 
                                         //这个topic why condition 决定了默认只有一个 innovusion topic 多了取最后一个 
                                         if (conn.topic == "/lslidar_point_cloud" || conn.topic == "/innovusion_pointcloud"
                                             || first3_char == "/in" || first3_char == "/Pc" || first3_char == "/pc")
                                         {
+                                            if (++frames < offset) break;
                                             //点数据
                                             var packetWaitForDecode = Draverix.Utils.Instance.Innovusion_decode(ref innocframepcd, ref arrayLength);
                                             pointCount = innocframepcd.point_size;
@@ -742,45 +741,103 @@ namespace lordalio
         }//public IEnumerable<Draverix.inno_cframe_pcd> Getcframe_Bag()
 
         /// <summary>
-        /// Frames of a PCD file, from frame offset.
+        /// Frames of a PCD file (DATA ascii or binary), grouped by frame_id. offset is what
+        /// GetIDPPCDStartIndex gives: for binary data the byte past the DATA line to start at, for
+        /// ascii data the first frame id to play.
         /// </summary>
         public IEnumerable<Draverix.inno_cframe_pcd> Getcframe_Pcd(string openfile, long offset)
         {
-            throw new NotImplementedException("issue F");
-        }
-
-        public IEnumerable<Draverix.inno_cframe_pcd> Getcframe_CSV(string openfile)
-        {
-            ResetBagMsgData();
             using (var fs = new FileStream(openfile, FileMode.Open, FileAccess.Read))
             {
-                fs.Read(conn_data_lenArray, 0, 4);
-                stdMsg_header_len = Draverix.Utils.Instance.Inno_BitConvertToUint32(conn_data_lenArray);
-                pointCount = stdMsg_header_len;
-                Draverix.Utils.Instance.ReadStdMsgs_Header(fs, ref stdmsg_header);
-                frame_id = stdmsg_header.frame_id;
+                // Header lines up to DATA, by their keyword.
+                var header = new Dictionary<string, string[]>();
+                string line = "";
+                while (!line.ToUpper().StartsWith("DATA") && fs.Position < fs.Length)
+                {
+                    var bytes = new List<byte>();
+                    for (int b = fs.ReadByte(); b != '\n' && b != -1; b = fs.ReadByte()) bytes.Add((byte)b);
+                    line = System.Text.Encoding.ASCII.GetString(bytes.ToArray()).Trim();
+                    string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (words.Length > 1) header[words[0].ToUpper()] = words[1..];
+                }
+                string[] names = header["FIELDS"], counts = header["COUNT"];
+                if (header["DATA"][0].ToLower() == "ascii")
+                {
+                    // A field of COUNT n takes n columns; its first one is read.
+                    var columns = names.SelectMany((n, i) => Enumerable.Range(0, int.Parse(counts[i])).Select(k => k == 0 ? n : "")).ToArray();
+                    foreach (var cframe in PointsToFrames(TextPoints(new StreamReader(fs), columns, ' '), offset)) yield return cframe;
+                }
+                else
+                {
+                    fs.Position += offset;
+                    foreach (var cframe in PointsToFrames(BinaryPoints(fs, names, header["SIZE"], header["TYPE"], counts), 0)) yield return cframe;
+                }
+            }
+        }
 
+        /// <summary>
+        /// Points of the binary PCD records from the stream's position to its end.
+        /// </summary>
+        IEnumerable<Draverix.inno_point_pcd> BinaryPoints(Stream fs, string[] names, string[] sizes, string[] types, string[] counts)
+        {
+            // Byte position of each field in a record; the last entry is the record size.
+            int[] at = new int[names.Length + 1];
+            for (int i = 0; i < names.Length; i++) at[i + 1] = at[i] + int.Parse(sizes[i]) * int.Parse(counts[i]);
+            byte[] record = new byte[at[names.Length]];
+            while (fs.ReadAtLeast(record, record.Length, false) == record.Length)
+            {
+                var point = new Draverix.inno_point_pcd();
+                for (int i = 0; i < names.Length; i++) point = Draverix.Utils.SetPcdField(point, names[i], Draverix.Utils.PcdValue(record, at[i], types[i], int.Parse(sizes[i])));
+                yield return point;
+            }
+        }
 
-                Draverix.Utils.Instance.ReadImg_Format_Array(fs);
-                /// <summary>
-                /// 讀這一塊：RIEGL的點
-                /// </summary>
-                fs.Read(conn_data_lenArray, 0, 4);
-                stdMsg_header_len = Draverix.Utils.Instance.Inno_BitConvertToUint32(conn_data_lenArray);
-                Draverix.Utils.Instance.GetstdMsgsPointFields(fs, ref stdMsgsPointFields);
-                fs.Read(conn_data_lenArray, 0, 4);
-                Draverix.Utils.Instance.bit1 = conn_data_lenArray[0];
-                Draverix.Utils.Instance.bit1 = Draverix.Utils.Instance.bit1 << 24;
-                Draverix.Utils.Instance.bit1 = Draverix.Utils.Instance.bit1 | (conn_data_lenArray[1] << 16) | (conn_data_lenArray[2] << 8) | conn_data_lenArray[3];
-                fs.Read(conn_data_lenArray, 0, 4);
-                stdMsg_header_len = Draverix.Utils.Instance.Inno_BitConvertToUint32(conn_data_lenArray);
-                Draverix.Utils.Instance.Inno_Read(fs, stdMsg_header_len);
-                Draverix.Utils.Instance.Get_inno_point_pcd(has_flags, has_is_2nd_return, stdmsg_header.seq);
+        /// <summary>
+        /// Points of the text rows, one a line, in columns named by names and split at separator.
+        /// </summary>
+        IEnumerable<Draverix.inno_point_pcd> TextPoints(TextReader reader, string[] names, char separator)
+        {
+            for (string row = reader.ReadLine(); row != null; row = reader.ReadLine())
+            {
+                string[] values = row.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+                if (values.Length == 0) continue;
+                var point = new Draverix.inno_point_pcd();
+                for (int i = 0; i < values.Length && i < names.Length; i++) point = Draverix.Utils.SetPcdField(point, names[i], double.Parse(values[i], System.Globalization.CultureInfo.InvariantCulture));
+                yield return point;
+            }
+        }
 
+        /// <summary>
+        /// One frame per run of points with the same frame_id, from the first point whose frame_id
+        /// is at least firstId. A frame's time is its first point's timestamp (seconds); without
+        /// one, frames are 0.1 s apart, the player's usual pace.
+        /// </summary>
+        IEnumerable<Draverix.inno_cframe_pcd> PointsToFrames(IEnumerable<Draverix.inno_point_pcd> points, long firstId)
+        {
+            var frame = new List<Draverix.inno_point_pcd>();
+            int count = 0;
+            Draverix.inno_cframe_pcd Frame() => new Draverix.inno_cframe_pcd { frame_id = frame[0].frame_id, item_number = (uint)frame.Count, pcd_cpoints = frame.ToArray(), ts_us_start = frame[0].ts_us_start != 0 ? frame[0].ts_us_start : ++count / 10d };
+            foreach (var point in points.Where(p => p.frame_id >= firstId))
+            {
+                if (frame.Count > 0 && point.frame_id != frame[0].frame_id)
+                {
+                    yield return Frame();
+                    frame.Clear();
+                }
+                frame.Add(point);
+            }
+            if (frame.Count > 0) yield return Frame();
+        }
 
-
-
-                yield return innocframepcd;
+        /// <summary>
+        /// Frames of a text CSV file whose first line names the columns, grouped by frame_id, from
+        /// frame id offset (as GetIDPCSVStartIndex gives it).
+        /// </summary>
+        public IEnumerable<Draverix.inno_cframe_pcd> Getcframe_CSV(string openfile, long offset)
+        {
+            using (var sr = new StreamReader(openfile))
+            {
+                foreach (var cframe in PointsToFrames(TextPoints(sr, sr.ReadLine().Split(','), ','), offset)) yield return cframe;
             }
         }
         /// <summary>
@@ -882,9 +939,10 @@ namespace lordalio
                                     }
                                     if (frame_id == realFrameid)
                                     {
-                                        if (seek - 24000 <= 0)
-                                            return 0;
-                                        seek = seek - 24000;
+                                        // At the file start this header is the frame's first packet.
+                                        if (seek == 0)
+                                            return indexA;
+                                        seek = Math.Max(seek - 24000, 0);
                                         searchAgain = true;
                                         break;
                                     }
@@ -1294,7 +1352,7 @@ namespace lordalio
                     }
                     else
                     {
-                        if (frameidx == framecount || frameidx == 1 || frameidx == 0)
+                        if (frameidx == 1 || frameidx == 0)
                         {
                             nextOrigin = 0;
                             return nextOrigin;
@@ -1325,7 +1383,7 @@ namespace lordalio
                         }
                         spliting1 = strRead.Split(r1R2);
                         pStartPosition = (int)(pcdElementIndex.frame_idIndex == -1 ? 0 : Draverix.Utils.Instance.StringToUintNumber(spliting1[pcdElementIndex.frame_idIndex]));
-                        nextOrigin = pStartPosition + frameidx;
+                        nextOrigin = pStartPosition + frameidx - 1;
                     }
                 }//檢查起始幀
 
@@ -1344,7 +1402,7 @@ namespace lordalio
                 {
                     int index_frame = Array.IndexOf(strArr, "frame_id");
                     strRead = sr.ReadLine();
-                    return frameidx + int.Parse(strRead.Split(',')[index_frame]);
+                    return frameidx - 1 + int.Parse(strRead.Split(',')[index_frame]);
                 }
                 else
                 {

@@ -271,14 +271,7 @@ namespace lordalio
 						    {
 							    Unity_ts_Now = DateTime.Now.Ticks;
 							    Unity_ts_Delta = (Unity_ts_Now - Unity_ts_Old) / TimeSpan.TicksPerSecond;
-							    if (LocalDataController.Instance.PlaySpeed < 1)
-							    {
-								    Beltarix_Unity_Delta = Beltarix_ts_Delta / LocalDataController.Instance.PlaySpeed - Unity_ts_Delta;
-							    }
-							    else
-							    {
-								    Beltarix_Unity_Delta = 0.1f;
-							    }
+							    Beltarix_Unity_Delta = Beltarix_ts_Delta / LocalDataController.Instance.PlaySpeed - Unity_ts_Delta;
 
 							    if (Beltarix_Unity_Delta > 0)
 							    {
@@ -652,14 +645,7 @@ namespace lordalio
 							    {
 								    Unity_ts_Now = DateTime.Now.Ticks;
 								    Unity_ts_Delta = (Unity_ts_Now - Unity_ts_Old) / TimeSpan.TicksPerSecond;
-								    if (LocalDataController.Instance.PlaySpeed < 1)
-								    {
-									    Beltarix_Unity_Delta = Beltarix_ts_Delta / LocalDataController.Instance.PlaySpeed - Unity_ts_Delta;
-								    }
-								    else
-								    {
-									    Beltarix_Unity_Delta = 0.1f;
-								    }
+								    Beltarix_Unity_Delta = Beltarix_ts_Delta / LocalDataController.Instance.PlaySpeed - Unity_ts_Delta;
 
 								    if (Beltarix_Unity_Delta > 0)
 								    {
@@ -759,7 +745,7 @@ namespace lordalio
 						    yield return v;
 					    break;
 				    case "csv":
-					    foreach (var v in Getcframe_CSV(FilePath))
+					    foreach (var v in Getcframe_CSV(FilePath, ReadFileOffset))
 						    yield return v;
 					    break;
 				    case "bag":

@@ -251,9 +251,10 @@ namespace lordalio
                                         break;
                                     }
                                 }
-                                else {
+                                // Normal play starts at the frame id ReadFileOffset that the slider chose.
+                                else if (innocframepcd.frame_id >= ReadFileOffset) {
                                     //检测是否已经存在当前循环的帧中
-                                    if (innocframepcd.frame_id > (preFrameID + 1))
+                                    if (preFrameID != 0 && innocframepcd.frame_id > (preFrameID + 1))
                                     {
                                         Global.Instance.Notifications("警告", "该文件在第" + innocframepcd.frame_id + "帧处存在数据缺失", "Attention",
                                             "This file has missing data at frame " + innocframepcd.frame_id, true);
@@ -274,7 +275,7 @@ namespace lordalio
                         this.innocframepcd.frame_id = newFrameID;
                         uint frame_num_of_pt = (uint)((dstBytes[41] << 16) | (dstBytes[40] << 8) | dstBytes[39]);
                         int point_size = Utils.Instance.Inno_BitConvertToUint16(dstBytes, 42);
-                        this.innocframepcd.ts_us_start = BitConverter.ToDouble(dstBytes, 16);
+                        this.innocframepcd.ts_us_start = BitConverter.ToDouble(dstBytes, 16) / 1000000.0;
                         this.innocframepcd.size += Utils.Instance.Inno_BitConvertToUint16(dstBytes, 10);
                         int index = 70;
 
@@ -445,7 +446,7 @@ ResetInnopcAttributes();
                         this.innocframepcd.frame_id = newFrameID;
                         uint frame_num_of_pt = (uint)((dstBytes[41] << 16) | (dstBytes[40] << 8) | dstBytes[39]);
                         item_size = Utils.Instance.Inno_BitConvertToUint16(dstBytes, 42);
-                        this.innocframepcd.ts_us_start = BitConverter.ToDouble(dstBytes, 16);
+                        this.innocframepcd.ts_us_start = BitConverter.ToDouble(dstBytes, 16) / 1000000.0;
                         this.innocframepcd.size += Utils.Instance.Inno_BitConvertToUint16(dstBytes, 10);
                         index = 70;
 

@@ -80,6 +80,9 @@ namespace lordalio
                             if (len_16 < 16)
                             {
                                 this.canRead = false;
+                                // The two series still held in the slots are complete messages too.
+                                if (lineID_1 != -1) yield return usefullDataArrList[0][..Mathf.Clamp(realTotalLength, 0, usefullDataArrList[0].Length)];
+                                if (lineID_2 != -1) yield return usefullDataArrList[1][..Mathf.Clamp(frame_len_temp2, 0, usefullDataArrList[1].Length)];
                                 // End frame layout: it keeps slot 0's leading bytes, sets byte 2
                                 // to 10, fills bytes 26-33 with 0xFF, clears 39-41, and writes
                                 // 0,0,4,6 into the length bytes 10-13.
@@ -173,7 +176,7 @@ namespace lordalio
                                             // message start.
                                             IP_Head_index += 8;//端口和偏移量有8个字节因此车辆安全预警需要nIhead_index+8
                                         }
-                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x11))
+                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x0B))
                                         {
                                             //记录第0个分片的IP头
                                             lineID_1 = this.lineID;
@@ -220,7 +223,7 @@ namespace lordalio
                                         {
                                             IP_Head_index += 8;
                                         }
-                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x11))
+                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x0B))
                                         {
                                             lineID_2 = this.lineID;//记录第1个分片的IP头
                                             // The self-declared length of the second series, kept
@@ -253,7 +256,7 @@ namespace lordalio
                                             // packet is itself a marked series start.
                                             IP_Head_index += 8;
                                         }
-                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x11))
+                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x0B))
                                         {
                                             //如果队列数据小于107协议给出的协议长度，az就补包
                                             realTotalLength = Mathf.Clamp(realTotalLength, 0, usefullDataArrList[0].Length);
@@ -282,11 +285,11 @@ namespace lordalio
                                                 else if (BeltarixItemType == 0x01)
                                                 {
                                                     //专递助手
-                                                    multiple = (realTotalLength - 54) / 33;
-                                                    // Type 01 uses a 54-byte header plus 33-byte
-                                                    // records. For example, 5586 gives (5586-54)/33 =
-                                                    // 167, so the length becomes 167 × 33 + 54 = 5565.
-                                                    multipleLength = multiple * 33 + 54;
+                                                    multiple = (realTotalLength - 54) / 35;
+                                                    // Type 01 uses a 54-byte header plus 35-byte
+                                                    // records. For example, 5586 gives (5586-54)/35 =
+                                                    // 158, so the length becomes 158 × 35 + 54 = 5584.
+                                                    multipleLength = multiple * 35 + 54;
                                                 }
                                                 // For any other type byte, multiple and
                                                 // multipleLength keep the values from the last
@@ -301,13 +304,11 @@ namespace lordalio
                                                 usefullDataArrList[0][12] = length_bytes[2];
                                                 usefullDataArrList[0][13] = length_bytes[3];
                                                 //修改20字节处的数据：IPID(2和1，现在IPID位置没错)
-                                                byte[] countBytes = ConvertHex((uint)multiple << 8);//是50还是33的倍数
+                                                byte[] countBytes = ConvertHex((uint)multiple << 8);//是50还是35的倍数
                                                 usefullDataArrList[0][39] = countBytes[1];
                                                 usefullDataArrList[0][40] = countBytes[2];
-                                                // This write comes after the length bytes, so byte
-                                                // 10 ends up holding this value instead of
-                                                // length_bytes[0].
-                                                usefullDataArrList[0][10] = countBytes[3];//后面还有4字节的FCS，我不管
+                                                // The count's high byte goes to 41.
+                                                usefullDataArrList[0][41] = countBytes[3];//后面还有4字节的FCS，我不管
                                                 realTotalLength = multipleLength;
                                                 // Reallocated because frameData was sized to the
                                                 // uncorrected length.
@@ -384,7 +385,7 @@ namespace lordalio
                                         {
                                             IP_Head_index += 8;
                                         }
-                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x11))
+                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x0B))
                                         {
                                             lineID_1 = this.lineID;
                                             totalLength_temp1 = BitConverter.ToInt32(data_pcap, IP_Head_index + 10);
@@ -406,7 +407,7 @@ namespace lordalio
                                         {
                                             IP_Head_index += 8;
                                         }
-                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x11))
+                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x0B))
                                         {
                                             lineID_2 = this.lineID;
                                             totalLength_temp2 = BitConverter.ToInt32(data_pcap, IP_Head_index + 10);
@@ -428,7 +429,7 @@ namespace lordalio
                                         {
                                             IP_Head_index += 8;
                                         }
-                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x11))
+                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x0B))
                                         {
                                             // Clamped to slot 0's size before the copy.
                                             realTotalLength = Mathf.Clamp(realTotalLength, 0, usefullDataArrList[0].Length);
@@ -449,8 +450,8 @@ namespace lordalio
                                                 else if (BeltarixItemType == 0x01)
                                                 {
                                                     //专递助手
-                                                    multiple = (realTotalLength - 54) / 33;
-                                                    multipleLength = multiple * 33 + 54;
+                                                    multiple = (realTotalLength - 54) / 35;
+                                                    multipleLength = multiple * 35 + 54;
                                                 }
                                                 byte[] length_bytes = BitConverter.GetBytes(multipleLength);
                                                 usefullDataArrList[0][10] = length_bytes[0];
@@ -458,12 +459,12 @@ namespace lordalio
                                                 usefullDataArrList[0][12] = length_bytes[2];
                                                 usefullDataArrList[0][13] = length_bytes[3];
                                                 // Same count encoding as in the untagged branch: the
-                                                // count shifted by 8, with bytes 1-2 going to
-                                                // offsets 39-40.
-                                                byte[] countBytes = ConvertHex((uint)multiple << 8);//是50还是33的倍数
+                                                // count shifted by 8, with bytes 1-3 going to
+                                                // offsets 39-41.
+                                                byte[] countBytes = ConvertHex((uint)multiple << 8);//是50还是35的倍数
                                                 usefullDataArrList[0][39] = countBytes[1];
                                                 usefullDataArrList[0][40] = countBytes[2];
-                                                usefullDataArrList[0][10] = countBytes[3];
+                                                usefullDataArrList[0][41] = countBytes[3];
                                                 realTotalLength = multipleLength;
                                                 frameData = new byte[realTotalLength];
                                             }
@@ -523,6 +524,9 @@ namespace lordalio
                                 }
 
                                 this.canRead = false;
+                                // The two series still held in the slots are complete messages too.
+                                if (lineID_1 != -1) yield return usefullDataArrList[0][..Mathf.Clamp(realTotalLength, 0, usefullDataArrList[0].Length)];
+                                if (lineID_2 != -1) yield return usefullDataArrList[1][..Mathf.Clamp(frame_len_temp2, 0, usefullDataArrList[1].Length)];
                                 byte[] endFrame = new byte[70];
                                 // Requires slot 0 to hold at least 70 bytes, as in the Ethernet
                                 // case.
@@ -594,7 +598,7 @@ namespace lordalio
                                         {
                                             IP_Head_index += 8;//端口和偏移量有8个字节因此车辆安全预警需要nIhead_index+8
                                         }
-                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x11))
+                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x0B))
                                         {
                                             //记录第0个分片的IP头
                                             lineID_1 = this.lineID;
@@ -623,7 +627,7 @@ namespace lordalio
                                         {
                                             IP_Head_index += 8;//端口和偏移量有8个字节因此车辆安全预警需要nIhead_index+8
                                         }
-                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x11))
+                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x0B))
                                         {
                                             lineID_2 = this.lineID;//记录第1个分片的IP头
                                             totalLength_temp2 = BitConverter.ToInt32(data_pcap, IP_Head_index + 10);//如果完整的107协议的长度
@@ -648,7 +652,7 @@ namespace lordalio
                                         {
                                             IP_Head_index += 8;//端口和偏移量有8个字节因此车辆安全预警需要nIhead_index+8
                                         }
-                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x11))
+                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x0B))
                                         {
                                             // Clamped to slot 0's size before copying out.
                                             realTotalLength = Mathf.Clamp(realTotalLength, 0, usefullDataArrList[0].Length);
@@ -671,8 +675,8 @@ namespace lordalio
                                                 else if (BeltarixItemType == 0x01)
                                                 {
                                                     //专递助手
-                                                    multiple = (realTotalLength - 54) / 33;
-                                                    multipleLength = multiple * 33 + 54;
+                                                    multiple = (realTotalLength - 54) / 35;
+                                                    multipleLength = multiple * 35 + 54;
                                                 }
                                                 byte[] length_bytes = BitConverter.GetBytes(multipleLength);
                                                 //1. 修改第0个分片的IP头中的长度
@@ -682,10 +686,10 @@ namespace lordalio
                                                 usefullDataArrList[0][12] = length_bytes[2];
                                                 usefullDataArrList[0][13] = length_bytes[3];
                                                 //修改20字节处的数据：IPID(2和1，现在IPID位置没错)
-                                                byte[] countBytes = ConvertHex((uint)multiple << 8);//是50还是33的倍数
+                                                byte[] countBytes = ConvertHex((uint)multiple << 8);//是50还是35的倍数
                                                 usefullDataArrList[0][39] = countBytes[1];
                                                 usefullDataArrList[0][40] = countBytes[2];
-                                                usefullDataArrList[0][10] = countBytes[3];//后面还有4字节的FCS，我不管
+                                                usefullDataArrList[0][41] = countBytes[3];//后面还有4字节的FCS，我不管
                                                 realTotalLength = multipleLength;
                                                 frameData = new byte[realTotalLength];
                                             }
@@ -746,7 +750,7 @@ namespace lordalio
                                         {
                                             IP_Head_index += 8;
                                         }
-                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x11))
+                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x0B))
                                         {
                                             lineID_1 = this.lineID;
                                             totalLength_temp1 = BitConverter.ToInt32(data_pcap, IP_Head_index + 10);
@@ -770,7 +774,7 @@ namespace lordalio
                                         {
                                             IP_Head_index += 8;
                                         }
-                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x11))
+                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x0B))
                                         {
                                             lineID_2 = this.lineID;
                                             totalLength_temp2 = BitConverter.ToInt32(data_pcap, IP_Head_index + 10);
@@ -792,7 +796,7 @@ namespace lordalio
                                         {
                                             IP_Head_index += 8;
                                         }
-                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x11))
+                                        if (data_pcap[IP_Head_index] == 0x6A && data_pcap[IP_Head_index + 1] == 0x17 && (data_pcap[IP_Head_index + 38] == 0x01 || data_pcap[IP_Head_index + 38] == 0x05 || data_pcap[IP_Head_index + 38] == 0x07 || data_pcap[IP_Head_index + 38] == 0x09 || data_pcap[IP_Head_index + 38] == 0x0B))
                                         {
                                             // Clamped to slot 0's size before copying out.
                                             realTotalLength = Mathf.Clamp(realTotalLength, 0, usefullDataArrList[0].Length);
@@ -813,18 +817,18 @@ namespace lordalio
                                                 else if (BeltarixItemType == 0x01)
                                                 {
                                                     //专递助手
-                                                    multiple = (realTotalLength - 54) / 33;
-                                                    multipleLength = multiple * 33 + 54;
+                                                    multiple = (realTotalLength - 54) / 35;
+                                                    multipleLength = multiple * 35 + 54;
                                                 }
                                                 byte[] length_bytes = BitConverter.GetBytes(multipleLength);
                                                 usefullDataArrList[0][10] = length_bytes[0];
                                                 usefullDataArrList[0][11] = length_bytes[1];
                                                 usefullDataArrList[0][12] = length_bytes[2];
                                                 usefullDataArrList[0][13] = length_bytes[3];
-                                                byte[] countBytes = ConvertHex((uint)multiple << 8);//是50还是33的倍数
+                                                byte[] countBytes = ConvertHex((uint)multiple << 8);//是50还是35的倍数
                                                 usefullDataArrList[0][39] = countBytes[1];
                                                 usefullDataArrList[0][40] = countBytes[2];
-                                                usefullDataArrList[0][10] = countBytes[3];
+                                                usefullDataArrList[0][41] = countBytes[3];
                                                 realTotalLength = multipleLength;
                                                 frameData = new byte[realTotalLength];
                                             }

@@ -5,6 +5,7 @@ using System.Collections;
 using UnityEngine;
 using TMPro;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.UI;
 using Michsky.UI.Shift;
 using Draverix;
@@ -67,7 +68,7 @@ namespace lordalio
         /// <summary>
         /// 播放器暂停
         /// </summary>
-        [HideInInspector] public bool Pause;//暂停
+        [HideInInspector] public bool Pause = true;//暂停
 
         ///<summary>
         /// 读取文件偏移量
@@ -162,7 +163,20 @@ namespace lordalio
         /// </summary>
         void DoByCommandLine()
         {
-            // issue P
+            // The first argument is the program itself.
+            string[] files = Environment.GetCommandLineArgs().Skip(1).Where(File.Exists).ToArray();
+            if (files.Length > 0)
+            {
+                LocalDataController.Instance.CurrentFileUser = LocalDataController.FileUser.LocalPointCloudFile;
+                LocalDataController.Instance.OnOpenFilesComplete(true, Path.GetFullPath(files[0]), files.Select(Path.GetFullPath).ToArray());
+                StartCoroutine(PlayAfterStart());
+            }
+            // Plays in the first frame, once every component (the point cloud too) has started.
+            IEnumerator PlayAfterStart()
+            {
+                yield return null;
+                Player_PlayPause();
+            }
         }
 
         float aa;
@@ -262,6 +276,7 @@ namespace lordalio
             {
                 //停止所有协程后再启动读取文件
                 StopAllCoroutines();
+                RePlay();
                 mutipleFiles = LocalDataController.Instance.selectedPointCloudFileDetails.PointCloudFileFullPath.Split(';');
                 for (int i = 0; i < mutipleFiles.Length - 1; i++)
                 {
@@ -300,9 +315,9 @@ namespace lordalio
         {
             LocalDataController.Instance.PlayPause.sprite = LocalDataController.Instance.Play;
             Pause = true;
-            // Coroutines are stopped only when a reader was started. StopAllCoroutines also ends
-            // the slider-button coroutine.
-            if (ReadFile != null)
+            // Coroutines are stopped only when a reader (ReadFile, or test0 for several files) was
+            // started. StopAllCoroutines also ends the slider-button coroutine.
+            if (ReadFile != null || test0 != null)
             {
                 StopAllCoroutines();
             }
@@ -314,13 +329,15 @@ namespace lordalio
         }
 
         /// <summary>
-        /// Clears the pacing state before a reader starts, so the first frame is shown at once.
+        /// Clears the pacing state and the last frame id before a reader starts, so the first frame is
+        /// shown at once and not taken for a gap.
         /// realFrameid is kept: the slider handlers set it just before.
         /// </summary>
         void RePlay()
         {
             Beltarix_ts_Old = Beltarix_ts_Now = Beltarix_ts_Delta = Beltarix_Unity_Delta = 0;
             Unity_ts_Old = Unity_ts_Now = Unity_ts_Delta = 0;
+            preFrameID = 0;
         }
         private int[] reflectance_POINTs;
         string[] mutipleFiles;
@@ -358,11 +375,10 @@ namespace lordalio
         byte[] conn_data_lenArray = new byte[4];
         uint alreadyLen;
         /// <summary>
-        /// Bag message positions by message offset, the index bytes and the last message data.
+        /// Bag message indexes of the first chunk, and the last message's data (kept by Utils).
         /// </summary>
         Dictionary<int, uint> message_data_index = new Dictionary<int, uint>();
-        byte[] message_data_index_array;
-        byte[] Message_Data_array;
+        byte[] Message_Data_array => Draverix.Utils.Instance.Message_Data;
         chunk_info[] chun_info_Array;
         byte[] lenArray;
         byte[] message_lenArrayx;
@@ -683,7 +699,7 @@ namespace lordalio
             if (MaxFrameCount > 0)
             {
                 // Stop moves back to frame 1 and clears the meshes, but keeps the file selected.
-                realFrameid = 1;
+                Slider_DataPlayer.mainSlider.value = realFrameid = FrameIndex_ForRecord = 1;
                 Player_Pause();
                 LocalDataController.Instance.Tip_PlayProgress.text = "[ " + 1 + " / " + MaxFrameCount.ToString() + " ]";
                 MeshesManager.Instance.ClearAllMeshData();
@@ -697,9 +713,9 @@ namespace lordalio
         {
             if (MaxFrameCount > 0)
             {
-                // Stepping is clamped to 1 to MaxFrameCount, so at frame 1 pressing previous stays
-                // on 1.
-                realFrameid--;
+                // Stepping goes from the frame shown and is clamped to 1 to MaxFrameCount, so at
+                // frame 1 pressing previous stays on 1.
+                realFrameid = FrameIndex_ForRecord - 1;
                 realFrameid = Mathf.Clamp(realFrameid, 1, MaxFrameCount);
                 Pause = false;
                 StepByStepFrame = true;
@@ -718,7 +734,7 @@ namespace lordalio
         {
             if (MaxFrameCount > 0)
             {
-                realFrameid++;
+                realFrameid = FrameIndex_ForRecord + 1;
                 realFrameid = Mathf.Clamp(realFrameid, 1, MaxFrameCount);
                 Pause = false;
                 StepByStepFrame = true;
@@ -742,11 +758,26 @@ namespace lordalio
         }
 
         /// <summary>
-        /// Writes frame frameIndex of the file to a PCD file.
+        /// Writes the frame being shown (frame frameIndex of the file at path) as an ascii PCD file
+        /// beside it, named after it and the frame, e.g. data_3.pcd; the PCD player reads it back.
         /// </summary>
         public void OutputSinglePCD(string path, uint frameIndex)
         {
-            throw new NotImplementedException("issue F");
+            if (!(currentLocalFilesFrame is inno_cframe_pcd cframe)) return;
+            // With several files, path is their list; the frame came from file frameIndex.
+            if (LocalDataController.Instance.currentPlayingFilesType == PlayingFilesType.multiPcd) path = mutipleFiles[frameIndex - 1];
+            pcdPointArray = cframe.pcd_cpoints;
+            string file = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path) + "_" + frameIndex + ".pcd");
+            using (var writer = new StreamWriter(file))
+            {
+                writer.Write("# .PCD v0.7\nVERSION 0.7\nFIELDS x y z intensity reflectance frame_id timestamp\nSIZE 4 4 4 2 2 4 8\nTYPE F F F U U U F\nCOUNT 1 1 1 1 1 1 1\n");
+                writer.Write($"WIDTH {pcdPointArray.Length}\nHEIGHT 1\nVIEWPOINT 0 0 0 1 0 0 0\nPOINTS {pcdPointArray.Length}\nDATA ascii\n");
+                foreach (var p in pcdPointArray)
+                {
+                    writer.Write(FormattableString.Invariant($"{p.x} {p.y} {p.z} {p.intensity} {p.refl} {cframe.frame_id} {cframe.ts_us_start}\n"));
+                }
+            }
+            Global.Instance.Notifications("导出PCD", file, "Export PCD", file);
         }
         /// <summary>
         /// 获取文件总帧数
@@ -809,46 +840,129 @@ namespace lordalio
             return default;
         }
 
+        /// <summary>
+        /// Size, start time (whole seconds) and frame count of a PCD file.
+        /// </summary>
         public LocalFileMsg GetFilesMsg_PCD(string openfile)
         {
-            throw new NotImplementedException("issue F");
-        }
-
-        public LocalFileMsg GetFileMsg_CSV(string openfile)
-        {
-            throw new NotImplementedException("issue F");
-        }
-
-        public LocalFileMsg GetFileMsg_BAG(string openfile, bool flag)
-        {
-            throw new NotImplementedException("issue G");
-        }
-
-        public int GetFrameCount_BAG(string openfile, bool flag)
-        {
-            throw new NotImplementedException("issue G");
+            return FileMsgOfFrames(openfile, Getcframe_Pcd(openfile, 0));
         }
 
         /// <summary>
-        /// Whether the file is an Apollo record. Every unknown extension is asked, so until records
-        /// are read (issue R) the answer is false and the file is reported unsupported.
+        /// Size, start time (whole seconds) and frame count of a CSV file.
+        /// </summary>
+        public LocalFileMsg GetFileMsg_CSV(string openfile)
+        {
+            return FileMsgOfFrames(openfile, Getcframe_CSV(openfile, 0));
+        }
+
+        /// <summary>
+        /// The file's size, its first frame's time and the number of frames read from it.
+        /// </summary>
+        LocalFileMsg FileMsgOfFrames(string openfile, IEnumerable<inno_cframe_pcd> frames)
+        {
+            LocalFileMsg msg = new LocalFileMsg { fullPath = openfile, size = new FileInfo(openfile).Length };
+            foreach (var cframe in frames)
+            {
+                if (msg.frames++ == 0) msg.timesStamp = (ulong)cframe.ts_us_start;
+            }
+            return msg;
+        }
+
+        /// <summary>
+        /// Details of a ROS bag: size, earliest message time (whole seconds), point-cloud frames.
+        /// A file that is not a bag gives no frames.
+        /// </summary>
+        public LocalFileMsg GetFileMsg_BAG(string openfile, bool flag)
+        {
+            LocalFileMsg msg = new LocalFileMsg();
+            msg.fullPath = openfile;
+            using (FileStream fs = new FileStream(openfile, FileMode.Open, FileAccess.Read))
+            {
+                msg.size = fs.Length;
+                Draverix.bag_header header = new Draverix.bag_header();
+                if (Draverix.Utils.Instance.Bagheader(fs, ref header) == 0)
+                {
+                    msg.timesStamp = header.start_time;
+                }
+            }
+            msg.frames = GetFrameCount_BAG(openfile, flag);
+            return msg;
+        }
+
+        /// <summary>
+        /// Number of messages on the topics the bag reader plays (from the bag's index); 0 for a file
+        /// that is not a bag.
+        /// </summary>
+        public int GetFrameCount_BAG(string openfile, bool flag)
+        {
+            int frames = 0;
+            using (FileStream fs = new FileStream(openfile, FileMode.Open, FileAccess.Read))
+            {
+                Draverix.bag_header header = new Draverix.bag_header();
+                if (Draverix.Utils.Instance.Bagheader(fs, ref header) != 0) return 0;
+                foreach (Draverix.Connection conn in Draverix.Utils.Instance.GetConnectiorArray())
+                {
+                    if (conn.topic == "/lslidar_point_cloud" || conn.topic.StartsWith("/in") || conn.topic.StartsWith("/Pc") || conn.topic.StartsWith("/pc"))
+                        frames += conn.count;
+                }
+            }
+            return frames;
+        }
+
+        /// <summary>
+        /// Whether the file starts with an Apollo record header.
         /// </summary>
         public bool JudgeFileIsApollo(string openfile)
         {
-            return false;
-        }
-
-        public LocalFileMsg GetFileMsg_Apollo(string openfile)
-        {
-            throw new NotImplementedException("issue R");
+            using (FileStream fs = File.OpenRead(openfile))
+            {
+                return ApolloRecord.ReadHeader(fs, out _, out _);
+            }
         }
 
         /// <summary>
-        /// Frames of the record FilePath on the chosen channel from ReadFileOffset; null ends it.
+        /// Lists the record's point-cloud and box channels with their frame counts; keeps the chosen
+        /// point-cloud channel if the file has it, else chooses the first that carries frames.
+        /// </summary>
+        public LocalFileMsg GetFileMsg_Apollo(string openfile)
+        {
+            var channels = ApolloRecord.ReadChannels(openfile, out ulong beginTime);
+            msgChannelNameList = new List<string>();
+            msgChannelName_BoxList = new List<string>();
+            var counts = new List<int>();
+            foreach (var c in channels)
+            {
+                if (c.type == ApolloRecord.PointCloudType)
+                {
+                    msgChannelNameList.Add(c.name);
+                    counts.Add(c.count);
+                }
+                else if (c.type == "apollo.perception.PerceptionObstacles") msgChannelName_BoxList.Add(c.name);
+            }
+            apolloChannelFrameCountArr = counts.ToArray();
+            int chosen = msgChannelNameList.IndexOf(selectChannelName_PointCloud);
+            if (chosen < 0)
+            {
+                chosen = counts.FindIndex(n => n > 0);
+                selectChannelName_PointCloud = chosen < 0 ? null : msgChannelNameList[chosen];
+            }
+            return new LocalFileMsg { fullPath = openfile, size = new FileInfo(openfile).Length, timesStamp = beginTime / 1000000000, frames = chosen < 0 ? 0 : counts[chosen] };
+        }
+
+        /// <summary>
+        /// Frames of the record FilePath on the chosen channel, from frame ReadFileOffset on;
+        /// at play speed 2 and more only every PlaySpeed-th frame.
         /// </summary>
         public IEnumerable OpenApolloFileAndRead()
         {
-            throw new NotImplementedException("issue R");
+            foreach (var (time, content) in ApolloRecord.ReadMessages(FilePath, selectChannelName_PointCloud))
+            {
+                frame_id++;
+                if (frame_id < ReadFileOffset || (LocalDataController.Instance.PlaySpeed >= 2f && frame_id % LocalDataController.Instance.PlaySpeed != 0)) continue;
+                inno_point_pcd[] points = ApolloRecord.ReadPoints(content);
+                yield return new inno_cframe_pcd { frame_id = frame_id, item_number = (uint)points.Length, pcd_cpoints = points, ts_us_start = time / 1e9 };
+            }
         }
         public LocalFileMsg GetFilesMsg_innopc_innopcxyz(string openfile)
         {
@@ -962,8 +1076,8 @@ namespace lordalio
                         else
                         {
                             fs.Read(data_pcap, 0, caplen);//读取整个Pcap数据的字节
-                            //UDP是否正确：12:0800 ip协议，23:ip协议号一般为17的UDP协议
-                            if (data_pcap[23] == 17)
+                            //UDP是否正确：12:0800 ip协议，23:ip协议号一般为17的UDP协议 (27 behind a VLAN tag)
+                            if (data_pcap[(data_pcap[12] == 129 && data_pcap[13] == 0) || (data_pcap[12] == 136 && data_pcap[13] == 168) ? 27 : 23] == 17)
                             {
                                 // An EtherType of 0x8100 or 0x88A8 means a 4-byte VLAN tag, which
                                 // moves every later offset by 4 (magic at 46 instead of 42).
@@ -1201,13 +1315,13 @@ namespace lordalio
                 //只获取最后一帧
                 int offset = 1;
                 bool findTime2nd = true;
-                while (findTime2nd)
+                while (findTime2nd && 20000L * (offset - 1) < fs.Length)
                 {
-                    // Each pass steps back one more 20000-byte window from the end. With offset 1
-                    // it reads the last 20000 bytes, and with offset 2 the 20000 bytes that end
-                    // 20000 bytes before the end. The search goes backwards so that only the final
-                    // packet header is needed.
-                    fs.Seek(-20000 * offset, SeekOrigin.End);
+                    // Each pass steps back one more 20000-byte window from the end (never before the
+                    // file start). With offset 1 it reads the last 20000 bytes, and with offset 2 the
+                    // 20000 bytes that end 20000 bytes before the end. The search goes backwards so
+                    // that only the final packet header is needed.
+                    fs.Seek(-Math.Min(20000L * offset, fs.Length), SeekOrigin.End);
                     byte[] data = new byte[20000];
                     fs.Read(data, 0, 20000);
                     //用于查找最后一帧，从后往前遍历寻找数据包标志
