@@ -116,21 +116,38 @@ public static class Host
     }
 
     /// <summary>
-    /// A UI event: the named handler of a scene component is called, as a button does.
+    /// A UI event: the named handler of a scene component is called, as a button does. A handler of
+    /// several parameters takes them separated by spaces; a single one takes the whole rest.
     /// </summary>
     static void Call(string target, string arg)
     {
         var (component, name) = Find(target);
-        var method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-            .Where(m => m.Name == name && m.GetParameters().Length <= 1)
-            .OrderByDescending(m => m.GetParameters().Length == (arg.Length > 0 ? 1 : 0)).First();
-        var parameters = method.GetParameters();
-        object[] values = parameters.Length == 0 ? Array.Empty<object>() : new[] { Argument(parameters[0].ParameterType, arg) };
-        object result = method.Invoke(component, values);
-        if (result is System.Collections.IEnumerator routine)
+        string[] parts = arg.Length == 0 ? Array.Empty<string>() : arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        foreach (var method in component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
         {
-            component.StartCoroutine(routine);
+            var parameters = method.GetParameters();
+            if (method.Name != name || (parameters.Length != parts.Length && (parameters.Length != 1 || parts.Length == 0)))
+            {
+                continue;
+            }
+            object[] values;
+            try
+            {
+                values = parameters.Length == 1 ? new[] { Argument(parameters[0].ParameterType, arg) }
+                    : parameters.Select((p, i) => Argument(p.ParameterType, parts[i])).ToArray();
+            }
+            catch (FormatException)
+            {
+                continue;
+            }
+            object result = method.Invoke(component, values);
+            if (result is System.Collections.IEnumerator routine)
+            {
+                component.StartCoroutine(routine);
+            }
+            return;
         }
+        throw new MissingMethodException(target);
     }
 
     static object Argument(Type type, string arg)

@@ -13,6 +13,8 @@ public static class Program
     public static void Main(string[] args)
     {
         Scene.Build();
+        // The user sees the program only once its first frame has run.
+        Host.Frame();
         var lines = new BlockingCollection<string>();
         var reader = new Thread(() =>
         {

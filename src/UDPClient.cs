@@ -454,6 +454,8 @@ public class UDPClient : MonoBehaviour
 
     }
 
+    // Runs on the library's thread; one lock with EndSDKRecord, so a stop never closes the file mid-write.
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
     private void RecordDataToLocalFile(byte[] data, int offset, int size, string fileType)
     {
         if (UseSDKRecord)
@@ -466,13 +468,11 @@ public class UDPClient : MonoBehaviour
                 fileRecordTime = 0f;
             }
 
+            // Past the limit nothing is written; Update on the main thread ends the recording (ending it
+            // here too let the record button's toggle see it stopped and start a new one).
             if (fileRecordTime < recordDataMaxTimes)
             {
                 fs_recordData.Write(data, offset, size);
-            }
-            else
-            {
-                EndSDKRecord();
             }
 
         }
@@ -498,6 +498,7 @@ public class UDPClient : MonoBehaviour
     /// <summary>
     /// 结束SDK录制
     /// </summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
     public void EndSDKRecord()
     {
         if (UseSDKRecord)

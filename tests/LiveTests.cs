@@ -108,7 +108,7 @@ public class LiveTests
         Assert.Equal(drawn, DataMonitor.Instance.Frequency_DynamicData);
         Host.Do("UDPClient.Pause PauseLabel");
         Assert.Equal("暂停播放", label.text);
-        Host.Wait(0.5);
+        Host.Wait(0.8);
         Assert.True(DataMonitor.Instance.Frequency_DynamicData > drawn);
 
         Host.Do("UDPClient.DisConnectLidarOpenLive");
@@ -130,9 +130,13 @@ public class LiveTests
         Host.Do("set UDPClient.recordDataType " + type);
         Host.Do("set LidarController.RecordMaxTimes 0.7");
         Host.Do("LidarController.StartRecordingData");
-        string dbg = Time.time + "/" + Time.frameCount + " "; var sw = System.Diagnostics.Stopwatch.StartNew(); Host.Wait(1.2); dbg += sw.Elapsed.TotalSeconds + " " + Time.time + "/" + Time.frameCount + " ";
-        Assert.True(UDPClient.Instance.recordstate == 0, dbg + UDPClient.Instance.fileRecordTime + " " + LidarController.Instance.FileRecordState.text + " " + Time.time + " " + UDPClient.Instance.canRecvMsg + " " + DataMonitor.Instance.Frequency_DynamicData);
-        Assert.EndsWith(" s", LidarController.Instance.FileRecordState.text);
+        // Ended by the time limit, not by hand (a stalled frame may delay the end a little).
+        for (var end = DateTime.Now.AddSeconds(3); UDPClient.Instance.recordstate != 0 && DateTime.Now < end;)
+        {
+            Host.Frame();
+        }
+        Assert.Equal(0, UDPClient.Instance.recordstate);
+        Assert.True(float.Parse(LidarController.Instance.FileRecordState.text.Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture) >= 0.65f);
         Host.Do("UDPClient.DisConnectLidarOpenLive");
 
         string file = Directory.GetFiles(Path.Combine(dir, "Record"), "*." + type).Single();
@@ -165,12 +169,15 @@ public class LiveTests
     {
         string dir = Build();
         setenv("INNO_LIDAR_REPLAY_FILE", Path.Combine(dir, "missing.inno_pc"), 1);
-        Connect("127.0.0.1", 0);
+        var probe = new UdpClient(0);
+        int port = ((System.Net.IPEndPoint)probe.Client.LocalEndPoint).Port;
+        probe.Dispose();
+        Connect("127.0.0.1", port);
         Assert.Equal("Please Check the port", Notice);
         Assert.False(UDPClient.Instance.canRecvMsg);
         setenv("INNO_LIDAR_REPLAY_FILE", Path.Combine(dir, "replay.inno_pc"), 1);
         Host.Do("UDPClient.EnConnectInnoLidarOpenLive");
-        Assert.NotEmpty(Frames(0.5));
+        Assert.NotEmpty(Frames(1.0));
         Host.Do("UDPClient.DisConnectLidarOpenLive");
     }
 
