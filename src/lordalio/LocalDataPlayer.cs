@@ -640,9 +640,10 @@ namespace lordalio
                     Instance.IsPCDorCSV = false;
                 }
                 realFrameid = (int)Slider_DataPlayer.mainSlider.value;
-
-                Player_Play();
+                // The drag ends before the replay starts, or the new reader would stop after its
+                // first frame as if the drag went on.
                 IsDraging = false;
+                Player_Play();
                 UnityEngine.Debug.Log("EndDragSlider " + realFrameid.ToString());
             }
         }
