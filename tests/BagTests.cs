@@ -83,7 +83,7 @@ public class BagTests
     /// <summary>
     /// Selects the file as the user does and runs the lines; returns what the screen showed.
     /// </summary>
-    static string[] Run(string path, params string[] lines)
+    internal static string[] Run(string path, params string[] lines)
     {
         var console = Console.Out;
         var screen = new StringWriter();
@@ -104,7 +104,7 @@ public class BagTests
     /// <summary>
     /// The point counts and the progress shown, in order.
     /// </summary>
-    static List<string> Shown(string[] lines)
+    internal static List<string> Shown(string[] lines)
     {
         return lines.Where(l => l.StartsWith("Tip_PlayProgress: ") || l.StartsWith("PointCountText: ")).Select(l => l.Split(": ")[1]).ToList();
     }

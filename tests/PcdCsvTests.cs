@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Xunit;
+using static BagTests;
 
 /// <summary>
 /// PCD and CSV playback, multi-file PCD selections (job L4) and the export of the shown frame (job L6).
@@ -60,35 +61,6 @@ public class PcdCsvTests
         Scene.Build(dir);
         Host.Wait(0.1);
         return dir;
-    }
-
-    /// <summary>
-    /// Selects the files as the user does and runs the lines; returns what the screen showed.
-    /// </summary>
-    static string[] Run(string paths, params string[] lines)
-    {
-        var console = Console.Out;
-        var screen = new StringWriter();
-        Console.SetOut(screen);
-        try
-        {
-            Host.Do("LocalDataController.SelectLocalFile");
-            Host.Do("choose " + paths);
-            foreach (string line in lines) Host.Do(line);
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        return screen.ToString().Split('\n').Select(l => l.Trim()).ToArray();
-    }
-
-    /// <summary>
-    /// The point counts and the progress shown, in order (a text prints only when it changes).
-    /// </summary>
-    static List<string> Shown(string[] lines)
-    {
-        return lines.Where(l => l.StartsWith("Tip_PlayProgress: ") || l.StartsWith("PointCountText: ")).Select(l => l.Split(": ")[1]).ToList();
     }
 
     [Theory]
