@@ -335,10 +335,6 @@ namespace lordalio
                 }
                 yield break;
             }
-            if (!path.ToLower().EndsWith(".inno_pc"))
-            {
-                throw new NotImplementedException("issue P");
-            }
             using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
             {
                 fs.Seek(offset, SeekOrigin.Begin);
