@@ -815,10 +815,11 @@ public class UDPClient : MonoBehaviour
                             point.refl = Utils.Instance.Inno_BitConvertToUint16(message_, head + 22);
                             point.intensity = Utils.Instance.Inno_BitConvertToUint16(message_, head + 24);
                             point.ts_us_start = cframepcd_normal.ts_us_start / 1e6 + timeOffset / 1e5;
+                            // Byte 26: elongation (7 bits) and is_2nd_return; byte 27: channel, as the local player reads them.
                             lineInfo = Utils.Instance.Inno_BitConvertToUint16(message_, head + 26);
-                            point.elongation = (byte)(lineInfo & 0xFFF);
-                            point.channel = (byte)((lineInfo >> 12) & 0x07);
-                            point.is_2nd_return = (byte)((lineInfo >> 15) & 0x01);
+                            point.elongation = (byte)(lineInfo & 0x7F);
+                            point.channel = (byte)((lineInfo >> 8) & 0x07);
+                            point.is_2nd_return = (byte)((lineInfo >> 7) & 0x01);
                             point.ring_id = Utils.Instance.Inno_BitConvertToUint16(message_, head + 28);
 
                             point.frame_id = cframepcd_normal.frame_id;

@@ -218,4 +218,38 @@ public class LiveTests
         Assert.Equal("", GlobalRef.Instance.PWInputField.text);
         Assert.False(PlayerPrefs.HasKey("rootpwd"));
     }
+
+    [Fact]
+    public void LiveAndLocalPlaybackOfOneFileGiveTheSameChannels()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "v-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        var file = new MemoryStream();
+        for (int f = 1; f <= 3; f++)
+        {
+            // Channel 2 in the flags of every sphere point.
+            file.Write(PacketFiles.Packet(5, (ulong)f, f * 1e5, 35, Enumerable.Range(0, 3).Select(i =>
+            {
+                byte[] point = PacketFiles.SpherePoint(500, 0, 0, 30);
+                point[12] = 2;
+                return point;
+            }).ToArray()));
+        }
+        string replay = Path.Combine(dir, "replay.inno_pc");
+        File.WriteAllBytes(replay, file.ToArray());
+        setenv("INNO_LIDAR_REPLAY_FILE", replay, 1);
+        Scene.Build(dir);
+        Host.Frame();
+        Connect("127.0.0.1", 0);
+        Host.Wait(1);
+        Host.Do("UDPClient.DisConnectLidarOpenLive");
+        Assert.Equal(2, PointCloud.Instance.CurrentFramePMI.extra[0]);
+        Scene.Build(dir);
+        Host.Frame();
+        Host.Do("LocalDataController.SelectLocalFile");
+        Host.Do("choose " + replay);
+        Host.Do("LocalDataPlayer.Player_PlayPause");
+        Host.Wait(0.5);
+        Assert.Equal(2, PointCloud.Instance.CurrentFramePMI.extra[0]);
+    }
 }
