@@ -123,6 +123,7 @@ public class LocalPlaybackTests
             (PacketFiles.Pcap(SpherePackets(3, 1, 1e5), vlan: true), "frames: 3", "4"),
             (PacketFiles.Pcap(SpherePackets(3, 1, 1e5), linkType: 113), "frames: 3", "4"),
             (PacketFiles.Pcap(big, mtu: 1580), "frames: 4", "30"),
+            (PacketFiles.Pcap(SpherePackets(3, 1, 1e5, 1, 35)), "frames: 3", "4"),
         };
         for (int f = 0; f < files.Length; f++)
         {

@@ -320,29 +320,70 @@ namespace lordalio
         }
 
         /// <summary>
-        /// Source of Set_Spherical_CoordinateValue. A pcap gives its reassembled packets (byte[])
-        /// and then the 70-byte end marker. An .inno_pc file gives one inno_cframe per run of
-        /// type-1 packets with the same frame id, read from byte offset; each record of item size
-        /// (header offset 42) starts with the packed inno_cpoint fields.
+        /// Source of Set_Spherical_CoordinateValue. Runs of type-1 (sphere) packets with the same
+        /// frame id become one inno_cframe each; every record of item size (header offset 42) starts
+        /// with the packed inno_cpoint fields. A pcap's other packets are handed on as they are
+        /// (byte[]), and then its 70-byte end marker, unless it held sphere frames (they are whole).
+        /// An .inno_pc file is read from byte offset.
         /// </summary>
         public IEnumerable Getcframe_Velnovik(string path, long offset)
         {
-            if (path.ToLower().EndsWith(".pcap"))
+            bool isPcap = path.ToLower().EndsWith(".pcap");
+            bool sphereFrames = false;
+            List<inno_cpoint> points = new List<inno_cpoint>();
+            inno_cframe frame = new inno_cframe();
+            foreach (byte[] packet in isPcap ? ReadFileAsIEnumerable(path) : InnoPcPackets(path, offset))
             {
-                foreach (byte[] packet in ReadFileAsIEnumerable(path))
+                bool sphere = packet[38] == 1 && !(packet.Length == 70 && packet[2] == 10);
+                ulong id = Utils.Instance.Inno_BitConvertToUint64(packet, 26);
+                if (points.Count > 0 && (!sphere || id != frame.innocframeheaer.idx))
                 {
-                    yield return packet;
+                    frame.innocframeheaer.item_number = (uint)points.Count;
+                    frame.cpoints = points.ToArray();
+                    yield return frame;
+                    points.Clear();
                 }
-                yield break;
+                if (!sphere)
+                {
+                    if (isPcap && !sphereFrames)
+                    {
+                        yield return packet;
+                    }
+                    continue;
+                }
+                sphereFrames = true;
+                if (points.Count == 0)
+                {
+                    frame.innocframeheaer.idx = id;
+                    frame.innocframeheaer.ts_us_start = BitConverter.ToDouble(packet, 16);
+                }
+                int count = packet[39] | packet[40] << 8 | packet[41] << 16;
+                int itemSize = Utils.Instance.Inno_BitConvertToUint16(packet, 42);
+                // The header (54 or 70 bytes) is what the packet size leaves before the records.
+                int header = (int)Utils.Instance.Inno_BitConvertToUint32(packet, 10) - count * itemSize;
+                for (int i = 0; i < count; i++)
+                {
+                    points.Add(System.Runtime.InteropServices.MemoryMarshal.Read<inno_cpoint>(packet.AsSpan(header + i * itemSize)));
+                }
             }
+            if (points.Count > 0)
+            {
+                frame.innocframeheaer.item_number = (uint)points.Count;
+                frame.cpoints = points.ToArray();
+                yield return frame;
+            }
+        }
+
+        /// <summary>
+        /// The packets of an .inno_pc file from byte offset (54-byte headers as the recorder writes
+        /// them); a short read, a wrong magic number or a size beyond the file ends them.
+        /// </summary>
+        IEnumerable<byte[]> InnoPcPackets(string path, long offset)
+        {
             using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
             {
                 fs.Seek(offset, SeekOrigin.Begin);
                 byte[] header = new byte[54];
-                List<inno_cpoint> points = new List<inno_cpoint>();
-                inno_cframe frame = new inno_cframe();
-                // 54-byte headers as the recorder writes them; a short read, a wrong magic number
-                // or a size beyond the file ends the stream.
                 while (fs.Read(header, 0, 54) == 54 && Utils.Instance.Inno_BitConvertToUint16(header, 0) == 0x176A)
                 {
                     uint size = Utils.Instance.Inno_BitConvertToUint32(header, 10);
@@ -350,37 +391,10 @@ namespace lordalio
                     {
                         break;
                     }
-                    byte[] body = new byte[size - 54];
-                    fs.ReadExactly(body);
-                    if (header[38] != 1)
-                    {
-                        continue;
-                    }
-                    ulong id = Utils.Instance.Inno_BitConvertToUint64(header, 26);
-                    if (id != frame.innocframeheaer.idx && points.Count > 0)
-                    {
-                        frame.innocframeheaer.item_number = (uint)points.Count;
-                        frame.cpoints = points.ToArray();
-                        yield return frame;
-                        points.Clear();
-                    }
-                    if (points.Count == 0)
-                    {
-                        frame.innocframeheaer.idx = id;
-                        frame.innocframeheaer.ts_us_start = BitConverter.ToDouble(header, 16);
-                    }
-                    int count = header[39] | header[40] << 8 | header[41] << 16;
-                    int itemSize = Utils.Instance.Inno_BitConvertToUint16(header, 42);
-                    for (int i = 0; i < count; i++)
-                    {
-                        points.Add(System.Runtime.InteropServices.MemoryMarshal.Read<inno_cpoint>(body.AsSpan(i * itemSize)));
-                    }
-                }
-                if (points.Count > 0)
-                {
-                    frame.innocframeheaer.item_number = (uint)points.Count;
-                    frame.cpoints = points.ToArray();
-                    yield return frame;
+                    byte[] packet = new byte[size];
+                    header.CopyTo(packet, 0);
+                    fs.ReadExactly(packet, 54, (int)size - 54);
+                    yield return packet;
                 }
             }
         }
