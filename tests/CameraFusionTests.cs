@@ -179,9 +179,11 @@ public class CameraFusionTests
         points.SetTexture("_RainbowTex", null);
         Global.Instance.ColorMode = 4;
         var p = new[] { new Vector3(0, 0, 5) };
-        DrawingTests.Draw(p, new[] { 1 }, new[] { 1 }, new[] { 0, 0, 0, 0 }, 1);
-        Thread.Sleep(300);
-        DrawingTests.Draw(p, new[] { 1 }, new[] { 1 }, new[] { 0, 0, 0, 0 }, 2);
+        // The loop runs on its own thread: frames are drawn until it has finished one (5 s at most).
+        for (var end = DateTime.Now.AddSeconds(5); points.GetTexture("_RainbowTex") == null && DateTime.Now < end; Thread.Sleep(50))
+        {
+            DrawingTests.Draw(p, new[] { 1 }, new[] { 1 }, new[] { 0, 0, 0, 0 }, 1);
+        }
         AssertUndistorted();
 
         // The preview toggles from the sixth click on.
