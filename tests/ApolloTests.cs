@@ -119,6 +119,15 @@ public class ApolloTests
         // Stepped to the second frame of the first file again: its second point (1, 1, 1), y drawn mirrored.
         Assert.Equal("[ 2 / 3 ]", LocalDataController.Instance.Tip_PlayProgress.text);
         Assert.Equal(new UnityEngine.Vector3(1, -1, 1), PointCloud.Instance.CurrentFramePMI.points[1]);
+
+        // Stopped during the second file, playback starts again at the first frame of the first file.
+        var ui = LocalDataController.Instance;
+        Host.Do("LocalDataPlayer.Player_PlayPause");
+        for (int i = 0; i < 300 && ui.Tip_FileName_Player.text != "a.record.00001"; i++) Host.Frame();
+        Host.Do("LocalDataPlayer.Player_StopPlay");
+        Host.Do("LocalDataPlayer.Player_PlayPause");
+        Host.Do("LocalDataPlayer.Player_Pause");
+        Assert.Equal(("a.record.00000", "[ 1 / 3 ]", "3"), (ui.Tip_FileName_Player.text, ui.Tip_PlayProgress.text, DetailsPanel.Instance.PointCountText.text));
     }
 
     [Fact]

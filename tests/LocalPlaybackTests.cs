@@ -194,6 +194,23 @@ public class LocalPlaybackTests
         Assert.Equal(new[] { "[ 1 / 6 ]1", "[ 2 / 6 ]2", "[ 1 / 6 ]1", "[ 1 / 6 ]1", "[ 4 / 6 ]4", "[ 4 / 6 ]4", "[ 5 / 6 ]5",
             "[ 2 / 6 ]5", "[ 2 / 6 ]2", "[ 1 / 6 ]2", "[ 2 / 6 ]2" }, frames);
         Assert.Equal(2, LocalDataPlayer.Instance.Slider_DataPlayer.mainSlider.value);
+
+        // At speed 2 every second frame is drawn, labelled with its own position.
+        LocalDataController.Instance.PlaySpeed = 2;
+        frames.Clear();
+        Do("LocalDataPlayer.Player_StopPlay");
+        Do("LocalDataPlayer.Player_Play");
+        Host.Wait(1.2);
+        Do("LocalDataPlayer.Player_Pause");
+        Assert.Equal(new[] { "[ 1 / 6 ]2", "[ 2 / 6 ]2", "[ 4 / 6 ]4" }, frames);
+        LocalDataController.Instance.PlaySpeed = 1;
+
+        // A pcap of sphere packets, one to a frame (ids 700-705), seeks to the frame chosen; its first frame is no gap.
+        Select(Write(dir, "s.pcap", PacketFiles.Pcap(Enumerable.Range(0, 6).Select(k => PacketFiles.Packet(1, 700 + (ulong)k, T0 + k * 1e6, 35, PacketFiles.SpherePoint(500, 0, 0, 9))))));
+        Host.Do("slide LocalDataPlayer.Slider_DataPlayer 4");
+        Host.Do("LocalDataPlayer.Function_ClickSlider");
+        Host.Do("LocalDataPlayer.Player_Pause");
+        Assert.Equal(("[ 4 / 6 ]", "703", ""), (Progress, FrameId, Notice ?? ""));
     }
 
     [Fact]

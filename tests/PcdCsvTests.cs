@@ -114,29 +114,33 @@ public class PcdCsvTests
     [Fact]
     public void ExportedFrameOfAPcapPlaysBackWithTheSamePoints()
     {
-        // Frame k (ids 100, 101, 102) has k + 2 sphere points in two packets.
+        // Frame k (ids 100 to 105) has k + 2 sphere points in two packets.
         var packets = new List<byte[]>();
-        for (int k = 1; k <= 3; k++)
+        for (int k = 1; k <= 6; k++)
         {
-            var items = Enumerable.Range(0, k + 2).Select(i => PacketFiles.SpherePoint((uint)(500 + 100 * i), (short)(300 * i), (short)(100 * k), (ushort)(9 + i))).ToArray();
+            var items = Enumerable.Range(0, k + 2).Select(i => PacketFiles.SpherePoint((uint)(500 + 100 * i), (short)(300 * i), (short)(100 * k), (ushort)(9 + i + 10 * k))).ToArray();
             packets.Add(PacketFiles.Packet(5, 99 + (ulong)k, 1.7e15 + k * 1e5, 50, items.Take(2).ToArray()));
             packets.Add(PacketFiles.Packet(5, 99 + (ulong)k, 1.7e15 + k * 1e5, 50, items.Skip(2).ToArray()));
         }
         string dir = Data();
         File.WriteAllBytes(Path.Combine(dir, "s.pcap"), PacketFiles.Pcap(packets));
-        string[] lines = Run(Path.Combine(dir, "s.pcap"), "LocalDataPlayer.Player_NextFrame", "LocalDataPlayer.Player_NextFrame", "LocalDataPlayer.Player_OutputSinglePCD");
+        // Paused while playing: the frame on screen is exported.
+        string[] lines = Run(Path.Combine(dir, "s.pcap"), "LocalDataPlayer.Player_PlayPause", "wait 0.25", "LocalDataPlayer.Player_Pause", "LocalDataPlayer.Player_OutputSinglePCD");
+        string id = DetailsPanel.Instance.FrameIndexText.text;
         var pmi = PointCloud.Instance.CurrentFramePMI;
         var points = pmi.points.Take(pmi.pointsNum).ToArray();
         var reflectances = pmi.reflectances.Take(pmi.pointsNum).ToArray();
-        Assert.Contains("NotificationMessage: " + Path.Combine(dir, "s_2.pcd"), lines);
+        var intensities = pmi.intensities.Take(pmi.pointsNum).ToArray();
+        string exported = lines.Last(l => l.StartsWith("NotificationMessage: ")).Substring(21);
+        Assert.Equal(Path.Combine(dir, "s_" + lordalio.LocalDataPlayer.Instance.FrameIndex_ForRecord + ".pcd"), exported);
 
-        // Back to frame 1, then the exported file: frame 101's four points again.
-        Host.Do("LocalDataPlayer.Player_PreviousFrame");
-        lines = Run(Path.Combine(dir, "s_2.pcd"), "LocalDataPlayer.Player_PlayPause", "wait 0.1");
-        Assert.Equal(new[] { "4", "[ 1 / 1 ]" }, Shown(lines));
-        Assert.Contains("FrameIndexText: 101", lines);
+        // Back to frame 1, then the exported file: the same frame and points again.
+        Host.Do("LocalDataPlayer.Player_StopPlay");
+        lines = Run(exported, "LocalDataPlayer.Player_PlayPause", "wait 0.1");
+        Assert.Equal(id, DetailsPanel.Instance.FrameIndexText.text);
         pmi = PointCloud.Instance.CurrentFramePMI;
         Assert.Equal(points, pmi.points.Take(pmi.pointsNum));
         Assert.Equal(reflectances, pmi.reflectances.Take(pmi.pointsNum));
+        Assert.Equal(intensities, pmi.intensities.Take(pmi.pointsNum));
     }
 }

@@ -39,7 +39,6 @@ namespace lordalio
                 // Each file is one slider step and is read whole, whatever offset a single file left.
                 foreach (beltarix_cframe_pcd cframe in Getcframe_Pcd(FilePath, 0))
                 {
-                    currentLocalFilesFrame = cframe;
                     // A fresh attribute set per frame. The facet and intensity arrays are indexed
                     // by the source point index i, not by the split index, so they must hold at
                     // least MAXPOINTS entries.
@@ -178,6 +177,7 @@ namespace lordalio
                         pa.timestamp = cframe.ts_us_start;
                         PointCloud.Instance.LoadMeshFromWSWithTopic(message1, target_idx_1 * 16, extra1, target_idx_1 * 4, 0, 1, (int)cframe.frame_id, reflectance_POINTs, true, pa);
                     }
+                    currentLocalFilesFrame = cframe;
 
                     // The wall clock is stamped after the meshes are loaded, so the next frame's
                     // wait subtracts only the time since this frame was shown.
@@ -337,14 +337,6 @@ namespace lordalio
                         int Azi_t_div_2_msb = innodatapacketheader[52];
                         int Ele_t_div_2_msb = innodatapacketheader[53];
 
-                        // frame_id counts distinct frame ids seen across calls. The frame-skip
-                        // test below depends on it.
-                        if (preFrame_id != (int)frame_idx)
-                        {
-                            frame_id++;
-                            preFrame_id = (int)frame_idx;
-                        }
-
                         if (packet_count == 0)
                         {
                             cframeheader.idx = frame_idx;
@@ -375,6 +367,14 @@ namespace lordalio
                             cframeheader.item_number = 0;
                             offsetPoint = 0;
 
+                        }
+                        // frame_id counts distinct frame ids seen across calls, this packet's frame
+                        // included, so a yielded frame's count is its position. The frame-skip
+                        // test below depends on it.
+                        if (preFrame_id != (int)frame_idx)
+                        {
+                            frame_id++;
+                            preFrame_id = (int)frame_idx;
                         }
                         // At speeds of 2 or more, only frames whose count is a multiple of the
                         // speed are parsed. The others skip the body of the packet, which is
@@ -543,12 +543,6 @@ namespace lordalio
                         int Azi_t_div_2_msb = innodatapacketheader[52];
                         int Ele_t_div_2_msb = innodatapacketheader[53];
 
-                        if (preFrame_id != (int)frame_idx)
-                        {
-                            frame_id++;
-                            preFrame_id = (int)frame_idx;
-                        }
-
                         if (packet_count == 0)
                         {
                             cframeheader.idx = frame_idx;
@@ -575,6 +569,11 @@ namespace lordalio
                             cframeheader.item_number = 0;
                             offsetPoint = 0;
 
+                        }
+                        if (preFrame_id != (int)frame_idx)
+                        {
+                            frame_id++;
+                            preFrame_id = (int)frame_idx;
                         }
                         if (LocalDataController.Instance.PlaySpeed >= 2f && frame_id % LocalDataController.Instance.PlaySpeed != 0)
                         {

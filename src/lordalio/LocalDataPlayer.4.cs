@@ -23,7 +23,6 @@ namespace lordalio
 			    if (File.Exists(FilePath))
 			    {
 				    beforeDT = DateTime.Now;
-				    pa = new PointAttributes(SysConfig.Instance.MAXPOINTS);
 
 				    foreach (var v in SwitchFrameType())
 				    {  
@@ -38,7 +37,7 @@ namespace lordalio
 					    Array.Copy(cframe.pcd_cpoints, 0, localP, 0, cframe.item_number);
 
 					    cframe.pcd_cpoints = localP;
-					    currentLocalFilesFrame = cframe;
+					    pa = new PointAttributes(SysConfig.Instance.MAXPOINTS);
 
 					    if (LocalDataController.Instance.PlaySpeed > 1 && LocalDataController.Instance.PlaySpeed < 2)
 					    {
@@ -148,14 +147,15 @@ namespace lordalio
 								    pa.timestamp = cframe.ts_us_start;
 								    PointCloud.Instance.LoadMeshFromWSWithTopic(message1, target_idx_1 * 16, extra1, target_idx_1 * 4, 0, 1, (int)cframe.frame_id, reflectance_POINTs,false,pa);
 							    }
+							    currentLocalFilesFrame = cframe;
 
 							    if (!IsDraging)
 							    {
-								    realFrameid++;
 								    realFrameid = Mathf.Clamp(realFrameid, 1, MaxFrameCount);
 								    Debug.Log(realFrameid.ToString() + ":================================" +MaxFrameCount.ToString() );
 								    Slider_DataPlayer.mainSlider.value = FrameIndex_ForRecord = realFrameid;
 								    LocalDataController.Instance.Tip_PlayProgress.text = "[ " + FrameIndex_ForRecord.ToString() + " / " + MaxFrameCount.ToString() + " ]";
+								    realFrameid++;
 							    }
 							    else
 							    {
@@ -294,18 +294,16 @@ namespace lordalio
 							    PointCloud.Instance.LoadMeshFromWSWithTopic(message0, target_idx_0 * 16, extra0,
 								    target_idx_0 * 4, 0, 1, (int) cframe.frame_id, reflectance_POINTs,false,pa);
 						    }
+						    currentLocalFilesFrame = cframe;
 
 						    if (!StepByStepFrame)
 						    {
 							    if (!IsDraging)
 							    {
-								    if (LocalDataController.Instance.PlaySpeed >= 2)
+								    // Readers that skip frames count the drawn frame's position in frame_id; the others leave it 0.
+								    if (LocalDataController.Instance.PlaySpeed >= 2 && frame_id > 0)
 								    {
 									    realFrameid = (int) frame_id;
-									    if (realFrameid + LocalDataController.Instance.PlaySpeed >= MaxFrameCount)
-									    {
-										    realFrameid = MaxFrameCount;
-									    }
 								    }
 
 								    realFrameid = Mathf.Clamp(realFrameid, 1, MaxFrameCount);
@@ -396,7 +394,6 @@ namespace lordalio
 				    if (File.Exists(FilePath))
 				    {
 					    beforeDT = DateTime.Now;
-					    pa = new PointAttributes(SysConfig.Instance.MAXPOINTS);
 					    foreach (var v in OpenApolloFileAndRead())
 					    {  
 						    if (v == null)
@@ -410,7 +407,7 @@ namespace lordalio
 						    Array.Copy(cframe.pcd_cpoints, 0, localP, 0, cframe.item_number);
 
 						    cframe.pcd_cpoints = localP;
-						    currentLocalFilesFrame = cframe;
+						    pa = new PointAttributes(SysConfig.Instance.MAXPOINTS);
 
 						    if (LocalDataController.Instance.PlaySpeed > 1 && LocalDataController.Instance.PlaySpeed < 2)
 						    {
@@ -522,14 +519,15 @@ namespace lordalio
 									    pa.timestamp = cframe.ts_us_start;
 									    PointCloud.Instance.LoadMeshFromWSWithTopic(message1, target_idx_1 * 16, extra1, target_idx_1 * 4, 0, 1, (int)cframe.frame_id, reflectance_POINTs,false,pa);
 								    }
+								    currentLocalFilesFrame = cframe;
 
 								    if (!IsDraging)
 								    {
-									    realFrameid++;
 									    realFrameid = Mathf.Clamp(realFrameid, 1, MaxFrameCount);
 									    Debug.Log(realFrameid.ToString() + ":================================" +MaxFrameCount.ToString() );
 									    Slider_DataPlayer.mainSlider.value = FrameIndex_ForRecord = realFrameid;
 									    LocalDataController.Instance.Tip_PlayProgress.text = "[ " + FrameIndex_ForRecord.ToString() + " / " + MaxFrameCount.ToString() + " ]";
+									    realFrameid++;
 								    }
 								    else
 								    {
@@ -668,18 +666,16 @@ namespace lordalio
 								    PointCloud.Instance.LoadMeshFromWSWithTopic(message0, target_idx_0 * 16, extra0,
 									    target_idx_0 * 4, 0, 1, (int) cframe.frame_id, reflectance_POINTs,false,pa);
 							    }
+							    currentLocalFilesFrame = cframe;
 
 							    if (!StepByStepFrame)
 							    {
 								    if (!IsDraging)
 								    {
-									    if (LocalDataController.Instance.PlaySpeed >= 2)
+									    // Readers that skip frames count the drawn frame's position in frame_id; the others leave it 0.
+									    if (LocalDataController.Instance.PlaySpeed >= 2 && frame_id > 0)
 									    {
 										    realFrameid = (int) frame_id;
-										    if (realFrameid + LocalDataController.Instance.PlaySpeed >= MaxFrameCount)
-										    {
-											    realFrameid = MaxFrameCount;
-										    }
 									    }
 
 									    realFrameid = Mathf.Clamp(realFrameid, 1, MaxFrameCount);
@@ -789,6 +785,8 @@ namespace lordalio
 					    }
 					    break;
 				    case "inno_pc_xyz":
+					    // The frame count starts at the frame the seek chose.
+					    frame_id = (uint)Math.Max(realFrameid - 1, 0);
 					    foreach (var v in Set_Rectangular_CoordinateValue())
 						    yield return v;
 					    break;

@@ -166,8 +166,13 @@ namespace lordalio
                         break;
 
                     }
+                    // Normal play starts at the frame id ReadFileOffset that the slider chose.
+                    if (innocframepcd.frame_id < ReadFileOffset)
+                    {
+                        continue;
+                    }
                     //检测是否已经存在当前循环的帧中
-                    if (innocframepcd.frame_id > (preFrameID + 1) && !IsDraging)
+                    if (preFrameID != 0 && innocframepcd.frame_id > (preFrameID + 1) && !IsDraging)
                     {
                         Global.Instance.Notifications("警告", "该文件在第" + innocframepcd.frame_id + "帧处存在数据缺失", "Attention",
                             "This file has missing data at frame " + innocframepcd.frame_id, true);

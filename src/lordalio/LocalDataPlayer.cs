@@ -699,8 +699,9 @@ namespace lordalio
         {
             if (MaxFrameCount > 0)
             {
-                // Stop moves back to frame 1 and clears the meshes, but keeps the file selected.
+                // Stop moves back to frame 1 (of a record set's first file) and clears the meshes, but keeps the file selected.
                 Slider_DataPlayer.mainSlider.value = realFrameid = FrameIndex_ForRecord = 1;
+                currentApolloFileIndex = 0;
                 Player_Pause();
                 LocalDataController.Instance.Tip_PlayProgress.text = "[ " + 1 + " / " + MaxFrameCount.ToString() + " ]";
                 MeshesManager.Instance.ClearAllMeshData();
