@@ -777,8 +777,9 @@ public class UDPClient : MonoBehaviour
                 int point_size = Utils.Instance.Inno_BitConvertToUint16(message_, 42);
                 byte stream_id = (byte)((message_[49] >> 7) & 0x01);
 
-                //Frame Parse
-                cframepcd_normal.ts_us_start = BitConverter.ToDouble(message_, 16);
+                //Frame Parse: the frame's time is its first packet's, in seconds as the local players keep it
+                double packet_ts_us = BitConverter.ToDouble(message_, 16);
+                if (cframepcd_normal.size == 0) cframepcd_normal.ts_us_start = packet_ts_us / 1000000.0;
                 cframepcd_normal.frame_id = (uint)Utils.Instance.Inno_BitConvertToUint64(message_, 26);
                 cframepcd_normal.size += Utils.Instance.Inno_BitConvertToUint16(message_, 10);
                 //Points Parse
@@ -814,7 +815,7 @@ public class UDPClient : MonoBehaviour
                             point.type = (byte)((lineInfo >> 14) & 0x03);
                             point.refl = Utils.Instance.Inno_BitConvertToUint16(message_, head + 22);
                             point.intensity = Utils.Instance.Inno_BitConvertToUint16(message_, head + 24);
-                            point.ts_us_start = cframepcd_normal.ts_us_start / 1e6 + timeOffset / 1e5;
+                            point.ts_us_start = packet_ts_us / 1e6 + timeOffset / 1e5;
                             // Byte 26: elongation (7 bits) and is_2nd_return; byte 27: channel, as the local player reads them.
                             lineInfo = Utils.Instance.Inno_BitConvertToUint16(message_, head + 26);
                             point.elongation = (byte)(lineInfo & 0x7F);
@@ -854,14 +855,14 @@ public class UDPClient : MonoBehaviour
                         point.scan_idx = (ushort)((lineInfo >> 1) & 0x3FFF);
                         if (refMode == InnoReflectanceMode.INNO_REFLECTANCE_MODE_REFLECTIVITY)
                         {
-                            point.refl = (byte)((lineInfo >> 15) & 0x01FF);
+                            point.refl = (ushort)((lineInfo >> 15) & 0x01FF);
                         }
                         else
                         {
-                            point.intensity = (byte)((lineInfo >> 15) & 0x01FF);
+                            point.intensity = (ushort)((lineInfo >> 15) & 0x01FF);
                         }
 
-                        point.ts_us_start = cframepcd_normal.ts_us_start / 1e6 + timeOffset / 1e5;
+                        point.ts_us_start = packet_ts_us / 1e6 + timeOffset / 1e5;
                         point.type = (byte)((lineInfo >> 24) & 0x03);
                         point.elongation = (byte)((lineInfo >> 26) & 0x0F);
                         point.channel = (byte)(((lineInfo >> 30) & 0x03) + 4 * stream_id);

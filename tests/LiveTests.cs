@@ -220,36 +220,47 @@ public class LiveTests
     }
 
     [Fact]
-    public void LiveAndLocalPlaybackOfOneFileGiveTheSameChannels()
+    public void LiveAndLocalPlaybackOfOneFileGiveTheSameChannelsReflectancesAndTimes()
     {
         string dir = Path.Combine(Path.GetTempPath(), "v-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         var file = new MemoryStream();
         for (int f = 1; f <= 3; f++)
         {
-            // Channel 2 in the flags of every sphere point.
-            file.Write(PacketFiles.Packet(5, (ulong)f, f * 1e5, 35, Enumerable.Range(0, 3).Select(i =>
+            // Single-return sphere packets, two a frame 10 us apart; channel 2 in the flags of every point, reflectance over 255.
+            for (int p = 0; p < 2; p++)
             {
-                byte[] point = PacketFiles.SpherePoint(500, 0, 0, 30);
-                point[12] = 2;
-                return point;
-            }).ToArray()));
+                file.Write(PacketFiles.Packet(1, (ulong)f, 1.7e15 + 10 * p, 35, Enumerable.Range(0, 3).Select(i =>
+                {
+                    byte[] point = PacketFiles.SpherePoint(500, 0, 0, (ushort)(260 + i));
+                    point[12] = 2;
+                    return point;
+                }).ToArray()));
+            }
         }
         string replay = Path.Combine(dir, "replay.inno_pc");
         File.WriteAllBytes(replay, file.ToArray());
         setenv("INNO_LIDAR_REPLAY_FILE", replay, 1);
+        var shown = new List<(int, int, string)>();
+        void Shown()
+        {
+            var pmi = PointCloud.Instance.CurrentFramePMI;
+            shown.Add((pmi.extra[0], pmi.reflectances[2], DetailsPanel.Instance.TimestampText.text));
+        }
         Scene.Build(dir);
         Host.Frame();
         Connect("127.0.0.1", 0);
         Host.Wait(1);
         Host.Do("UDPClient.DisConnectLidarOpenLive");
-        Assert.Equal(2, PointCloud.Instance.CurrentFramePMI.extra[0]);
+        Shown();
         Scene.Build(dir);
         Host.Frame();
         Host.Do("LocalDataController.SelectLocalFile");
         Host.Do("choose " + replay);
         Host.Do("LocalDataPlayer.Player_PlayPause");
         Host.Wait(0.5);
-        Assert.Equal(2, PointCloud.Instance.CurrentFramePMI.extra[0]);
+        Shown();
+        // The frame's time is its first packet's, in seconds.
+        Assert.Equal(new[] { (2, 262, "1700000000"), (2, 262, "1700000000") }, shown);
     }
 }
