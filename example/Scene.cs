@@ -64,6 +64,7 @@ public static class Scene
         }
         CameraView(Get("CamViewConfig").GetComponent<CamViewConfig>());
         Drawing();
+        Events(Of<CamViewConfig>());
         foreach (var go in roots)
         {
             go.SetActive(true);
@@ -96,6 +97,36 @@ public static class Scene
         refs.DynamicPointsDecaySlider.mainSlider.maxValue = 20;
         refs.StaticPointsDecaySlider.mainSlider.maxValue = 200;
         Of<CamViewConfig>().CameraImage.sharedMaterial = new Material(Shader.Find("Standard"));
+    }
+
+    /// <summary>
+    /// The events wired in the Inspector: the IP and port fields hand their text to UDPClient, the camera
+    /// fields and sliders call CamViewConfig's handlers and the NROI and distance scale sliders (1 is no
+    /// scaling) MeshesManager's. The colour-mode-4 projection uses the camera the settings move.
+    /// </summary>
+    static void Events(CamViewConfig view)
+    {
+        var refs = Of<GlobalRef>();
+        var udp = Of<UDPClient>();
+        refs.FusionCamera = view.LiDARCamera;
+        refs.LiDARIPInputField.onEndEdit.AddListener(v => udp.Lidar_IP = v);
+        refs.LiDARPortInputField.onEndEdit.AddListener(v => udp.Lidar_Port = v);
+        foreach (var field in new[] { view.WebCamLinkInputField, view.RelativeXPInputField, view.RelativeYPInputField, view.RelativeZPInputField,
+            view.RelativeXRInputField, view.RelativeYRInputField, view.RelativeZRInputField, view.PixelWidthInputField, view.PixelHeightInputField })
+        {
+            field.onEndEdit.AddListener(_ => view.UI_UpdateInputField(field));
+        }
+        foreach (var slider in new[] { view.CamFOVSlider, view.LiDARFrameRateSlider, view.FiltrationFlyBackSlider, view.DelaySyncSlider, view.CamFrameSkipSlider })
+        {
+            slider.mainSlider.onValueChanged.AddListener(_ => view.UI_UpdateSlider(slider));
+        }
+        var meshes = Of<MeshesManager>();
+        foreach (var (name, handler) in new (string, Action<Michsky.UI.Shift.SliderManager>)[] { ("NROIScaleSlider", meshes.SetNROIScale), ("DistanceScaleSlider", meshes.SetDistanceScale) })
+        {
+            var slider = Make(name, meshes.transform).AddComponent<Michsky.UI.Shift.SliderManager>();
+            (slider.mainSlider.maxValue, slider.mainSlider.value) = (2, 1);
+            slider.mainSlider.onValueChanged.AddListener(_ => handler(slider));
+        }
     }
 
     /// <summary>

@@ -54,7 +54,8 @@ public class MouseRViz : MonoBehaviour
             else if (upMousePosition == downMousePosition)
             {
                 Vector3 pick = MeshesManager.Instance.GetFirstPointsInRect(Camera.main, upMousePosition - new Vector3(5, 5, 0), upMousePosition + new Vector3(5, 5, 0));
-                Debug.Log("Picked point " + pick + " reflectance " + MeshesManager.Instance.SinglePointInformations.SPI_Reflectance);
+                // Vector3.zero: no point there.
+                if (pick != Vector3.zero) Debug.Log("Picked point " + pick + " reflectance " + MeshesManager.Instance.SinglePointInformations.SPI_Reflectance);
             }
         }
         // A right-button drag fits a plane to the points inside the rectangle.

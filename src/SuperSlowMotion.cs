@@ -31,6 +31,19 @@ public class SuperSlowMotion : MonoBehaviour
     }
 
     /// <summary>
+    /// The slow-motion toggle: on, the next drawn frame is captured and frames stop ageing out; off,
+    /// the captured frame's sweep is undone and frames age again.
+    /// </summary>
+    public void SwitchSuperSlowMotion(bool on)
+    {
+        IsSuperSlowMotionMode = NeedCapture = on;
+        if (!on && StoredFrame != null)
+        {
+            PointCloud.Instance.ResetUV2(StoredFrame);
+        }
+    }
+
+    /// <summary>
     /// Keeps the frame PointCloud has just drawn.
     /// </summary>
     public void StoreCurrentFrame(int ppc, int frameIndex)

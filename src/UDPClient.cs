@@ -107,9 +107,6 @@ public class UDPClient : MonoBehaviour
         cframeQueue = new Queue<inno_cframe_pcd>();
         xyzrQueue = new Queue<byte[]>();
         GeneraDelegate();
-        // The scene's IP and port fields hand their text to Lidar_IP / Lidar_Port when edited.
-        GlobalRef.Instance.LiDARIPInputField.onEndEdit.AddListener(v => Lidar_IP = v);
-        GlobalRef.Instance.LiDARPortInputField.onEndEdit.AddListener(v => Lidar_Port = v);
     }
     private void Start()
     {

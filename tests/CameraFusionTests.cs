@@ -61,25 +61,18 @@ public class CameraFusionTests
         string data = Data();
         Start(data);
         Host.Do("type CamViewConfig.RelativeXPInputField 1.5");
-        Host.Do("CamViewConfig.UI_UpdateInputField RelativeXPInputField");
         Host.Do("type CamViewConfig.RelativeZRInputField 30");
-        Host.Do("CamViewConfig.UI_UpdateInputField RelativeZRInputField");
         // Dragging 150 px to the right adds 150 * 0.1 * 0.1.
         Host.Do("CamViewConfig.OnBeginDrag RelativeZRInputField");
         Host.Do("mouse 100 0");
         Host.Do("mouse 150 0");
         Host.Do("CamViewConfig.OnEndDrag");
         Host.Do("slide CamViewConfig.CamFOVSlider 60");
-        Host.Do("CamViewConfig.UI_UpdateSlider CamFOVSlider");
         Host.Do("slide CamViewConfig.LiDARFrameRateSlider 10");
-        Host.Do("CamViewConfig.UI_UpdateSlider LiDARFrameRateSlider");
         Host.Do("slide CamViewConfig.DelaySyncSlider -0.5");
-        Host.Do("CamViewConfig.UI_UpdateSlider DelaySyncSlider");
         Host.Do("type CamViewConfig.PixelWidthInputField 320");
-        Host.Do("CamViewConfig.UI_UpdateInputField PixelWidthInputField");
         // An empty field is set to 0 and not applied or saved.
         Host.Do("type CamViewConfig.PixelWidthInputField ");
-        Host.Do("CamViewConfig.UI_UpdateInputField PixelWidthInputField");
         var view = CamViewConfig.Instance;
         Assert.Equal("0", view.PixelWidthInputField.text);
         Assert.Equal(320, view.CamWidth);
@@ -151,7 +144,6 @@ public class CameraFusionTests
         File.WriteAllText(Path.Combine(data, "intrinsics.json"), Intrinsics);
         Choose("UI_SelectInternalFile", Path.Combine(data, "intrinsics.json"));
         Host.Do("type CamViewConfig.WebCamLinkInputField " + png);
-        Host.Do("CamViewConfig.UI_UpdateInputField WebCamLinkInputField");
         Host.Wait(0.6);
 
         var expected = new Cv.Mat();
@@ -185,6 +177,11 @@ public class CameraFusionTests
             DrawingTests.Draw(p, new[] { 1 }, new[] { 1 }, new[] { 0, 0, 0, 0 }, 1);
         }
         AssertUndistorted();
+        // The points are projected with the camera that the typed pose and the FOV slider move.
+        Host.Do("type CamViewConfig.RelativeXPInputField 0.5");
+        Host.Do("slide CamViewConfig.CamFOVSlider 45");
+        var uv = DrawingTests.Draw(p, new[] { 1 }, new[] { 1 }, new[] { 0, 0, 0, 0 }, 1).uvs[0];
+        Assert.Equal((0.3793, 0.5), (Math.Round(uv.x, 4), Math.Round(uv.y, 4)));
 
         // The preview toggles from the sixth click on.
         for (int i = 0; i < 5; i++)

@@ -146,9 +146,12 @@ public class DrawingTests
     {
         Scene.Build(Data());
         Host.Wait(0.1);
+        // The toggle captures the next drawn frame.
+        Host.Do("SuperSlowMotion.SwitchSuperSlowMotion true");
         var p = new Vector3[1000];
         for (int i = 0; i < p.Length; i++) p[i] = new Vector3(i, 1, 1);
         var pmi = Draw(p, new int[1000], new int[1000], new int[4000], 1);
+        Assert.Same(pmi, SuperSlowMotion.Instance.StoredFrame);
         SuperSlowMotion.Instance.PhantomMode = true;
         PointCloud.Instance.UpdateMesh(1000);
         // Tail length 200 + 18 * 10 = 380: 0.75 up to point 620, then down to 0.25 at 810.
@@ -157,7 +160,8 @@ public class DrawingTests
         SuperSlowMotion.Instance.PhantomMode = false;
         PointCloud.Instance.UpdateMesh(500);
         Assert.Equal(new[] { 0f, 0.75f }, new[] { pmi._mesh.uv2[499].x, pmi._mesh.uv2[500].x });
-        PointCloud.Instance.ResetUV2(pmi);
+        // Off: the captured frame's sweep is undone.
+        Host.Do("SuperSlowMotion.SwitchSuperSlowMotion false");
         Assert.Equal(new Vector2(1, 0), pmi._mesh.uv2[499]);
     }
 }
