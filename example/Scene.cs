@@ -42,7 +42,6 @@ public static class Scene
         dataFolder ??= Environment.GetEnvironmentVariable("METAVIEW_DATA") ?? FindStreamingAssets();
         Application.dataPath = Path.GetDirectoryName(dataFolder);
         Application.streamingAssetsPath = dataFolder;
-        Application.persistentDataPath = dataFolder;
 
         var mainCamera = Make("Main Camera", null);
         mainCamera.tag = "MainCamera";
@@ -248,7 +247,7 @@ public static class Scene
         var cameraObject = Make("MarkerCamera", Get("Main Camera").transform);
         marks.MarkerCamera = cameraObject.AddComponent<Camera>();
         (marks.AxisUp, marks.AxisRight, marks.AxisFront, marks.AxisHover) = (Color.green, Color.red, Color.blue, Color.yellow);
-        (marks.LiDAR_Main_Origin, marks.LiDAR_Main_Hover) = (Color.gray, Color.yellow);
+        (marks.LiDAR_Main_Origin, marks.LiDAR_Main_Hover) = (Color.grey, Color.yellow);
         cameraObject.SetActive(true);
         marker.transform.SetParent(cameraObject.transform, false);
         marker.transform.localPosition = new Vector3(0, -0.18f, 0.36f);

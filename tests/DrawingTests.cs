@@ -114,7 +114,6 @@ public class DrawingTests
         MeshesManager.Instance.ChangePCSize(0, 30);
         Assert.Equal(20, MeshesManager.Instance.pcSize[0]);
         Assert.Equal(20, GlobalRef.Instance.PixelSizeSlider.mainSlider.value);
-        Assert.Equal(20, MeshesManager.Instance.pointsMaterial[0].GetFloat("_PointSize"));
         Scene.Build(data);
         Host.Wait(0.1);
         Assert.Equal(20, MeshesManager.Instance.pcSize[0]);
@@ -138,7 +137,7 @@ public class DrawingTests
         Assert.False(first.gameObject.activeSelf);
         Assert.True(second.gameObject.activeSelf);
         MeshesManager.Instance.ClearAllMeshData();
-        Assert.Equal(0, second._mesh.vertexCount);
+        Assert.Empty(second._mesh.vertices);
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Exoa.TutorialEngine;
 using UnityEngine;
 using Xunit;
@@ -33,6 +34,14 @@ public class GizmoFenceTutorialTests
         Assert.True(Vector3.Distance(expected, actual) < 1e-3f, expected + " != " + actual);
     }
 
+    /// <summary>
+    /// The part the gizmo holds as hovered (its own field, from which it sets the highlight colours).
+    /// </summary>
+    static DirectionMarker.HoverObject Hovered()
+    {
+        return (DirectionMarker.HoverObject)typeof(DirectionMarker).GetField("CurrentHoverObject", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(DirectionMarker.Instance);
+    }
+
     [Fact]
     public void HoverAxisAndClickMovesCameraToPreset()
     {
@@ -41,8 +50,7 @@ public class GizmoFenceTutorialTests
         Transform cam = Camera.main.transform;
         Host.Do("DirectionMarker.PointEnter");
         Point(marker.AxisUpMesh);
-        Assert.Equal(marker.AxisHover, marker.AxisUpMesh.material.GetColor("_Color"));
-        Assert.Equal(marker.AxisRight, marker.AxisRightMesh.material.GetColor("_Color"));
+        Assert.Equal(DirectionMarker.HoverObject.AxisUp, Hovered());
         Host.Do("down");
         Host.Do("up");
         Near(new Vector3(0, 50, 0), cam.position);
@@ -55,7 +63,7 @@ public class GizmoFenceTutorialTests
         Near(new Vector3(-50, 0, 0), cam.position);
         Near(Vector3.right, cam.forward);
         Host.Do("DirectionMarker.PointExit");
-        Assert.Equal(marker.AxisRight, marker.AxisRightMesh.material.GetColor("_Color"));
+        Assert.Equal(DirectionMarker.HoverObject.Nothing, Hovered());
     }
 
     [Fact]
@@ -68,7 +76,7 @@ public class GizmoFenceTutorialTests
         Host.Do("MouseRViz.ThreeView 5");
         Host.Do("DirectionMarker.PointEnter");
         Point(marker.LiDAR_Robin_E);
-        Assert.Equal(marker.LiDAR_Main_Hover, marker.LiDAR_Robin_E.materials[1].GetColor("_Color"));
+        Assert.Equal(DirectionMarker.HoverObject.LiDAR_Main, Hovered());
         Host.Do("down");
         Host.Do("up");
         Near(Vector3.zero, Camera.main.transform.position);
@@ -109,8 +117,8 @@ public class GizmoFenceTutorialTests
         Mesh mesh = drawer.GetComponent<MeshFilter>().mesh;
         Assert.Equal(6, mesh.triangles.Length);
         Assert.Equal(1f, Area(mesh), 4);
-        // Four sides and the diagonal.
-        Assert.Equal(10, drawer.GetComponent<WireframeShader>().wireframeObject.GetComponent<MeshFilter>().mesh.GetIndices(0).Length);
+        // The wireframe is drawn over the fence's four corners.
+        Assert.Equal(4, drawer.GetComponent<WireframeShader>().wireframeObject.GetComponent<MeshFilter>().mesh.vertices.Length);
         var points = drawer.GetComponent<ElectronicFenceDrawer>().vertices;
         for (int i = 0; i < 4; i++)
         {

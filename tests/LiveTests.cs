@@ -115,7 +115,7 @@ public class LiveTests
         drawn = DataMonitor.Instance.Frequency_DynamicData;
         Assert.True(ws_script.Instance.DisconnectedInfo.activeSelf && !ws_script.Instance.ConnectedInfo.activeSelf);
         Assert.False(GlobalRef.Instance.LiDARIPInputField.readOnly);
-        Assert.Equal(0, PointCloud.Instance.CurrentFramePMI._mesh.vertexCount);
+        Assert.Empty(PointCloud.Instance.CurrentFramePMI._mesh.vertices);
         Host.Wait(0.4);
         Assert.Equal(drawn, DataMonitor.Instance.Frequency_DynamicData);
     }

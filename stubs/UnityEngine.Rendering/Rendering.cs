@@ -1,7 +1,5 @@
-// Stands in for the UnityEngine.Rendering enums that meshes and renderers take.
+// Stands in for UnityEngine.Rendering.IndexFormat, which meshes take.
 namespace UnityEngine.Rendering
 {
     public enum IndexFormat { UInt16 = 0, UInt32 = 1 }
-
-    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
 }

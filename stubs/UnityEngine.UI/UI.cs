@@ -1,6 +1,4 @@
-// Stands in for UnityEngine.UI: plain components holding their values. Text writes
-// "<object name>: <text>" to standard output when its text changes (the headless screen).
-using System;
+// Stands in for UnityEngine.UI: plain components holding their values.
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
@@ -15,23 +13,6 @@ namespace UnityEngine.UI
     public class Image : MaskableGraphic
     {
         public Sprite sprite;
-        public float fillAmount = 1f;
-    }
-
-    public class Text : MaskableGraphic
-    {
-        string value = "";
-
-        public virtual string text
-        {
-            get { return value; }
-            set
-            {
-                if (this.value == value) return;
-                this.value = value;
-                Console.WriteLine(name + ": " + value);
-            }
-        }
     }
 
     public class Selectable : MonoBehaviour { }

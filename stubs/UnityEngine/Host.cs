@@ -33,9 +33,7 @@ namespace UnityEngine
     {
         public static string dataPath { get; set; } = Directory.GetCurrentDirectory();
         public static string streamingAssetsPath { get; set; } = Path.Combine(Directory.GetCurrentDirectory(), "StreamingAssets");
-        public static string persistentDataPath { get; set; } = Directory.GetCurrentDirectory();
         public static string productName { get; set; } = AppDomain.CurrentDomain.FriendlyName;
-        public static bool isPlaying => true;
 
         /// <summary>
         /// Asks the host loop to end (PlayerLoopStandIn.QuitRequested).
@@ -47,7 +45,7 @@ namespace UnityEngine
 
     /// <summary>
     /// Preferences kept in StreamingAssets/PlayerPrefs.txt, beside the settings (JSON, values tagged
-    /// i:/f:/s:); every Set writes the file.
+    /// f:/s:); every Set writes the file.
     /// </summary>
     public static class PlayerPrefs
     {
@@ -72,10 +70,8 @@ namespace UnityEngine
         static string Get(string key, string tag) => Prefs.TryGetValue(key, out string v) && v.StartsWith(tag) ? v.Substring(2) : null;
         static void Set(string key, string value) { Prefs[key] = value; Save(); }
 
-        public static int GetInt(string key, int defaultValue = 0) { string v = Get(key, "i:"); return v == null ? defaultValue : int.Parse(v, CultureInfo.InvariantCulture); }
         public static float GetFloat(string key, float defaultValue = 0f) { string v = Get(key, "f:"); return v == null ? defaultValue : float.Parse(v, CultureInfo.InvariantCulture); }
         public static string GetString(string key, string defaultValue = "") => Get(key, "s:") ?? defaultValue;
-        public static void SetInt(string key, int value) => Set(key, "i:" + value.ToString(CultureInfo.InvariantCulture));
         public static void SetFloat(string key, float value) => Set(key, "f:" + value.ToString("R", CultureInfo.InvariantCulture));
         public static void SetString(string key, string value) => Set(key, "s:" + value);
         public static bool HasKey(string key) => Prefs.ContainsKey(key);
@@ -83,21 +79,13 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Log lines on standard output; warnings and errors are prefixed.
+    /// Log lines on standard output; errors are prefixed.
     /// </summary>
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message ?? "Null");
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + (message ?? "Null"));
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Console.WriteLine("Error: " + (message ?? "Null"));
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => LogError(exception);
-        public static void LogException(Exception exception, Object context) => LogError(exception);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
     }
 
     /// <summary>
@@ -106,13 +94,10 @@ namespace UnityEngine
     /// </summary>
     public sealed class Ping
     {
-        public string ip { get; }
         public bool isDone { get; }
-        public int time => isDone ? 0 : -1;
 
         public Ping(string address)
         {
-            ip = address;
             isDone = IPAddress.TryParse(address, out IPAddress a) && (IPAddress.IsLoopback(a) ||
                 NetworkInterface.GetAllNetworkInterfaces().SelectMany(n => n.GetIPProperties().UnicastAddresses).Any(u => u.Address.Equals(a)));
         }

@@ -52,8 +52,6 @@ namespace UnityEngine
             else obj.destroyed = true;
         }
 
-        public static void DontDestroyOnLoad(Object target) { }
-
         /// <summary>
         /// Live components (or GameObjects) of type T on active objects.
         /// </summary>
@@ -69,17 +67,7 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public static Object Instantiate(Object original) => Instantiate<Object>(original, null, false);
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent = null) where T : Object
-        {
-            T copy = Instantiate(original, parent, false);
-            Transform t = copy is GameObject g ? g.transform : ((Component)(Object)copy).transform;
-            t.SetPositionAndRotation(position, rotation);
-            return copy;
-        }
 
         /// <summary>
         /// Copies the original's whole GameObject tree (components field by field, references inside
@@ -167,8 +155,6 @@ namespace UnityEngine
         public string tag = "Untagged";
         public Transform transform { get; }
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -200,8 +186,6 @@ namespace UnityEngine
             }
             foreach (Transform child in transform) child.gameObject.Refresh();
         }
-
-        public bool CompareTag(string tag) => this.tag == tag;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
@@ -237,29 +221,6 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public T GetComponentInChildren<T>(bool includeInactive = false)
-        {
-            T[] found = GetComponentsInChildren<T>(includeInactive);
-            return found.Length > 0 ? found[0] : default;
-        }
-
-        /// <summary>
-        /// Components of this object and its descendants, depth first.
-        /// </summary>
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
-        {
-            List<T> found = new List<T>();
-            Collect(found, includeInactive);
-            return found.ToArray();
-        }
-
-        void Collect<T>(List<T> found, bool includeInactive)
-        {
-            if (!includeInactive && !activeInHierarchy) return;
-            found.AddRange(GetComponents<T>());
-            foreach (Transform child in transform) child.gameObject.Collect(found, includeInactive);
-        }
-
         /// <summary>
         /// First active GameObject with this name.
         /// </summary>
@@ -287,13 +248,8 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
-        public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public bool CompareTag(string tag) => gameObject.tag == tag;
 
         internal virtual void OnCloned() { }
@@ -384,14 +340,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine)
         {
             if (routine != null) PlayerLoopStandIn.Stop(routine);
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in PlayerLoopStandIn.coroutines.ToArray())
-            {
-                if (c.owner == this && c.routine == routine) PlayerLoopStandIn.Stop(c);
-            }
         }
 
         public void StopAllCoroutines()

@@ -1,5 +1,5 @@
 // Stands in for Unity's player loop (the one non-Unity entry, used by example/ and tests/ alone) and
-// for Coroutine, WaitForSeconds, WaitForEndOfFrame, WaitUntil and WaitWhile.
+// for Coroutine, WaitForSeconds and WaitForEndOfFrame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,31 +17,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    /// <summary>
-    /// A yielded instruction that waits while keepWaiting is true (checked once a frame).
-    /// </summary>
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
 
     public sealed class Coroutine : YieldInstruction
     {

@@ -7,20 +7,15 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, BGRA32 = 14, RGBAFloat = 20, R8 = 63 }
+    public enum TextureFormat { RGBA32 = 4, BGRA32 = 14 }
 
-    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
+    public enum MeshTopology { Triangles = 0, Lines = 3, Points = 5 }
 
     public struct Rect
     {
         public float x, y, width, height;
 
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-
-        public float xMin => x;
-        public float yMin => y;
-        public float xMax => x + width;
-        public float yMax => y + height;
     }
 
     public struct Bounds
@@ -28,10 +23,6 @@ namespace UnityEngine
         public Vector3 center, size;
 
         public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
-
-        public Vector3 extents => size * 0.5f;
-        public Vector3 min => center - extents;
-        public Vector3 max => center + extents;
     }
 
     public class Texture : Object
@@ -82,18 +73,6 @@ namespace UnityEngine
         public Color32[] GetPixels32() => (Color32[])pixels.Clone();
         public void SetPixels32(Color32[] colors) => Array.Copy(colors, pixels, pixels.Length);
 
-        public Color[] GetPixels()
-        {
-            Color[] c = new Color[pixels.Length];
-            for (int i = 0; i < c.Length; i++) c[i] = pixels[i];
-            return c;
-        }
-
-        public void SetPixels(Color[] colors)
-        {
-            for (int i = 0; i < pixels.Length; i++) pixels[i] = colors[i];
-        }
-
         /// <summary>
         /// Copies the source rectangle of RenderTexture.active to (destX, destY).
         /// </summary>
@@ -121,8 +100,6 @@ namespace UnityEngine
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) => new RenderTexture(width, height, depthBuffer);
         public static void ReleaseTemporary(RenderTexture temp) { }
-        public bool Create() => true;
-        public void Release() { }
     }
 
     public static class Graphics
@@ -136,10 +113,7 @@ namespace UnityEngine
         }
     }
 
-    public class Sprite : Object
-    {
-        public Texture2D texture;
-    }
+    public class Sprite : Object { }
 
     public class Shader : Object
     {
@@ -179,12 +153,9 @@ namespace UnityEngine
 
         T Get<T>(string n) => properties.TryGetValue(n, out object v) ? (T)v : default;
 
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public void SetFloat(string n, float value) => properties[n] = value;
-        public float GetFloat(string n) => Get<float>(n);
         public void SetColor(string n, Color value) => properties[n] = value;
-        public Color GetColor(string n) => Get<Color>(n);
         public void SetTexture(string n, Texture value) => properties[n] = value;
         public Texture GetTexture(string n) => Get<Texture>(n);
     }
@@ -199,8 +170,6 @@ namespace UnityEngine
         bool instanced;
 
         public bool enabled = true;
-        public bool receiveShadows = true;
-        public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
 
         void Instance()
         {
@@ -214,8 +183,6 @@ namespace UnityEngine
             get { return slots.Length > 0 ? slots[0] : null; }
             set { if (slots.Length == 0) slots = new Material[1]; slots[0] = value; }
         }
-
-        public Material[] sharedMaterials { get { return (Material[])slots.Clone(); } set { slots = (Material[])value.Clone(); instanced = false; } }
 
         public Material material
         {
@@ -267,8 +234,6 @@ namespace UnityEngine
         public IndexFormat indexFormat = IndexFormat.UInt16;
         public Bounds bounds;
 
-        public int vertexCount => verts.Length;
-
         public Vector3[] vertices
         {
             get { return (Vector3[])verts.Clone(); }
@@ -283,12 +248,10 @@ namespace UnityEngine
             }
         }
 
-        public Vector3[] normals { get { return (Vector3[])norms.Clone(); } set { norms = Attribute(value, norms, "normals"); } }
         public Color[] colors { get { return (Color[])cols.Clone(); } set { cols = Attribute(value, cols, "colors"); } }
         public Vector2[] uv { get { return GetUVs(0); } set { SetUVs(0, value); } }
         public Vector2[] uv2 { get { return GetUVs(1); } set { SetUVs(1, value); } }
         public Vector2[] uv3 { get { return GetUVs(2); } set { SetUVs(2, value); } }
-        public Vector2[] uv4 { get { return GetUVs(3); } set { SetUVs(3, value); } }
 
         public int[] triangles
         {
@@ -334,9 +297,6 @@ namespace UnityEngine
             this.topology = topology;
             if (calculateBounds) RecalculateBounds();
         }
-
-        public int[] GetIndices(int submesh) => (int[])indices.Clone();
-        public MeshTopology GetTopology(int submesh) => topology;
 
         public void Clear(bool keepVertexLayout = true)
         {
