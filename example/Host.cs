@@ -92,12 +92,6 @@ public static class Host
                 Input.SetMouseButton(0, false);
                 Frame();
                 break;
-            case "key":
-                var key = (KeyCode)Enum.Parse(typeof(KeyCode), rest, true);
-                Input.SetKey(key, true);
-                Frame();
-                Input.SetKey(key, false);
-                break;
             case "type":
                 Type(args[0], rest.Substring(args[0].Length).Trim());
                 break;
