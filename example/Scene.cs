@@ -71,9 +71,10 @@ public static class Scene
     }
 
     /// <summary>
-    /// Inspector values of the drawing parts: the 12 channel colours, the debug icons (named as
-    /// PointCloud's toggles expect) in their starting colours, channel group A shown, the slider
-    /// ranges (point size 0..20, decay in tenths of a second) and the camera image's material.
+    /// Inspector values of the drawing parts: the 12 channel colours, the 16 point-type swatches, the
+    /// debug icons (named as PointCloud's toggles expect) in their starting colours, channel group A
+    /// shown, the slider ranges (point size 0..20, decay in tenths of a second) and the camera image's
+    /// material.
     /// </summary>
     static void Drawing()
     {
@@ -81,11 +82,16 @@ public static class Scene
         Color[] marks = { Color.green, cloud.Color_CustomBlue, Color.yellow, cloud.Color_CustomRed, Color.cyan };
         for (int i = 0; i < 12; i++)
         {
-            float h = i / 12f;
-            cloud.ChannelColor_X.Add(new Color(Mathf.Clamp01(Mathf.Abs(h * 6 - 3) - 1), Mathf.Clamp01(2 - Mathf.Abs(h * 6 - 2)), Mathf.Clamp01(2 - Mathf.Abs(h * 6 - 4))));
+            cloud.ChannelColor_X.Add(Hue(i / 12f));
             Make("Channel" + i + "Icon", cloud.transform).AddComponent<UnityEngine.UI.Image>().color = cloud.ChannelColor_X[i];
             if (i < 5) Make("Facet" + i + "Icon", cloud.transform).AddComponent<UnityEngine.UI.Image>().color = marks[i];
             if (i < 4) Make("ROI" + i + "Icon", cloud.transform).AddComponent<UnityEngine.UI.Image>().color = marks[i];
+        }
+        var types = Of<ColorManager>();
+        for (int i = 0; i < 16; i++)
+        {
+            types.TypeColorImages.Add(Make("TypeColor" + i, types.transform).AddComponent<UnityEngine.UI.Image>());
+            types.TypeColorImages[i].color = Hue(i / 16f);
         }
         cloud.AxisXIcon.color = cloud.Color_Shift;
         cloud.AxisYIcon.color = cloud.AxisZIcon.color = Color.grey;
@@ -126,6 +132,14 @@ public static class Scene
             (slider.mainSlider.maxValue, slider.mainSlider.value) = (2, 1);
             slider.mainSlider.onValueChanged.AddListener(_ => handler(slider));
         }
+    }
+
+    /// <summary>
+    /// The fully saturated colour of hue h in [0, 1): red, yellow, green, cyan, blue, magenta.
+    /// </summary>
+    static Color Hue(float h)
+    {
+        return new Color(Mathf.Clamp01(Mathf.Abs(h * 6 - 3) - 1), Mathf.Clamp01(2 - Mathf.Abs(h * 6 - 2)), Mathf.Clamp01(2 - Mathf.Abs(h * 6 - 4)));
     }
 
     /// <summary>
