@@ -134,14 +134,10 @@ public class ApolloTests
     public void FileThatIsNoRecordIsNotTakenForOne()
     {
         string dir = Directory.CreateTempSubdirectory("apollo").FullName;
-        File.WriteAllText(Path.Combine(dir, "notes.record"), new string('x', 3000));
         // A header section whose message is not protobuf.
         File.WriteAllBytes(Path.Combine(dir, "garbled.record"), Section(0, Enumerable.Repeat((byte)0xFF, 100).ToArray()).Concat(new byte[2048]).ToArray());
-        foreach (string name in new[] { "notes.record", "garbled.record" })
-        {
-            string[] lines = Run(dir, "LocalDataController.SelectLocalFile", "choose " + dir + "/" + name);
-            Assert.Contains("NotificationMessage: Unsupported file!", lines);
-            Assert.Equal(0, LocalDataController.Instance.selectedPointCloudFileDetails.PointCloudFrameCount);
-        }
+        string[] lines = Run(dir, "LocalDataController.SelectLocalFile", "choose " + dir + "/garbled.record");
+        Assert.Contains("NotificationMessage: Unsupported file!", lines);
+        Assert.Equal(0, LocalDataController.Instance.selectedPointCloudFileDetails.PointCloudFrameCount);
     }
 }

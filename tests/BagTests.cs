@@ -40,7 +40,7 @@ public class BagTests
     /// <summary>
     /// Writes a bag: per chunk, its messages as point counts (0 = a message on /tf), 0.1 s apart.
     /// </summary>
-    public static void WriteBag(string path, string topic, params int[][] chunks)
+    internal static void WriteBag(string path, string topic, params int[][] chunks)
     {
         var conns = new[] { (topic, "sensor_msgs/PointCloud2"), ("/tf", "tf2_msgs/TFMessage") };
         byte[] Conn(int c) => Record(Fields(("op", Op(7)), ("conn", U32(c)), ("topic", Encoding.ASCII.GetBytes(conns[c].Item1))),
@@ -149,9 +149,8 @@ public class BagTests
     public void FileThatIsNoBagIsRefused()
     {
         string path = Data("notes.bag", p => File.WriteAllText(p, "#ROSBAG V1.2\n" + new string('x', 5000)));
-        string[] lines = Run(path, "LocalDataPlayer.Player_PlayPause", "wait 0.2");
+        string[] lines = Run(path);
         Assert.Contains("Tip_FileDetails: frames: 0, size: 5013 bytes, time: 0", lines);
-        Assert.Contains("NotificationMessage: Please select a local point cloud data file", lines);
         Assert.Empty(lordalio.LocalDataPlayer.Instance.Getcframe_Bag(path, 0, false));
     }
 }

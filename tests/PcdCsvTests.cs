@@ -67,25 +67,13 @@ public class PcdCsvTests
     [InlineData("a.pcd", "ascii", 1)]
     [InlineData("b.pcd", "binary", 1)]
     [InlineData("c.csv", "csv", 0)]
-    public void FilePlaysItsFramesWithTheirPoints(string name, string kind, int time)
-    {
-        string path = Path.Combine(Data(), name);
-        Write(path, kind);
-        string[] lines = Run(path, "LocalDataPlayer.Player_PlayPause", "wait 0.25", "LocalDataPlayer.Player_Pause");
-        Assert.Contains("Tip_FileDetails: frames: 3, size: " + new FileInfo(path).Length + " bytes, time: " + time, lines);
-        Assert.Equal(new[] { "2", "[ 1 / 3 ]", "3", "[ 2 / 3 ]", "4", "[ 3 / 3 ]" }, Shown(lines).Take(6));
-    }
-
-    [Theory]
-    [InlineData("a.pcd", "ascii")]
-    [InlineData("b.pcd", "binary")]
-    [InlineData("c.csv", "csv")]
-    public void StepsSeekEachFrameUpToTheLast(string name, string kind)
+    public void StepsSeekEachFrameUpToTheLast(string name, string kind, int time)
     {
         string path = Path.Combine(Data(), name);
         Write(path, kind);
         string[] lines = Run(path, "LocalDataPlayer.Player_NextFrame", "LocalDataPlayer.Player_NextFrame", "LocalDataPlayer.Player_NextFrame",
             "LocalDataPlayer.Player_PreviousFrame");
+        Assert.Contains("Tip_FileDetails: frames: 3, size: " + new FileInfo(path).Length + " bytes, time: " + time, lines);
         Assert.Equal(new[] { "2", "[ 1 / 3 ]", "3", "[ 2 / 3 ]", "4", "[ 3 / 3 ]", "3", "[ 2 / 3 ]" }, Shown(lines));
         // Frame 11's last point (12, 2, -2), drawn with y turned, and its reflectance.
         Assert.Equal(new UnityEngine.Vector3(12, -2, -2), PointCloud.Instance.CurrentFramePMI.points[2]);

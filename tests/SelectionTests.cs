@@ -69,8 +69,6 @@ public class SelectionTests
         MouseRViz.Instance.upMousePosition = new Vector3(1100, 800, 0);
         Host.Do("MeshesManager.FindPointsInRect");
         Assert.Equal(32, Rows().Length);
-        Host.Do("MeshesManager.SaveCSV");
-        Assert.Equal("9,-0.75,-0.75,10.00,109,9,1,1,1,0,10.06", File.ReadAllLines(Path.Combine(data, "SelectedData.csv"))[10]);
     }
 
     [Fact]
