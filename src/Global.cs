@@ -93,7 +93,7 @@ public class Global : MonoBehaviour
     }
 
     /// <summary>
-    /// Older sink of the synchronous selection; same text.
+    /// Shows the rows of the synchronous selection (FindPointsInRect), as BoxSelectedDataNew does.
     /// </summary>
     public void BoxSelectedDataFontAreaChanges(string data)
     {

@@ -5,7 +5,7 @@ using Google.Protobuf;
 using Xunit;
 
 /// <summary>
-/// Apollo record sets (job L5), on record files written here: header section padded to 2048 bytes,
+/// Apollo record sets, on record files written here: header section padded to 2048 bytes,
 /// channel sections, one chunk (header and body) and the index, each section a 16-byte head.
 /// </summary>
 public class ApolloTests

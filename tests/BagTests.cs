@@ -6,7 +6,7 @@ using System.Text;
 using Xunit;
 
 /// <summary>
-/// ROS bag playback (job L3), on bags written here as rosbag writes format 2.0: version line, bag header
+/// ROS bag playback, on bags written here as rosbag writes format 2.0: version line, bag header
 /// record padded to 4096 bytes, chunks (connection record where a connection first appears, message data
 /// records) each followed by its index data records, then connection and chunk-info records at index_pos.
 /// </summary>

@@ -26,7 +26,7 @@ public sealed class OpenCvFactAttribute : FactAttribute
 }
 
 /// <summary>
-/// Jobs C1-C3: camera settings saved and restored, calibration files, the undistorted stream on the points.
+/// Camera settings saved and restored, calibration files, the undistorted stream on the points.
 /// </summary>
 public class CameraFusionTests
 {

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs D1-D4: frames of known points drawn through PointCloud's entry from the players.
+/// Frames of known points drawn through PointCloud's entry from the players.
 /// </summary>
 public class DrawingTests
 {

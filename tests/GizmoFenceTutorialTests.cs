@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs O1-O3: the orientation gizmo, the electronic fence and the tutorials.
+/// The orientation gizmo, the electronic fence and the tutorials.
 /// </summary>
 public class GizmoFenceTutorialTests
 {

@@ -10,7 +10,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs V1-V4: the live LiDAR through the SDK stand-in, which replays a file made here.
+/// The live LiDAR through the SDK stand-in, which replays a file made here.
 /// </summary>
 public class LiveTests
 {

@@ -7,7 +7,7 @@ using lordalio;
 using Xunit;
 
 /// <summary>
-/// Jobs L1, L2, L7: select a local pcap / .inno_pc / .inno_pc_xyz file, see its details, play it,
+/// Select a local pcap / .inno_pc / .inno_pc_xyz file, see its details, play it,
 /// step, stop and seek with the slider, and start with a file named on the command line.
 /// </summary>
 public class LocalPlaybackTests

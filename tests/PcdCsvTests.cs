@@ -7,7 +7,7 @@ using Xunit;
 using static BagTests;
 
 /// <summary>
-/// PCD and CSV playback, multi-file PCD selections (job L4) and the export of the shown frame (job L6).
+/// PCD and CSV playback, multi-file PCD selections and the export of the shown frame.
 /// </summary>
 public class PcdCsvTests
 {

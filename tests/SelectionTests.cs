@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs S1-S3 on a drawn frame seen by the main camera at the origin looking along +Z.
+/// Point selection, listing and saving on a drawn frame seen by the main camera at the origin looking along +Z.
 /// </summary>
 public class SelectionTests
 {

@@ -48,12 +48,12 @@ namespace Draverix
         }
 
         /// <summary>
-        /// Older name of Inno_BitConvertToint32.
+        /// Inno_BitConvertToint32 under the name the pcap reader calls.
         /// </summary>
         public int Beltarix_BitConvertToint32(byte[] bytes, int offset) => Inno_BitConvertToint32(bytes, offset);
 
         /// <summary>
-        /// Older name of Inno_BitConvertToUint16.
+        /// Inno_BitConvertToUint16 under the name the XYZ point readers call.
         /// </summary>
         public ushort Beltarix_BitConvertToUint16(byte[] bytes, int offset) => Inno_BitConvertToUint16(bytes, offset);
 
