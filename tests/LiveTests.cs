@@ -24,19 +24,22 @@ public class LiveTests
     static int Expected(int frameId) => 2 * PerPacket[(frameId - 1) % 3];
 
     /// <summary>
-    /// A fresh scene whose stand-in LiDAR replays three frames of sphere packets (type 5).
+    /// A fresh scene whose stand-in LiDAR replays the file (by default three frames of sphere packets, type 5).
     /// </summary>
-    static string Build()
+    static string Build(MemoryStream file = null)
     {
         string dir = Path.Combine(Path.GetTempPath(), "v-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
-        var file = new MemoryStream();
-        for (int f = 1; f <= 3; f++)
+        if (file == null)
         {
-            for (int p = 0; p < 2; p++)
+            file = new MemoryStream();
+            for (int f = 1; f <= 3; f++)
             {
-                var points = Enumerable.Range(0, PerPacket[f - 1]).Select(i => PacketFiles.SpherePoint((uint)(500 + 100 * i), (short)(40 * i), (short)(10 * p), 30));
-                file.Write(PacketFiles.Packet(5, (ulong)f, f * 1e5, 35, points.ToArray()));
+                for (int p = 0; p < 2; p++)
+                {
+                    var points = Enumerable.Range(0, PerPacket[f - 1]).Select(i => PacketFiles.SpherePoint((uint)(500 + 100 * i), (short)(40 * i), (short)(10 * p), 30));
+                    file.Write(PacketFiles.Packet(5, (ulong)f, f * 1e5, 35, points.ToArray()));
+                }
             }
         }
         string replay = Path.Combine(dir, "replay.inno_pc");
@@ -222,8 +225,6 @@ public class LiveTests
     [Fact]
     public void LiveAndLocalPlaybackOfOneFileGiveTheSameChannelsReflectancesAndTimes()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "v-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
         var file = new MemoryStream();
         for (int f = 1; f <= 3; f++)
         {
@@ -238,17 +239,13 @@ public class LiveTests
                 }).ToArray()));
             }
         }
-        string replay = Path.Combine(dir, "replay.inno_pc");
-        File.WriteAllBytes(replay, file.ToArray());
-        setenv("INNO_LIDAR_REPLAY_FILE", replay, 1);
         var shown = new List<(int, int, string)>();
         void Shown()
         {
             var pmi = PointCloud.Instance.CurrentFramePMI;
             shown.Add((pmi.extra[0], pmi.reflectances[2], DetailsPanel.Instance.TimestampText.text));
         }
-        Scene.Build(dir);
-        Host.Frame();
+        string dir = Build(file);
         Connect("127.0.0.1", 0);
         Host.Wait(1);
         Host.Do("UDPClient.DisConnectLidarOpenLive");
@@ -256,7 +253,7 @@ public class LiveTests
         Scene.Build(dir);
         Host.Frame();
         Host.Do("LocalDataController.SelectLocalFile");
-        Host.Do("choose " + replay);
+        Host.Do("choose " + Path.Combine(dir, "replay.inno_pc"));
         Host.Do("LocalDataPlayer.Player_PlayPause");
         Host.Wait(0.5);
         Shown();
