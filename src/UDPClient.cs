@@ -98,14 +98,14 @@ public class UDPClient : MonoBehaviour
     public  bool canRecvMsg = false;
     public bool ifPause = false;
     private StreamWriter sw_log;
-    private Queue<byte[]> xyzrQueue;
+    private ConcurrentQueue<byte[]> xyzrQueue;
     public bool RecordLogMsg;
     private void Awake()
     {
         Instance = this;
         pointBytesArrayQueue = new ConcurrentQueue<byte[]>();
-        cframeQueue = new Queue<inno_cframe_pcd>();
-        xyzrQueue = new Queue<byte[]>();
+        cframeQueue = new ConcurrentQueue<inno_cframe_pcd>();
+        xyzrQueue = new ConcurrentQueue<byte[]>();
         GeneraDelegate();
     }
     private void Start()
@@ -238,6 +238,7 @@ public class UDPClient : MonoBehaviour
             catch (Exception error)
             {
                 Debug.LogError(error);
+                yield break;
             }
 
             cancellationToken = tokenSource.Token;
@@ -292,6 +293,8 @@ public class UDPClient : MonoBehaviour
 
         canRecvMsg = false;
         tokenSource.Cancel();
+        // Let the parse task end before the queues are cleared, so no frame is queued after the clear.
+        if (ParseData_Task != null) Task.WaitAny(ParseData_Task);
         ParseData_Task = null;
 
         if (coroutine != null)
@@ -577,7 +580,7 @@ public class UDPClient : MonoBehaviour
 
 
     }
-    Queue<inno_cframe_pcd> cframeQueue;
+    ConcurrentQueue<inno_cframe_pcd> cframeQueue;
 
     Task ParseData_Task = null;
 
@@ -603,8 +606,9 @@ public class UDPClient : MonoBehaviour
                 continue;
             }
 
-            item = cframeQueue.Dequeue();
-            message0 = xyzrQueue.Dequeue();
+            // The parse task queues a frame's points before the frame, so both are there.
+            cframeQueue.TryDequeue(out item);
+            xyzrQueue.TryDequeue(out message0);
 
 
             if (item.item_number > 0)
@@ -934,7 +938,7 @@ public class UDPClient : MonoBehaviour
         processStartInfo.RedirectStandardInput = true;
         processStartInfo.RedirectStandardOutput = true;
 
-        Process process = new Process();
+        using Process process = new Process();
         process.StartInfo = processStartInfo;
         process.Start();
 
@@ -958,6 +962,7 @@ public class UDPClient : MonoBehaviour
                 output = reader.ReadToEnd();
         }
 
+        process.WaitForExit();
         return output.Contains("Check");
     }
 
@@ -974,7 +979,7 @@ public class UDPClient : MonoBehaviour
             //Close modalWindowManager
             Debug.Log("Right Password");
             modalWindowManager.ModalWindowOut();
-            PlayerPrefs.SetString("rootpwd", Global.Instance.UserPW);
+            // The password stays in memory only: it is not written to the preferences in plain text.
 
             CheckSDKEnv();
 
@@ -1032,7 +1037,7 @@ public class UDPClient : MonoBehaviour
     /// <returns></returns>
     private Tuple<string, string> CreateProcess(string args = null, string command = null)    
     {
-        var process = new Process()
+        using var process = new Process()
         {
             StartInfo = { FileName = "/bin/bash",
                           Arguments = args,

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -205,21 +204,29 @@ public class LiveTests
     }
 
     [Fact]
-    public void WrongPasswordGivesNoticeAndClearsTheField()
+    public void WrongPasswordGivesNoticeAndTheRightOneIsNotStored()
     {
-        Build();
-        // Where sudo asks for no password any password passes and the install branch would run: not here.
-        var sudo = Process.Start(new ProcessStartInfo("/bin/bash", "-c \"sudo -n true\"") { RedirectStandardError = true });
-        sudo.WaitForExit();
-        if (sudo.ExitCode == 0)
+        string dir = Build();
+        // A sudo whose password is "right"; it runs the password check's echo and nothing else.
+        File.WriteAllText(Path.Combine(dir, "sudo"), "#!/bin/sh\nread pw\n[ \"$pw\" = right ] || exit 1\nshift 3\n[ \"$1\" = echo ] && exec \"$@\"\nexit 0\n");
+        File.SetUnixFileMode(Path.Combine(dir, "sudo"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+        string path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
+        try
         {
-            return;
+            Host.Do("type GlobalRef.PWInputField not-the-password");
+            Host.Do("UDPClient.ConfirmEnterPassword PasswordModal");
+            Assert.Equal("Password Is Not Right, Please Try Again!", Notice);
+            Assert.Equal("", GlobalRef.Instance.PWInputField.text);
+            Host.Do("type GlobalRef.PWInputField right");
+            Host.Do("UDPClient.ConfirmEnterPassword PasswordModal");
+            Assert.Equal("SDK replication is in progress, please restart Metaview later", Notice);
+            Assert.False(PlayerPrefs.HasKey("rootpwd"));
         }
-        Host.Do("type GlobalRef.PWInputField not-the-password");
-        Host.Do("UDPClient.ConfirmEnterPassword PasswordModal");
-        Assert.Equal("Password Is Not Right, Please Try Again!", Notice);
-        Assert.Equal("", GlobalRef.Instance.PWInputField.text);
-        Assert.False(PlayerPrefs.HasKey("rootpwd"));
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
     }
 
     [Fact]
