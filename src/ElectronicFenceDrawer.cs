@@ -106,11 +106,16 @@ public class ElectronicFenceDrawer : MonoBehaviour
             {
                 mFilter = MethodExtensionForUnity.GetOrAddComponent<MeshFilter>(this.gameObject);
             }
+            else
+            {
+                // The previous Draw's mesh is replaced, so it is destroyed.
+                Destroy(mFilter.sharedMesh);
+            }
             mFilter.mesh = msh;
         }
 
-        // Needs a WireframeShader; without one wf is null here and this throws.
-        if (!wf.enabled && wf.wireframeObject == null) {
+        // Only an object with a WireframeShader has wf; without one the fill mesh is drawn alone.
+        if (wf != null && !wf.enabled && wf.wireframeObject == null) {
             wf.StartFunction();
         }
 

@@ -835,8 +835,8 @@ public class MeshesManager : MonoBehaviour
             right = a.x > b.x ? a.x : b.x;
 
 
-        // Rotates 90° about Z only, without localRotation.
-        Quaternion rotationY90 = Quaternion.Euler(0, 0, 90);
+        // Rotates as the points are displayed: 90° about Z, then localRotation.
+        Quaternion rotationY90 = localRotation * InnoRotation;
 
         Vector3 temp = Vector3.zero,
             camPos = Vector3.zero,
@@ -904,7 +904,7 @@ public class MeshesManager : MonoBehaviour
             left = a.x > b.x ? b.x : a.x,
             right = a.x > b.x ? a.x : b.x;
 
-        Quaternion rotationY90 = Quaternion.Euler(0, 0, 90);
+        Quaternion rotationY90 = localRotation * InnoRotation;
 
         int selected = 0;
         Vector3 temp = Vector3.zero;
@@ -955,8 +955,10 @@ public class MeshesManager : MonoBehaviour
                                     FitPlane.Instance.Vector3List_RANSAC.Add(temp);
                                     FitPlane.Instance.Vector3List_OLS.Add(temp);
                                     PointCloudPerformance.Instance.ARVec3List.Add(temp);
-                                    PointCloudPerformance.Instance.ARScanLineList.Add(PointsMeshInstances[i][j].extra[k * 4 + 1]);
-                                    PointCloudPerformance.Instance.ARScanIndexList.Add(PointsMeshInstances[i][j].extra[k * 4 + 2]);
+                                    // A frame without extra values gives scanline and index 0, as in the list.
+                                    bool noExtra = PointsMeshInstances[i][j].extra == null || (k * 4 + 3) >= PointsMeshInstances[i][j].extra_len;
+                                    PointCloudPerformance.Instance.ARScanLineList.Add(noExtra ? 0 : PointsMeshInstances[i][j].extra[k * 4 + 1]);
+                                    PointCloudPerformance.Instance.ARScanIndexList.Add(noExtra ? 0 : PointsMeshInstances[i][j].extra[k * 4 + 2]);
                                     selected++;
                                 }
 

@@ -250,10 +250,11 @@ public class PointCloud : MonoBehaviour {
         CurrentFramePMI.points[i].z = points[i * 4 + 2];
         // C# % keeps the sign, so 300 gives 44, but -5 stays -5 and is not wrapped into 0..255.
         CurrentFramePMI.Finalintensities[i] = colorModeValue[i] % IntensityUpperLimit;
-        // With distance scale on, extra must be non-null and hold 4 * ppc values.
+        // With distance scale on, a frame's extra array must hold 4 * ppc values; a frame without
+        // one reads as ROI 0.
         if (Global.Instance.ActiveDistanceScale)
         {
-            CurrentFramePMI.uv3s[i].x = CurrentFramePMI.extra[4 * i + 3];
+            CurrentFramePMI.uv3s[i].x = CurrentFramePMI.extra != null ? CurrentFramePMI.extra[4 * i + 3] : 0;
         }
     }
     public void PMIUpdateWithoutIntensity(int i)
@@ -263,7 +264,7 @@ public class PointCloud : MonoBehaviour {
         CurrentFramePMI.points[i].z = points[i * 4 + 2];
         if (Global.Instance.ActiveDistanceScale)
         {
-            CurrentFramePMI.uv3s[i].x = CurrentFramePMI.extra[4 * i + 3];
+            CurrentFramePMI.uv3s[i].x = CurrentFramePMI.extra != null ? CurrentFramePMI.extra[4 * i + 3] : 0;
         }
     }
     /// <summary>
@@ -277,12 +278,12 @@ public class PointCloud : MonoBehaviour {
         CurrentFramePMI.points[i].z = points[i * 4 + 2];
         if (Global.Instance.ActiveDistanceScale)
         {
-            CurrentFramePMI.uv3s[i].x = CurrentFramePMI.extra[4 * i + 3];
+            CurrentFramePMI.uv3s[i].x = CurrentFramePMI.extra != null ? CurrentFramePMI.extra[4 * i + 3] : 0;
         }
         // A zero range becomes 1 so that equal min and max do not divide by zero.
         if (DistanceRange == 0)
             DistanceRange = 1;
-        CurrentFramePMI.colors[i] = CurrentFramePMI.extra != null ? Global.Instance.UniversalColorSpace.Evaluate((float)(extra - StartPoint) / DistanceRange) : Color.black;
+        CurrentFramePMI.colors[i] = Global.Instance.UniversalColorSpace.Evaluate((float)(extra - StartPoint) / DistanceRange);
     }
     GameObject centerPointObj;
     GameObject endPointObj;
@@ -406,7 +407,7 @@ public class PointCloud : MonoBehaviour {
                 }
                 break;
             case 3:
-                if (DebugMode.Instance.UseUniversalValue)
+                if (DebugMode.Instance.UseUniversalValue && CurrentFramePMI.extra != null)
                 {
                     for (int i = 0; i < ppc; ++i)
                     {
@@ -436,7 +437,7 @@ public class PointCloud : MonoBehaviour {
                 }
                 break;
             case 4:
-                if (DebugMode.Instance.UseUniversalValue)
+                if (DebugMode.Instance.UseUniversalValue && CurrentFramePMI.extra != null)
                 {
                     for (int i = 0; i < ppc; ++i)
                     {
@@ -469,7 +470,7 @@ public class PointCloud : MonoBehaviour {
 
                 break;
             case 5:
-                if (DebugMode.Instance.UseUniversalValue)
+                if (DebugMode.Instance.UseUniversalValue && CurrentFramePMI.extra != null)
                 {
                     for (int i = 0; i < ppc; ++i)
                     {
@@ -496,7 +497,7 @@ public class PointCloud : MonoBehaviour {
                 }
                 break;
             case 6:
-                if (DebugMode.Instance.UseUniversalValue)
+                if (DebugMode.Instance.UseUniversalValue && CurrentFramePMI.extra != null)
                 {
                     for (int i = 0; i < ppc; ++i)
                     {

@@ -78,6 +78,11 @@ public class DrawingTests
         Assert.Equal(new Vector3(4, -5, 6), PointCloud.Instance.CurrentFramePMI.points[1]);
         Assert.Equal(Global.Instance.UniversalColorSpace.Evaluate(0.5f), PointCloud.Instance.CurrentFramePMI.colors[1]);
         Assert.Equal("2", DetailsPanel.Instance.PointCountText.text);
+        // A frame without extra values: the universal channel mode (with distance scale) draws it black.
+        Global.Instance.RenderMode = 3;
+        Global.Instance.ActiveDistanceScale = true;
+        PointCloud.Instance.LoadMeshFromWSWithTopic(Bytes(Points[..2]), 32, null, 0, 0, 0, 7, new[] { 1, 2 }, new float[2]);
+        Assert.Equal(Color.black, PointCloud.Instance.CurrentFramePMI.colors[1]);
     }
 
     [Fact]

@@ -140,6 +140,13 @@ public class GizmoFenceTutorialTests
         drawer.vertices.Reverse();
         Host.Do("FenceDrawer.Draw");
         Assert.Equal(0.3f, Area(drawer.GetComponent<MeshFilter>().mesh), 4);
+        // A drawer without a wireframe starts and draws its fill alone.
+        var plain = new GameObject("PlainFenceDrawer");
+        plain.transform.SetParent(drawer.transform.parent, false);
+        var plainDrawer = plain.AddComponent<ElectronicFenceDrawer>();
+        plainDrawer.vertices = drawer.vertices;
+        plainDrawer.StartFunction();
+        Assert.Equal(0.3f, Area(plain.GetComponent<MeshFilter>().mesh), 4);
     }
 
     [Fact]

@@ -109,5 +109,11 @@ public class SelectionTests
         foreach (string line in drag) Host.Do(line);
         Assert.Contains("Distance: 9.759 m", FitPlane.Instance.PerformanceResultText.text);
         Assert.StartsWith("Horizontal: 1.1", PointCloudPerformance.Instance.AngleResolutionText.text);
+        // The same plane 2 m farther in a frame without extra values is fitted too.
+        p = p.Select(q => q + new Vector3(0, 0, 2)).ToArray();
+        PointCloud.Instance.LoadMeshFromWSWithTopic(DrawingTests.Bytes(p), 49 * 16, null, 0, 0, 0, 2, new int[49], new float[49]);
+        Host.Frame();
+        foreach (string line in drag) Host.Do(line);
+        Assert.Contains("Distance: 11.71", FitPlane.Instance.PerformanceResultText.text);
     }
 }
