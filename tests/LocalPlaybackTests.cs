@@ -24,12 +24,12 @@ public class LocalPlaybackTests
     /// <summary>
     /// Frames first, first+1, ... apart by gapUs; frame k has k + 2 sphere points (type 5) in two packets.
     /// </summary>
-    static List<byte[]> SpherePackets(int frames, ulong first, double gapUs, byte type = 5, int itemSize = 50)
+    static List<byte[]> SpherePackets(int frames, ulong first, double gapUs, byte type = 5, int itemSize = 50, ushort refl = 9)
     {
         var packets = new List<byte[]>();
         for (int k = 1; k <= frames; k++)
         {
-            var points = Enumerable.Range(0, k + 2).Select(i => PacketFiles.SpherePoint((uint)(500 + 100 * i), 0, 0, 9)).ToArray();
+            var points = Enumerable.Range(0, k + 2).Select(i => PacketFiles.SpherePoint((uint)(500 + 100 * i), 0, 0, refl)).ToArray();
             packets.Add(PacketFiles.Packet(type, first + (ulong)k - 1, T0 + k * gapUs, itemSize, points.Take(2).ToArray()));
             packets.Add(PacketFiles.Packet(type, first + (ulong)k - 1, T0 + k * gapUs, itemSize, points.Skip(2).ToArray()));
         }
@@ -159,6 +159,27 @@ public class LocalPlaybackTests
             var p = PointCloud.Instance.points;
             Assert.Equal(file.EndsWith("xyz") ? new[] { 2f, 2f, 3f } : new[] { 0f, 0f, 5f }, new[] { p[0], p[1], p[2] });
         }
+
+        // A file that starts with a type-5 packet goes through the converter; its type-1 frames keep reflectances above 255.
+        Select(Write(dir, "mixed.inno_pc", SpherePackets(1, 1, 1e5).Concat(SpherePackets(3, 1, 1e5, 1, 35, 300).Skip(2)).SelectMany(p => p).ToArray()));
+        Host.Do("LocalDataPlayer.Player_NextFrame");
+        Host.Do("LocalDataPlayer.Player_NextFrame");
+        Assert.Equal(("[ 2 / 3 ]", "2", "4", 300), (Progress, FrameId, Points, PointCloud.Instance.CurrentFramePMI.reflectances[0]));
+
+        // In ROI mode the points with roi != 0 (the middle one) make their own mesh, with their own reflectance and intensity.
+        var roiPoints = Enumerable.Range(0, 3).Select(i => PacketFiles.XyzPoint(i, 0, 1)).ToArray();
+        for (int i = 0; i < 3; i++) (roiPoints[i][19], roiPoints[i][22], roiPoints[i][24]) = ((byte)(i == 1 ? 4 : 0), (byte)(10 + i), (byte)(20 + i));
+        Select(Write(dir, "roi.inno_pc_xyz", new[] { 1UL, 2UL }.SelectMany(k => PacketFiles.Packet(6, k, T0 + k * 1e5, 30, roiPoints)).ToArray()));
+        LocalDataPlayer.Instance.falcon_roi_mode = true;
+        Host.Do("LocalDataPlayer.Player_NextFrame");
+        LocalDataPlayer.Instance.falcon_roi_mode = false;
+        var roi = PointCloud.Instance.CurrentFramePMI;
+        Assert.Equal((1, 11, 21), (roi.pointsNum, roi.reflectances[0], roi.intensities[0]));
+
+        // The first frame of 70-byte packets, whatever its id: 1200 points of frame 5.
+        string big = Write(dir, "big.inno_pc_xyz", new[] { 5UL, 5UL, 5UL, 6UL }.SelectMany(k => PacketFiles.Packet(6, k, T0, 30, Enumerable.Repeat(PacketFiles.XyzPoint(1, 2, 3), 400).ToArray())).ToArray());
+        var first = LocalDataPlayer.Instance.Getcframe(big).First();
+        Assert.Equal((5u, 1200u), (first.idx, first.item_number));
     }
 
     [Fact]

@@ -40,8 +40,7 @@ namespace lordalio
                 foreach (beltarix_cframe_pcd cframe in Getcframe_Pcd(FilePath, 0))
                 {
                     // A fresh attribute set per frame. The facet and intensity arrays are indexed
-                    // by the source point index i, not by the split index, so they must hold at
-                    // least MAXPOINTS entries.
+                    // like the points of their mesh.
                     PointAttributes pa = new PointAttributes(SysConfig.Instance.MAXPOINTS);
                     int pointcount = (int)cframe.item_number;
                     // Four floats of 4 bytes per point (x, y, z and one unused slot), so 1000
@@ -54,6 +53,8 @@ namespace lordalio
                     // roi.
                     int[] extra0 = new int[pointcount * 4];
                     int[] extra1 = null;
+                    int[] reflectance1 = null;
+                    PointAttributes pa1 = null;
 
                     // The second buffers exist only in ROI mode. Outside it, message1 stays null
                     // and every point goes to buffer 0.
@@ -61,6 +62,8 @@ namespace lordalio
                     {
                         message1 = new byte[pointcount * 16];
                         extra1 = new int[pointcount * 4];
+                        reflectance1 = new int[pointcount];
+                        pa1 = new PointAttributes(pointcount);
                     }
 
 
@@ -80,6 +83,8 @@ namespace lordalio
                         ConverterByteFloat local_cbf_beltarix_pointxyz = null;
                         int point_position;
                         int[] preExtra;
+                        int[] preReflectance;
+                        PointAttributes prePa;
 
                         // Points with a nonzero roi go to the second stream, and the rest go to
                         // the first. Each stream keeps its own dense index, so neither buffer has
@@ -90,6 +95,8 @@ namespace lordalio
                             point_position = target_idx_1 * 4;
                             target_idx_1++;
                             preExtra = extra1;
+                            preReflectance = reflectance1;
+                            prePa = pa1;
                         }
                         else
                         {
@@ -97,6 +104,8 @@ namespace lordalio
                             point_position = target_idx_0 * 4;
                             target_idx_0++;
                             preExtra = extra0;
+                            preReflectance = reflectance_POINTs;
+                            prePa = pa;
                         }
 
                         uint refl = cframe.pcd_cpoints[i].refl;
@@ -104,12 +113,10 @@ namespace lordalio
                         float y = cframe.pcd_cpoints[i].y;
                         float z = cframe.pcd_cpoints[i].z;
 
-                        pa.byteAttributeDic["facet"][i] = cframe.pcd_cpoints[i].facet;
-                        pa.intAttributeDic["intensity"][i] = cframe.pcd_cpoints[i].intensity;
-
-                        // The reflectance array is indexed by the source index and shared by both
-                        // meshes, unlike the split point buffers.
-                        reflectance_POINTs[i] = (ushort)refl;
+                        // Each mesh has its own attributes, at the dense index of the point.
+                        prePa.byteAttributeDic["facet"][point_position / 4] = cframe.pcd_cpoints[i].facet;
+                        prePa.intAttributeDic["intensity"][point_position / 4] = cframe.pcd_cpoints[i].intensity;
+                        preReflectance[point_position / 4] = (ushort)refl;
 
                         local_cbf_beltarix_pointxyz.myfloats[point_position] = x;
                         local_cbf_beltarix_pointxyz.myfloats[point_position + 1] = y;
@@ -174,8 +181,8 @@ namespace lordalio
                     }
                     if (target_idx_1 > 0)
                     {
-                        pa.timestamp = cframe.ts_us_start;
-                        PointCloud.Instance.LoadMeshFromWSWithTopic(message1, target_idx_1 * 16, extra1, target_idx_1 * 4, 0, 1, (int)cframe.frame_id, reflectance_POINTs, true, pa);
+                        pa1.timestamp = cframe.ts_us_start;
+                        PointCloud.Instance.LoadMeshFromWSWithTopic(message1, target_idx_1 * 16, extra1, target_idx_1 * 4, 0, 1, (int)cframe.frame_id, reflectance1, true, pa1);
                     }
                     currentLocalFilesFrame = cframe;
 
@@ -735,9 +742,8 @@ namespace lordalio
                     }
                     subframe_size = (uint)(innodatapacketheader[10] + (innodatapacketheader[11] << 8) + (innodatapacketheader[12] << 16) + (innodatapacketheader[13] << 24));
                     ts_start_us = BitConverter.ToDouble(innodatapacketheader, 16);  //帧开始时间
-                    // The shifts of 32 and more are done on int, where C# masks the shift count,
-                    // so bytes 30–33 are added into the low bytes instead of the high ones.
-                    idx = (uint)(innodatapacketheader[26] + (innodatapacketheader[27] << 8) + (innodatapacketheader[28] << 16) + (innodatapacketheader[29] << 24) + (innodatapacketheader[30] << 32) + (innodatapacketheader[31] << 40) + (innodatapacketheader[32] << 48) + (innodatapacketheader[33] << 56));
+                    // 64-bit little-endian frame id; idx keeps its low 32 bits.
+                    idx = (uint)((uint)(innodatapacketheader[26] + (innodatapacketheader[27] << 8) + (innodatapacketheader[28] << 16) + (innodatapacketheader[29] << 24)) + ((ulong)innodatapacketheader[30] << 32) + ((ulong)innodatapacketheader[31] << 40) + ((ulong)innodatapacketheader[32] << 48) + ((ulong)innodatapacketheader[33] << 56));
                     item_number = (uint)((innodatapacketheader[41] << 16) + (innodatapacketheader[40] << 8) + (innodatapacketheader[39]));  //当点有几点
                     item_size = (ushort)(innodatapacketheader[42] + (innodatapacketheader[43] << 8));
                     flag_value = (ushort)(innodatapacketheader[48] + (innodatapacketheader[49] << 8));
@@ -749,8 +755,12 @@ namespace lordalio
                     Ele_t_div_2_msb = innodatapacketheader[53];
 
 
-                    // cframe.idx starts at its default value, so the first packet counts as a new
-                    // id unless that id equals the default.
+                    // The first packet starts the frame, so only a later id change counts as new.
+                    if (itm_index == 0)
+                    {
+                        cframe.idx = idx;
+                        cframe.ts_us_start = ts_start_us;
+                    }
                     if (cframe.idx != idx)
                     {
                         // Frames of 1000 points or fewer are dropped as incomplete.

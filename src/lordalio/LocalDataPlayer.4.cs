@@ -54,10 +54,15 @@ namespace lordalio
 							    reflectance_POINTs = new int[real_number];
 							    int[] extra0 = new int[real_number * 4];
 							    int[] extra1 = null;
+							    // The roi mesh has its own attributes, indexed like its points.
+							    int[] roiReflectance = null;
+							    PointAttributes roiPa = null;
 							    if (falcon_roi_mode)
 							    {
 								    message1 = new byte[real_number * 16];
 								    extra1 = new int[real_number * 4];
+								    roiReflectance = new int[real_number];
+								    roiPa = new PointAttributes(real_number);
 							    }
 
 							    ConverterByteFloat CBF0= new ConverterByteFloat() { mybytes = message0};
@@ -70,6 +75,8 @@ namespace lordalio
 								    ConverterByteFloat cbf;
 								    int idx;
 								    int[] ex;
+								    int[] rf;
+								    PointAttributes at;
 		
 								    if (falcon_roi_mode && roi != 0)
 								    {
@@ -77,6 +84,8 @@ namespace lordalio
 									    idx = target_idx_1 << 2;
 									    target_idx_1++;
 									    ex = extra1;
+									    rf = roiReflectance;
+									    at = roiPa;
 								    }
 								    else
 								    {
@@ -84,15 +93,17 @@ namespace lordalio
 									    idx = target_idx_0 << 2;
 									    target_idx_0++;
 									    ex = extra0;
+									    rf = reflectance_POINTs;
+									    at = pa;
 								    }
 
 								    uint refl = cframe.pcd_cpoints[i].refl;
-								    reflectance_POINTs[i] = (ushort) refl;
+								    rf[idx >> 2] = (ushort) refl;
 								    cbf.myfloats[idx] = cframe.pcd_cpoints[i].x;
 								    cbf.myfloats[idx + 1] = cframe.pcd_cpoints[i].y;
 								    cbf.myfloats[idx + 2] = cframe.pcd_cpoints[i].z;
-								    pa.byteAttributeDic["facet"][i] = cframe.pcd_cpoints[i].facet;
-								    pa.intAttributeDic["intensity"][i] = cframe.pcd_cpoints[i].intensity;
+								    at.byteAttributeDic["facet"][idx >> 2] = cframe.pcd_cpoints[i].facet;
+								    at.intAttributeDic["intensity"][idx >> 2] = cframe.pcd_cpoints[i].intensity;
 								    cbf.myfloats[idx + 3] = cframe.pcd_cpoints[i].radius;
 								    ex[idx] = cframe.pcd_cpoints[i].channel;
 								    ex[idx + 1] = cframe.pcd_cpoints[i].scan_id;
@@ -144,8 +155,8 @@ namespace lordalio
 							    }
 							    if (target_idx_1 > 0)
 							    {
-								    pa.timestamp = cframe.ts_us_start;
-								    PointCloud.Instance.LoadMeshFromWSWithTopic(message1, target_idx_1 * 16, extra1, target_idx_1 * 4, 0, 1, (int)cframe.frame_id, reflectance_POINTs,false,pa);
+								    roiPa.timestamp = cframe.ts_us_start;
+								    PointCloud.Instance.LoadMeshFromWSWithTopic(message1, target_idx_1 * 16, extra1, target_idx_1 * 4, 0, 1, (int)cframe.frame_id, roiReflectance,false,roiPa);
 							    }
 							    currentLocalFilesFrame = cframe;
 
@@ -192,10 +203,15 @@ namespace lordalio
 						    reflectance_POINTs = new int[real_number];
 						    int[] extra1 = new int[real_number * 4];
 						    int[] extra0 = null;
+						    // The roi mesh has its own attributes, indexed like its points.
+						    int[] roiReflectance = null;
+						    PointAttributes roiPa = null;
 						    if (falcon_roi_mode)
 						    {
 							    message0 = new byte[real_number * 16];
 							    extra0 = new int[real_number * 4];
+							    roiReflectance = new int[real_number];
+							    roiPa = new PointAttributes(real_number);
 						    }
 
 						    ConverterByteFloat CBF1= new ConverterByteFloat() { mybytes = message1};
@@ -213,12 +229,16 @@ namespace lordalio
 							    ConverterByteFloat cbf;
 							    int idx;
 							    int[] ex;
+							    int[] rf;
+							    PointAttributes at;
 							    if (falcon_roi_mode && roi != 0) //falcon sdk 内部，roi不为0 为划重点区域 为0不划
 							    {
 								    cbf = CBF0;
 								    idx = target_idx_0 << 2;
 								    target_idx_0++;
 								    ex = extra0;
+								    rf = roiReflectance;
+								    at = roiPa;
 							    }
 							    else
 							    {
@@ -226,15 +246,17 @@ namespace lordalio
 								    idx = target_idx_1 << 2;
 								    target_idx_1++;
 								    ex = extra1;
+								    rf = reflectance_POINTs;
+								    at = pa;
 							    }
 
 							    uint refl = cframe.pcd_cpoints[i].refl;
 							    float x = cframe.pcd_cpoints[i].x;
 							    float y = cframe.pcd_cpoints[i].y;
 							    float z = cframe.pcd_cpoints[i].z;
-							    pa.byteAttributeDic["facet"][i] = cframe.pcd_cpoints[i].facet;
-							    pa.intAttributeDic["intensity"][i] = cframe.pcd_cpoints[i].intensity;
-							    reflectance_POINTs[i] = (ushort) refl;
+							    at.byteAttributeDic["facet"][idx >> 2] = cframe.pcd_cpoints[i].facet;
+							    at.intAttributeDic["intensity"][idx >> 2] = cframe.pcd_cpoints[i].intensity;
+							    rf[idx >> 2] = (ushort) refl;
 							    cbf.myfloats[idx] = x;
 							    cbf.myfloats[idx + 1] = y;
 							    cbf.myfloats[idx + 2] = z;
@@ -290,9 +312,9 @@ namespace lordalio
 
 						    if (target_idx_0 > 0)
 						    {
-							    pa.timestamp = cframe.ts_us_start;
+							    roiPa.timestamp = cframe.ts_us_start;
 							    PointCloud.Instance.LoadMeshFromWSWithTopic(message0, target_idx_0 * 16, extra0,
-								    target_idx_0 * 4, 0, 1, (int) cframe.frame_id, reflectance_POINTs,false,pa);
+								    target_idx_0 * 4, 0, 1, (int) cframe.frame_id, roiReflectance,false,roiPa);
 						    }
 						    currentLocalFilesFrame = cframe;
 
@@ -424,10 +446,15 @@ namespace lordalio
 								    reflectance_POINTs = new int[real_number];
 								    int[] extra0 = new int[real_number * 4];
 								    int[] extra1 = null;
+								    // The roi mesh has its own attributes, indexed like its points.
+								    int[] roiReflectance = null;
+								    PointAttributes roiPa = null;
 								    if (falcon_roi_mode)
 								    {
 									    message1 = new byte[real_number * 16];
 									    extra1 = new int[real_number * 4];
+									    roiReflectance = new int[real_number];
+									    roiPa = new PointAttributes(real_number);
 								    }
 
 								    ConverterByteFloat CBF0= new ConverterByteFloat() { mybytes = message0};
@@ -441,6 +468,8 @@ namespace lordalio
 									    ConverterByteFloat cbf;
 									    int idx;
 									    int[] ex;
+									    int[] rf;
+									    PointAttributes at;
 		
 									    if (falcon_roi_mode && roi != 0)
 									    {
@@ -448,6 +477,8 @@ namespace lordalio
 										    idx = target_idx_1 << 2;
 										    target_idx_1++;
 										    ex = extra1;
+										    rf = roiReflectance;
+										    at = roiPa;
 									    }
 									    else
 									    {
@@ -455,15 +486,17 @@ namespace lordalio
 										    idx = target_idx_0 << 2;
 										    target_idx_0++;
 										    ex = extra0;
+										    rf = reflectance_POINTs;
+										    at = pa;
 									    }
 
 									    uint refl = cframe.pcd_cpoints[i].refl;
-									    reflectance_POINTs[i] = (ushort) refl;
+									    rf[idx >> 2] = (ushort) refl;
 									    cbf.myfloats[idx] = cframe.pcd_cpoints[i].x;
 									    cbf.myfloats[idx + 1] = cframe.pcd_cpoints[i].y;
 									    cbf.myfloats[idx + 2] = cframe.pcd_cpoints[i].z;
-									    pa.byteAttributeDic["facet"][i] = cframe.pcd_cpoints[i].facet;
-									    pa.intAttributeDic["intensity"][i] = cframe.pcd_cpoints[i].intensity;
+									    at.byteAttributeDic["facet"][idx >> 2] = cframe.pcd_cpoints[i].facet;
+									    at.intAttributeDic["intensity"][idx >> 2] = cframe.pcd_cpoints[i].intensity;
 									    cbf.myfloats[idx + 3] = cframe.pcd_cpoints[i].radius;
 									    ex[idx] = cframe.pcd_cpoints[i].channel;
 									    ex[idx + 1] = cframe.pcd_cpoints[i].scan_id;
@@ -516,8 +549,8 @@ namespace lordalio
 								    }
 								    if (target_idx_1 > 0)
 								    {
-									    pa.timestamp = cframe.ts_us_start;
-									    PointCloud.Instance.LoadMeshFromWSWithTopic(message1, target_idx_1 * 16, extra1, target_idx_1 * 4, 0, 1, (int)cframe.frame_id, reflectance_POINTs,false,pa);
+									    roiPa.timestamp = cframe.ts_us_start;
+									    PointCloud.Instance.LoadMeshFromWSWithTopic(message1, target_idx_1 * 16, extra1, target_idx_1 * 4, 0, 1, (int)cframe.frame_id, roiReflectance,false,roiPa);
 								    }
 								    currentLocalFilesFrame = cframe;
 
@@ -564,10 +597,15 @@ namespace lordalio
 							    reflectance_POINTs = new int[real_number];
 							    int[] extra1 = new int[real_number * 4];
 							    int[] extra0 = null;
+							    // The roi mesh has its own attributes, indexed like its points.
+							    int[] roiReflectance = null;
+							    PointAttributes roiPa = null;
 							    if (falcon_roi_mode)
 							    {
 								    message0 = new byte[real_number * 16];
 								    extra0 = new int[real_number * 4];
+								    roiReflectance = new int[real_number];
+								    roiPa = new PointAttributes(real_number);
 							    }
 
 							    ConverterByteFloat CBF1= new ConverterByteFloat() { mybytes = message1};
@@ -585,12 +623,16 @@ namespace lordalio
 								    ConverterByteFloat cbf;
 								    int idx;
 								    int[] ex;
+								    int[] rf;
+								    PointAttributes at;
 								    if (falcon_roi_mode && roi != 0) //falcon sdk 内部，roi不为0 为划重点区域 为0不划
 								    {
 									    cbf = CBF0;
 									    idx = target_idx_0 << 2;
 									    target_idx_0++;
 									    ex = extra0;
+									    rf = roiReflectance;
+									    at = roiPa;
 								    }
 								    else
 								    {
@@ -598,15 +640,17 @@ namespace lordalio
 									    idx = target_idx_1 << 2;
 									    target_idx_1++;
 									    ex = extra1;
+									    rf = reflectance_POINTs;
+									    at = pa;
 								    }
 
 								    uint refl = cframe.pcd_cpoints[i].refl;
 								    float x = cframe.pcd_cpoints[i].x;
 								    float y = cframe.pcd_cpoints[i].y;
 								    float z = cframe.pcd_cpoints[i].z;
-								    pa.byteAttributeDic["facet"][i] = cframe.pcd_cpoints[i].facet;
-								    pa.intAttributeDic["intensity"][i] = cframe.pcd_cpoints[i].intensity;
-								    reflectance_POINTs[i] = (ushort) refl;
+								    at.byteAttributeDic["facet"][idx >> 2] = cframe.pcd_cpoints[i].facet;
+								    at.intAttributeDic["intensity"][idx >> 2] = cframe.pcd_cpoints[i].intensity;
+								    rf[idx >> 2] = (ushort) refl;
 								    cbf.myfloats[idx] = x;
 								    cbf.myfloats[idx + 1] = y;
 								    cbf.myfloats[idx + 2] = z;
@@ -662,9 +706,9 @@ namespace lordalio
 
 							    if (target_idx_0 > 0)
 							    {
-								    pa.timestamp = cframe.ts_us_start;
+								    roiPa.timestamp = cframe.ts_us_start;
 								    PointCloud.Instance.LoadMeshFromWSWithTopic(message0, target_idx_0 * 16, extra0,
-									    target_idx_0 * 4, 0, 1, (int) cframe.frame_id, reflectance_POINTs,false,pa);
+									    target_idx_0 * 4, 0, 1, (int) cframe.frame_id, roiReflectance,false,roiPa);
 							    }
 							    currentLocalFilesFrame = cframe;
 

@@ -516,7 +516,7 @@ ResetInnopcAttributes();
                                 uint nByteFour = (uint)(dstBytes[index + 20] | (dstBytes[index + 21] << 8) | (dstBytes[index + 22] << 16) | (dstBytes[index + 23] << 24));
                                 pointinfo.is_2nd_return = (byte)(nByteFour & 0x1);
                                 pointinfo.scan_idx = (ushort)((nByteFour >> 1) & 0x3fff);
-                                pointinfo.refl = (byte)((nByteFour >> 15) & 0x1ff);
+                                pointinfo.refl = (ushort)((nByteFour >> 15) & 0x1ff);
                                 pointinfo.type = (byte)((nByteFour >> 24) & 0x3);
                                 pointinfo.elongation = (byte)((nByteFour >> 26) & 0xf);
                                 pointinfo.channel = (byte)((nByteFour >> 30) & 0x3);

@@ -1015,7 +1015,8 @@ namespace lordalio
                         // 1000000.
                         msg.timesStamp = (ulong)BitConverter.ToDouble(tempHeaderBytes, 16) / 1000000;
                         Debug.Log("inno_pc或者inno_pc_xyz的时间：" + msg.timesStamp);
-                        timeFirst = timeStart;
+                        // A file of one record has one frame.
+                        timeFirst = timeLast = timeStart;
                         findTime1st = false;
                     }
                     else
@@ -1023,8 +1024,7 @@ namespace lordalio
                         timeLast = timeStart;
                     }
                 }
-                // This is an inclusive count: frame IDs 10 to 19 give 10. If only one record is
-                // found, timeLast stays 0 and the unsigned subtraction wraps.
+                // This is an inclusive count: frame IDs 10 to 19 give 10.
                 msg.frames = (int)(timeLast - timeFirst + 1);
                 return msg;
             }
