@@ -17,10 +17,10 @@ namespace Draverix
         public static Utils Instance = new Utils();
 
         /// <summary>
-        /// Distance offsets of the sphere points by [vertical zone, horizontal zone, channel, 0].
-        /// No published table exists, so every offset is zero.
+        /// Offsets of the sphere points in x (0) and z (1), in units of 2.5 mm, by [vertical zone,
+        /// horizontal zone, channel, axis]. No published table exists, so every offset is zero.
         /// </summary>
-        public static sbyte[,,,] nps_adjustment_ = new sbyte[16, 64, 4, 1];
+        public static sbyte[,,,] nps_adjustment_ = new sbyte[16, 64, 4, 2];
 
         public int Inno_BitConvertToint32(byte[] bytes, int offset = 0)
         {

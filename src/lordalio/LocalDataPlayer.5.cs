@@ -96,9 +96,9 @@ namespace lordalio
                         h_angle_idx &= 15;
                         v_angle_idx &= 63;
                         int offset_distance_tempor = Utils.nps_adjustment_[h_angle_idx, v_angle_idx, innocframepcd.pcd_cpoints[i].channel, 0];
-                        int offset_distance = offset_distance_tempor + 1;
-                        int offset_x = (int)(offset_distance_tempor * 0.0025);
-                        int offset_z = (int)(offset_distance * 0.0025);
+                        int offset_distance = Utils.nps_adjustment_[h_angle_idx, v_angle_idx, innocframepcd.pcd_cpoints[i].channel, 1];
+                        float offset_x = (float)(offset_distance_tempor * 0.0025);
+                        float offset_z = (float)(offset_distance * 0.0025);
                         innocframepcd.pcd_cpoints[i].x = temp_x + offset_x;
                         innocframepcd.pcd_cpoints[i].y = temp_y;
                         innocframepcd.pcd_cpoints[i].z = temp_z + offset_z;
