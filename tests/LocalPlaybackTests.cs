@@ -118,17 +118,25 @@ public class LocalPlaybackTests
         // 30 points of 50 bytes: a 1570-byte type-11 message in two IP fragments, the second padded on Ethernet.
         var big = Enumerable.Range(1, 4).Select(k => PacketFiles.Packet(11, (ulong)k, T0 + k * 1e5, 50,
             Enumerable.Range(0, 30).Select(i => PacketFiles.SpherePoint(1000, (short)i, 0, 1)).ToArray()));
+        // The same in datagrams 8 bytes longer than the message: cut back to whole records, size and count rewritten.
+        var longer = big.Select(p => p.Concat(new byte[8]).ToArray());
         var files = new[]
         {
             (PacketFiles.Pcap(SpherePackets(3, 1, 1e5), vlan: true), "frames: 3", "4"),
             (PacketFiles.Pcap(SpherePackets(3, 1, 1e5), linkType: 113), "frames: 3", "4"),
             (PacketFiles.Pcap(big, mtu: 1580), "frames: 4", "30"),
             (PacketFiles.Pcap(SpherePackets(3, 1, 1e5, 1, 35)), "frames: 3", "4"),
+            (PacketFiles.Pcap(longer, mtu: 1580), "frames: 4", "30"),
+            (PacketFiles.Pcap(longer, vlan: true, mtu: 1580), "frames: 4", "30"),
+            (PacketFiles.Pcap(longer, linkType: 113, mtu: 1580), "frames: 4", "30"),
+            (PacketFiles.Pcap(longer, linkType: 113, vlan: true, mtu: 1580), "frames: 4", "30"),
         };
         for (int f = 0; f < files.Length; f++)
         {
             Select(Write(dir, f + ".pcap", files[f].Item1));
             Assert.StartsWith(files[f].Item2 + ",", LocalDataController.Instance.Tip_FileDetails.text);
+            // What shows below is this file's frame, not the last file's.
+            DetailsPanel.Instance.FrameIndexText.text = DetailsPanel.Instance.PointCountText.text = "";
             Host.Do("LocalDataPlayer.Player_NextFrame");
             Host.Do("LocalDataPlayer.Player_NextFrame");
             Assert.Equal(("2", files[f].Item3), (FrameId, Points));

@@ -729,21 +729,21 @@ namespace lordalio
                             else
                             {
                                 //VLAN数据包
-                                bool is_Normal_Eth = (this.data_pcap[16] == 0x08 && this.data_pcap[17] == 0x00);
-                                // A tagged cooked frame is read at the same offsets as the tagged
-                                // Ethernet branch. The IP header starts at byte 18.
-                                byte VHL_B1 = this.data_pcap[18];
+                                bool is_Normal_Eth = (this.data_pcap[18] == 0x08 && this.data_pcap[19] == 0x00);
+                                // The 4-byte tag follows the 16-byte cooked header, so the
+                                // EtherType is at 18-19 and the IP header starts at byte 20.
+                                byte VHL_B1 = this.data_pcap[20];
                                 int IHL = (VHL_B1 & 15) * 4;
 
-                                IP_Head_index = IHL + 18;
+                                IP_Head_index = IHL + 20;
                                 /**包总长度**/
-                                this.pcapTotalLength = !IsStautSourceFile ? (ushort)(data_pcap[20] | (data_pcap[21] << 8)) : (ushort)((data_pcap[20] << 8) | data_pcap[21]);
+                                this.pcapTotalLength = !IsStautSourceFile ? (ushort)(data_pcap[22] | (data_pcap[23] << 8)) : (ushort)((data_pcap[22] << 8) | data_pcap[23]);
                                 /**IPID，每一个发送的IP报文都要自增**/
-                                this.lineID = !IsStautSourceFile ? (ushort)(data_pcap[22] | (data_pcap[23] << 8)) : (ushort)((data_pcap[22] << 8) | data_pcap[23]);
-                                // Same reassembly steps, with the UDP protocol byte at 27.
-                                if (data_pcap[27] == 17)
+                                this.lineID = !IsStautSourceFile ? (ushort)(data_pcap[24] | (data_pcap[25] << 8)) : (ushort)((data_pcap[24] << 8) | data_pcap[25]);
+                                // Same reassembly steps, with the UDP protocol byte at 29.
+                                if (data_pcap[29] == 17)
                                 {
-                                    Start_Fragment_off = (((data_pcap[24] << 8) | data_pcap[25]) & 0x1fff) << 3;//分片偏移量
+                                    Start_Fragment_off = (((data_pcap[26] << 8) | data_pcap[27]) & 0x1fff) << 3;//分片偏移量
                                     if (lineID_1 == -1)
                                     {
                                         if (Start_Fragment_off == 0)
