@@ -125,6 +125,15 @@ public class LocalPlaybackTests
             (PacketFiles.Pcap(big, mtu: 1580), "frames: 4", "30"),
             (PacketFiles.Pcap(SpherePackets(3, 1, 1e5, 1, 35)), "frames: 3", "4"),
         };
+        // Datagrams that the IP header marks as TCP are none the player reads: playing them shows no frame.
+        foreach (int link in new[] { 1, 113 })
+        {
+            Select(Write(dir, "tcp.pcap", PacketFiles.Pcap(SpherePackets(3, 1, 1e5), linkType: link, protocol: 6)));
+            Host.Do("LocalDataPlayer.Player_PlayPause");
+            Host.Wait(0.2);
+            Host.Do("LocalDataPlayer.Player_PlayPause");
+            Assert.True(string.IsNullOrEmpty(Points));
+        }
         for (int f = 0; f < files.Length; f++)
         {
             Select(Write(dir, f + ".pcap", files[f].Item1));
@@ -143,11 +152,15 @@ public class LocalPlaybackTests
         // Three frames of two packets with two XYZ points each.
         var xyz = Enumerable.Range(1, 3).SelectMany(k => Enumerable.Repeat(PacketFiles.Packet(6, (ulong)k, T0 + k * 1e5, 30,
             PacketFiles.XyzPoint(k, 2, 3), PacketFiles.XyzPoint(4, 5, 6)), 2));
+        byte[] Big(ulong id, int n) => PacketFiles.Packet(6, id, T0 + id * 1e5, 30, Enumerable.Repeat(PacketFiles.XyzPoint(1, 1, 1), n).ToArray());
         var files = new[]
         {
             Write(dir, "a.inno_pc_xyz", xyz.SelectMany(p => p).ToArray()),
             Write(dir, "one.inno_pc", SpherePackets(3, 1, 1e5, 1, 35).SelectMany(p => p).ToArray()),
             Write(dir, "five.inno_pc", SpherePackets(3, 1, 1e5).SelectMany(p => p).ToArray()),
+            // Frame 1 in packets of 12250 and 23980 bytes, frame 3 in one of 280: seeking frame 2 meets its
+            // first header in the last bytes of the 24000-byte window searched.
+            Write(dir, "big.inno_pc_xyz", new[] { Big(1, 406), Big(1, 797) }.Concat(xyz.Skip(2).Take(2)).Append(Big(3, 7)).SelectMany(p => p).ToArray()),
         };
         foreach (string file in files)
         {
@@ -167,8 +180,9 @@ public class LocalPlaybackTests
         string dir = DrawingTests.Data();
         Scene.Build(dir);
         // Six frames 1 s apart, over 2400 bytes, so seeking searches the file.
-        var packets = Enumerable.Range(1, 6).SelectMany(k => Enumerable.Range(0, 2).Select(_ => PacketFiles.Packet(6, (ulong)k, T0 + k * 1e6, 30,
+        IEnumerable<byte[]> Frames(IEnumerable<int> ids) => ids.SelectMany(k => Enumerable.Range(0, 2).Select(_ => PacketFiles.Packet(6, (ulong)k, T0 + k * 1e6, 30,
             Enumerable.Range(0, 5).Select(i => PacketFiles.XyzPoint(k, i, 1)).ToArray())));
+        var packets = Frames(Enumerable.Range(1, 6));
         Select(Write(dir, "s.inno_pc_xyz", packets.SelectMany(p => p).ToArray()));
         var frames = new List<string>();
         void Do(string line)
@@ -204,6 +218,19 @@ public class LocalPlaybackTests
         Do("LocalDataPlayer.Player_Pause");
         Assert.Equal(new[] { "[ 1 / 6 ]2", "[ 2 / 6 ]2", "[ 4 / 6 ]4" }, frames);
         LocalDataController.Instance.PlaySpeed = 1;
+
+        // Without frame 5, in files over and under 2400 bytes: the slider on 5 finds no frame, and on 6 shows frame 6.
+        foreach (int last in new[] { 7, 6 })
+        {
+            Select(Write(dir, "gap.inno_pc_xyz", Frames(Enumerable.Range(1, last).Where(k => k != 5)).SelectMany(p => p).ToArray()));
+            foreach (string value in new[] { "5", "6" })
+            {
+                Host.Do("slide LocalDataPlayer.Slider_DataPlayer " + value);
+                Host.Do("LocalDataPlayer.Function_ClickSlider");
+                Host.Do("LocalDataPlayer.Player_Pause");
+            }
+            Assert.Equal(("[ 6 / " + last + " ]", "6", "10"), (Progress, FrameId, Points));
+        }
 
         // A pcap of sphere packets, one to a frame (ids 700-705), seeks to the frame chosen; its first frame is no gap.
         Select(Write(dir, "s.pcap", PacketFiles.Pcap(Enumerable.Range(0, 6).Select(k => PacketFiles.Packet(1, 700 + (ulong)k, T0 + k * 1e6, 35, PacketFiles.SpherePoint(500, 0, 0, 9))))));

@@ -94,7 +94,11 @@ namespace lordalio
                 linkType = Draverix.Utils.Instance.Inno_BitConvertToint32(pcapHeader_24, 20);
                 while (canRead)
                 {
-                    fs.Read(packetHeader_16Bytes, 0, 16);
+                    // A short read is the end of the file.
+                    if (fs.Read(packetHeader_16Bytes, 0, 16) < 16)
+                    {
+                        break;
+                    }
                     caplen = Draverix.Utils.Instance.Inno_BitConvertToint32(packetHeader_16Bytes, 8);
                     if (caplen < 0)
                     {
@@ -188,7 +192,7 @@ namespace lordalio
                                         size = (uint)(data_pcap[56] | (data_pcap[57] << 8) | (data_pcap[58] << 16) | (data_pcap[59] << 24));
                                         if (size != 54 + itemNunber * item_size || itemNunber == 0)
                                             continue;
-                                        frameID_pcap = Draverix.Utils.Instance.Inno_BitConvertToUint64(data_pcap, 44 + 26 + 26);
+                                        frameID_pcap = Draverix.Utils.Instance.Inno_BitConvertToUint64(data_pcap, 46 + 26);
                                         canRead = false;
                                         continue;
 
@@ -202,7 +206,7 @@ namespace lordalio
                                         size = (uint)(data_pcap[56] | (data_pcap[57] << 8) | (data_pcap[58] << 16) | (data_pcap[59] << 24));
                                         if (size != 70 + itemNunber * item_size || itemNunber == 0)
                                             continue;
-                                        frameID_pcap = Draverix.Utils.Instance.Inno_BitConvertToUint64(data_pcap, 44 + 26 + 26);
+                                        frameID_pcap = Draverix.Utils.Instance.Inno_BitConvertToUint64(data_pcap, 46 + 26);
                                         canRead = false;
                                         continue;
                                 }//switch(innopart1) 1 or 0
@@ -213,12 +217,12 @@ namespace lordalio
                             innocommonversion.magic_number = (ushort)(data_pcap[44 + 26] | (data_pcap[45 + 26] << 8));
                             if (innocommonversion.magic_number != 0x187B && innocommonversion.magic_number == 0x176A)
                             {
-                                int innopart1 = data_pcap[84 + 26];
+                                int innopart1 = data_pcap[82 + 26];
                                 switch (innopart1)
                                 {
                                     case 0x06:
                                     case 0x08:
-                                    case 0x10:
+                                    case 0x0A:
                                         continue;
 
                                     case 0x01:
@@ -237,14 +241,14 @@ namespace lordalio
                                     case 0x05:
                                     case 0x07:
                                     case 0x09:
-                                    case 0x11:
+                                    case 0x0B:
                                         // 这个part分支是0部分的情况//
                                         itemNunber = (((uint)(data_pcap[82 + 26] | (data_pcap[83 + 26] << 8) | (data_pcap[84 + 26] << 16) | (data_pcap[85 + 26]) << 24)) >> 8);
                                         item_size = (ushort)(data_pcap[86 + 26] | (data_pcap[87 + 26] << 8));
                                         size = (uint)(data_pcap[54 + 26] | (data_pcap[55 + 26] << 8) | (data_pcap[56 + 26] << 16) | (data_pcap[57 + 26] << 24));
                                         if (size != 70 + itemNunber * item_size || itemNunber == 0)
                                             continue;
-                                        frameID_pcap = Draverix.Utils.Instance.Inno_BitConvertToUint64(data_pcap, 44 + 26);
+                                        frameID_pcap = Draverix.Utils.Instance.Inno_BitConvertToUint64(data_pcap, 44 + 26 + 26);
                                         canRead = false;
                                         continue;
                                 }
@@ -260,12 +264,17 @@ namespace lordalio
                     Debug.Log("error");
                 }
 
-                usefullDataArrList.Clear();
+                // Its own list: the two shared buffers stay as the other pcap readers need them.
+                var usefullDataArrList = new List<byte[]>();
                 while (canRead == false)
                 {
                     bool valid;
                     byte[] array;
-                    fs.Read(packetHeader_16Bytes, 0, 16);
+                    // A short read is the end of the file.
+                    if (fs.Read(packetHeader_16Bytes, 0, 16) < 16)
+                    {
+                        break;
+                    }
                     caplen = Draverix.Utils.Instance.Inno_BitConvertToint32(packetHeader_16Bytes, 8);
                     if (caplen < 0)
                     {
@@ -355,6 +364,10 @@ namespace lordalio
                                 }
                             }
                         }
+                    }
+                    if (usefullDataArrList.Count == 0)
+                    {
+                        continue;
                     }
                     yield return usefullDataArrList[0];
                     if (usefullDataArrList.Count > 1)
@@ -864,7 +877,9 @@ namespace lordalio
                 {
                     do
                     {
-                        fs.Read(_buffer, 0, 54);
+                        // Past the last packet the frame is not in the file: its end is returned.
+                        if (fs.Read(_buffer, 0, 54) < 54)
+                            return startindex;
                         pt_sz = (int)Draverix.Utils.Instance.Inno_BitConvertToUint32(_buffer, 10);
                         frame_id = (int)Draverix.Utils.Instance.Inno_BitConvertToUint64(_buffer, 26);
                         if (realFrameid == 0)
@@ -896,10 +911,17 @@ namespace lordalio
                         fs.Seek(seek, SeekOrigin.Begin);
                         Array.Clear(data, 0, data.Length);
                         fs.Read(data, 0, 24000);
-                        for (int indexA = 0; indexA < data.Length - 2; indexA++)
+                        for (int indexA = 0; indexA < data.Length - 1; indexA++)
                         {
                             if (data[indexA] == 0x6A && data[indexA + 1] == 0x17)
                             {
+                                // A header that the window's end cuts is read again from its start.
+                                if (indexA > data.Length - 34)
+                                {
+                                    seek = seek + indexA;
+                                    searchAgain = true;
+                                    break;
+                                }
                                 if ((data[indexA + 2] == 0x02 && data[indexA + 3] == 0x01) || (data[indexA + 2] == 0x01 && data[indexA + 3] == 0x02))
                                 {
                                     frame_id = (int)Draverix.Utils.Instance.Inno_BitConvertToUint64(data, indexA + 26);
@@ -912,7 +934,9 @@ namespace lordalio
                                         fs.Seek(seek, SeekOrigin.Begin);
                                         while (true)
                                         {
-                                            fs.Read(_buffer, 0, 54);
+                                            // Past the last packet: the file's end.
+                                            if (fs.Read(_buffer, 0, 54) < 54)
+                                                return seek;
                                             pt_sz = (int)Draverix.Utils.Instance.Inno_BitConvertToUint32(_buffer, 10);
                                             frame_id = (int)Draverix.Utils.Instance.Inno_BitConvertToUint64(_buffer, 26);
                                             if (frame_id == realFrameid)
@@ -973,7 +997,11 @@ namespace lordalio
                 {
                     while (isFind)
                     {
-                        fs.Read(packetHeader_16Bytes, 0, 16);
+                        // A short read is the end of the file.
+                        if (fs.Read(packetHeader_16Bytes, 0, 16) < 16)
+                        {
+                            break;
+                        }
                         int caplen = Draverix.Utils.Instance.Inno_BitConvertToint32(packetHeader_16Bytes, 8);
                         if (caplen < 0)
                         {
@@ -1089,7 +1117,11 @@ namespace lordalio
                 {
                     while (isFind)
                     {
-                        fs.Read(packetHeader_16Bytes, 0, 16);
+                        // A short read is the end of the file.
+                        if (fs.Read(packetHeader_16Bytes, 0, 16) < 16)
+                        {
+                            break;
+                        }
                         int caplen = Draverix.Utils.Instance.Inno_BitConvertToint32(packetHeader_16Bytes, 8);
                         if (caplen < 0)
                         {
