@@ -743,7 +743,7 @@ namespace lordalio
                     subframe_size = (uint)(innodatapacketheader[10] + (innodatapacketheader[11] << 8) + (innodatapacketheader[12] << 16) + (innodatapacketheader[13] << 24));
                     ts_start_us = BitConverter.ToDouble(innodatapacketheader, 16);  //帧开始时间
                     // 64-bit little-endian frame id; idx keeps its low 32 bits.
-                    idx = (uint)((uint)(innodatapacketheader[26] + (innodatapacketheader[27] << 8) + (innodatapacketheader[28] << 16) + (innodatapacketheader[29] << 24)) + ((ulong)innodatapacketheader[30] << 32) + ((ulong)innodatapacketheader[31] << 40) + ((ulong)innodatapacketheader[32] << 48) + ((ulong)innodatapacketheader[33] << 56));
+                    idx = (uint)Draverix.Utils.Instance.Inno_BitConvertToUint64(innodatapacketheader, 26);
                     item_number = (uint)((innodatapacketheader[41] << 16) + (innodatapacketheader[40] << 8) + (innodatapacketheader[39]));  //当点有几点
                     item_size = (ushort)(innodatapacketheader[42] + (innodatapacketheader[43] << 8));
                     flag_value = (ushort)(innodatapacketheader[48] + (innodatapacketheader[49] << 8));
