@@ -179,16 +179,16 @@ namespace lordalio
             }
         }
 
-        float aa;
+        float secondTimer;
         /// <summary>
         /// Frame is cleared once a second, so it counts frames within the current second only.
         /// </summary>
         private void Update()
         {
-            aa += Time.deltaTime;
-            if (aa >= 1)
+            secondTimer += Time.deltaTime;
+            if (secondTimer >= 1)
             {
-                aa = 0f;
+                secondTimer = 0f;
                 Frame = 0;
             }
 
@@ -269,7 +269,7 @@ namespace lordalio
                 {
                     mutipleFiles[i] = Path.Combine(LocalDataController.Instance.selectedPointCloudFileDetails.PointCloudFilePath.text, mutipleFiles[i]);
                 }
-                test0 = StartCoroutine(Readfile_MultiPcd_(mutipleFiles));
+                multiPcdReader = StartCoroutine(Readfile_MultiPcd_(mutipleFiles));
                 Debug.Log("+++++++++++++++++++++++");
             }
             else if (LocalDataController.Instance.currentPlayingFilesType == PlayingFilesType.multiRecord)
@@ -315,9 +315,9 @@ namespace lordalio
         {
             LocalDataController.Instance.PlayPause.sprite = LocalDataController.Instance.Play;
             Pause = true;
-            // Coroutines are stopped only when a reader (ReadFile, or test0 for several files) was
+            // Coroutines are stopped only when a reader (ReadFile, or multiPcdReader for several files) was
             // started. StopAllCoroutines also ends the slider-button coroutine.
-            if (ReadFile != null || test0 != null)
+            if (ReadFile != null || multiPcdReader != null)
             {
                 StopAllCoroutines();
             }
@@ -524,7 +524,7 @@ namespace lordalio
 
         private WaitForSeconds WFS;
 
-        private Coroutine test0;
+        private Coroutine multiPcdReader;
 
         private bool IsPCDorCSV = false;
 
@@ -977,19 +977,18 @@ namespace lordalio
                 msg.size = fs.Length;
                 ushort magic = 5994;
 
-                ulong timeStart;
+                ulong packetFrameId;
                 ulong timeEnd;
 
                 byte[] tempHeaderBytes = new byte[headerLen];
                 bool findTime1st = true;
-                ulong timeFirst = 0;
-                ulong timeLast = 0;
+                ulong firstId = 0;
+                ulong lastId = 0;
                 // Each record starts with a 54-byte header. The loop ends on a short read, a wrong
                 // magic number or a bad length, so trailing garbage only cuts the count short.
                 while (fs.Read(tempHeaderBytes, 0, headerLen) >= headerLen)
                 {
-                    var tempMagic = BitConverter.ToUInt16(tempHeaderBytes, 0);
-                    if (tempMagic != magic)
+                    if (BitConverter.ToUInt16(tempHeaderBytes, 0) != magic)
                     {
                         break;
                     }
@@ -1007,7 +1006,7 @@ namespace lordalio
                     //进入点云数据包
                     fs.Read(tempBytesPoints, 0, (int)columnLen - headerLen);
                     //点云数据包的帧ID
-                    timeStart = (uint)(tempHeaderBytes[16 + 10] | tempHeaderBytes[17 + 10] << 8 | tempHeaderBytes[18 + 10] << 16 | tempHeaderBytes[19 + 10] << 24)
+                    packetFrameId = (uint)(tempHeaderBytes[16 + 10] | tempHeaderBytes[17 + 10] << 8 | tempHeaderBytes[18 + 10] << 16 | tempHeaderBytes[19 + 10] << 24)
                                 | ((ulong)(tempHeaderBytes[20 + 10] | tempHeaderBytes[21 + 10] << 8) << 32) | ((ulong)(tempHeaderBytes[22 + 10] | tempHeaderBytes[23 + 10] << 8) << 48);
                     if (findTime1st)
                     {
@@ -1016,16 +1015,16 @@ namespace lordalio
                         msg.timesStamp = (ulong)BitConverter.ToDouble(tempHeaderBytes, 16) / 1000000;
                         Debug.Log("inno_pc或者inno_pc_xyz的时间：" + msg.timesStamp);
                         // A file of one record has one frame.
-                        timeFirst = timeLast = timeStart;
+                        firstId = lastId = packetFrameId;
                         findTime1st = false;
                     }
                     else
                     {
-                        timeLast = timeStart;
+                        lastId = packetFrameId;
                     }
                 }
                 // This is an inclusive count: frame IDs 10 to 19 give 10.
-                msg.frames = (int)(timeLast - timeFirst + 1);
+                msg.frames = (int)(lastId - firstId + 1);
                 return msg;
             }
         }
@@ -1038,8 +1037,8 @@ namespace lordalio
             msg.fullPath = openfile;
 
             bool findTime1st = true;
-            ulong timeFirst = 0;
-            ulong timeLast = 0;
+            ulong firstId = 0;
+            ulong lastId = 0;
 
             using (FileStream fs = new FileStream(openfile, FileMode.Open, FileAccess.Read))
             {
@@ -1111,7 +1110,7 @@ namespace lordalio
                                                     // Bytes 52 to 55 (payload + 10) hold the packet
                                                     // length, the same field the file reader takes at
                                                     // offset 10.
-                                                    var UDPLength_p = (int)(data_pcap[52] | data_pcap[53] << 8 | data_pcap[54] << 16 | data_pcap[55] << 24);
+                                                    var UDPLength_p = data_pcap[52] | data_pcap[53] << 8 | data_pcap[54] << 16 | data_pcap[55] << 24;
                                                     // Only a packet whose length equals a 54-byte header
                                                     // plus size times column count is accepted. For
                                                     // example, size 100 with 5 columns must give 554. A
@@ -1122,7 +1121,7 @@ namespace lordalio
                                                         // The frame ID is at payload + 26 and the double
                                                         // timestamp at payload + 16. Dividing that timestamp
                                                         // by 1000000 gives the stored start time.
-                                                        timeFirst = Utils.Instance.Inno_BitConvertToUint64(data_pcap, 68);
+                                                        firstId = Utils.Instance.Inno_BitConvertToUint64(data_pcap, 68);
                                                         msg.timesStamp = (ulong)BitConverter.ToDouble(data_pcap, 58) / 1000000;
                                                         Debug.Log("pcap的时间：" + msg.timesStamp);
                                                         findTime1st = false;
@@ -1136,13 +1135,13 @@ namespace lordalio
                                                 {
                                                     var column_packet_p = (uint)(data_pcap[80] | data_pcap[81] << 8 | data_pcap[82] << 16 | data_pcap[83] << 24) >> 8;
                                                     var nCols_p = (ushort)(data_pcap[84] | data_pcap[85] << 8);
-                                                    var UDPLength_p = (int)(data_pcap[52] | data_pcap[53] << 8 | data_pcap[54] << 16 | data_pcap[55] << 24);
+                                                    var UDPLength_p = data_pcap[52] | data_pcap[53] << 8 | data_pcap[54] << 16 | data_pcap[55] << 24;
                                                     // These types use a 70-byte header in the same
                                                     // length check, so size 100 with 5 columns must give
                                                     // 570.
                                                     if (UDPLength_p == (70 + column_packet_p * nCols_p) && column_packet_p != 0)
                                                     {
-                                                        timeFirst = Utils.Instance.Inno_BitConvertToUint64(data_pcap, 68);
+                                                        firstId = Utils.Instance.Inno_BitConvertToUint64(data_pcap, 68);
                                                         msg.timesStamp = (ulong)BitConverter.ToDouble(data_pcap, 58) / 1000000;
                                                         Debug.Log("pcap的时间：" + msg.timesStamp);
                                                         findTime1st = false;
@@ -1176,10 +1175,10 @@ namespace lordalio
                                                     var column_packet_p = (uint)(data_pcap[84] | data_pcap[85] << 8 | data_pcap[86] << 16 | data_pcap[87] << 24) >> 8;
                                                     var nCols_p = (ushort)(data_pcap[88] | data_pcap[89] << 8);
 
-                                                    var UDPLength_p = (int)(data_pcap[56] | data_pcap[57] << 8 | data_pcap[58] << 16 | data_pcap[59] << 24);
+                                                    var UDPLength_p = data_pcap[56] | data_pcap[57] << 8 | data_pcap[58] << 16 | data_pcap[59] << 24;
                                                     if (UDPLength_p == (54 + column_packet_p * nCols_p) && column_packet_p != 0)
                                                     {
-                                                        timeFirst = Utils.Instance.Inno_BitConvertToUint64(data_pcap, 72);
+                                                        firstId = Utils.Instance.Inno_BitConvertToUint64(data_pcap, 72);
                                                         msg.timesStamp = (ulong)BitConverter.ToDouble(data_pcap, 62) / 1000000;
                                                         Debug.Log("pcap的时间：" + msg.timesStamp);
                                                         findTime1st = false;
@@ -1194,10 +1193,10 @@ namespace lordalio
 
                                                     var column_packet_p = (uint)(data_pcap[84] | data_pcap[85] << 8 | data_pcap[86] << 16 | data_pcap[87] << 24) >> 8;
                                                     var nCols_p = (ushort)(data_pcap[88] | data_pcap[89] << 8);
-                                                    var UDPLength_p = (int)(data_pcap[56] | data_pcap[57] << 8 | data_pcap[58] << 16 | data_pcap[59] << 24);
+                                                    var UDPLength_p = data_pcap[56] | data_pcap[57] << 8 | data_pcap[58] << 16 | data_pcap[59] << 24;
                                                     if (UDPLength_p == (70 + column_packet_p * nCols_p) && column_packet_p != 0)
                                                     {
-                                                        timeFirst = Utils.Instance.Inno_BitConvertToUint64(data_pcap, 72);
+                                                        firstId = Utils.Instance.Inno_BitConvertToUint64(data_pcap, 72);
                                                         msg.timesStamp = (ulong)BitConverter.ToDouble(data_pcap, 62) / 1000000;
                                                         Debug.Log("pcap的时间：" + msg.timesStamp);
                                                         findTime1st = false;
@@ -1274,10 +1273,10 @@ namespace lordalio
                                         {
                                             var column_packet_p = (uint)(data_pcap[82 + vlanHeadNum] | data_pcap[83 + vlanHeadNum] << 8 | data_pcap[84 + vlanHeadNum] << 16 | data_pcap[85 + vlanHeadNum] << 24) >> 8;
                                             var nCols_p = (ushort)(data_pcap[86 + vlanHeadNum] | data_pcap[87 + vlanHeadNum] << 8);
-                                            var UDPLength_p = (int)(data_pcap[54 + vlanHeadNum] | data_pcap[55 + vlanHeadNum] << 8 | data_pcap[56 + vlanHeadNum] << 16 | data_pcap[57 + vlanHeadNum] << 24);
+                                            var UDPLength_p = data_pcap[54 + vlanHeadNum] | data_pcap[55 + vlanHeadNum] << 8 | data_pcap[56 + vlanHeadNum] << 16 | data_pcap[57 + vlanHeadNum] << 24;
                                             if (UDPLength_p == (54 + column_packet_p * nCols_p) && column_packet_p != 0)
                                             {
-                                                timeFirst = Utils.Instance.Inno_BitConvertToUint64(data_pcap, 44 + vlanHeadNum + 26);
+                                                firstId = Utils.Instance.Inno_BitConvertToUint64(data_pcap, 44 + vlanHeadNum + 26);
                                                 msg.timesStamp = (ulong)BitConverter.ToDouble(data_pcap, 44 + vlanHeadNum + 16) / 1000000;
                                                 Debug.Log("pcap的时间：" + msg.timesStamp);
                                                 findTime1st = false;
@@ -1291,10 +1290,10 @@ namespace lordalio
                                         {
                                             var column_packet_p = (uint)(data_pcap[82 + vlanHeadNum] | data_pcap[83 + vlanHeadNum] << 8 | data_pcap[84 + vlanHeadNum] << 16 | data_pcap[85 + vlanHeadNum] << 24) >> 8;
                                             var nCols_p = (ushort)(data_pcap[86 + vlanHeadNum] | data_pcap[87 + vlanHeadNum] << 8);
-                                            var UDPLength_p = (int)(data_pcap[54 + vlanHeadNum] | data_pcap[55 + vlanHeadNum] << 8 | data_pcap[56 + vlanHeadNum] << 16 | data_pcap[57 + vlanHeadNum] << 24);
+                                            var UDPLength_p = data_pcap[54 + vlanHeadNum] | data_pcap[55 + vlanHeadNum] << 8 | data_pcap[56 + vlanHeadNum] << 16 | data_pcap[57 + vlanHeadNum] << 24;
                                             if (UDPLength_p == (70 + column_packet_p * nCols_p) && column_packet_p != 0)
                                             {
-                                                timeFirst = Utils.Instance.Inno_BitConvertToUint64(data_pcap, 44 + vlanHeadNum + 26);
+                                                firstId = Utils.Instance.Inno_BitConvertToUint64(data_pcap, 44 + vlanHeadNum + 26);
                                                 msg.timesStamp = (ulong)BitConverter.ToDouble(data_pcap, 44 + vlanHeadNum + 16) / 1000000;
                                                 Debug.Log("pcap的时间：" + msg.timesStamp);
                                                 findTime1st = false;
@@ -1313,7 +1312,7 @@ namespace lordalio
 
                 // The ID of the first matching packet is kept on the instance so that playback can
                 // map a slider frame to a frame ID. It stays 0 if no packet matched.
-                firstFrameID_Pcap = timeFirst;
+                firstFrameID_Pcap = firstId;
                 //只获取最后一帧
                 int offset = 1;
                 bool findTime2nd = true;
@@ -1354,13 +1353,13 @@ namespace lordalio
                                     case 0x09:
                                     case 0x0b:
                                         //文件末尾最后一帧的帧号
-                                        timeLast = (uint)(data[26 + i - 1] | data[27 + i - 1] << 8 | data[28 + i - 1] << 16 | data[29 + i - 1] << 24)
+                                        lastId = (uint)(data[26 + i - 1] | data[27 + i - 1] << 8 | data[28 + i - 1] << 16 | data[29 + i - 1] << 24)
                                             | ((ulong)(data[30 + i - 1] | data[31 + i - 1] << 8) << 32) | ((ulong)(data[32 + i - 1] | data[33 + i - 1] << 8) << 48);
 
                                         // This counts frames inclusively: a first ID of 100 and a
                                         // last ID of 149 give 50 frames. Any gap in the IDs is
                                         // still counted as frames.
-                                        msg.frames = (int)(timeLast - firstFrameID_Pcap + 1);
+                                        msg.frames = (int)(lastId - firstFrameID_Pcap + 1);
                                         return msg;
                                 }
                             }

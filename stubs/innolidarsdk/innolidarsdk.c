@@ -1,5 +1,5 @@
 /* Stand-in for the LiDAR SDK client library (innolidarsdkclient) and for the LiDAR itself,
- * written from its callers in src/ (UDPClient, LocalDataPlayer.5).
+ * written from its callers in src/ (UDPClient, LocalDataPlayer.PacketFrames).
  *
  * The device: inno_lidar_start plays the packets of a recorded .inno_pc or .inno_pc_xyz file
  * named by the environment variable INNO_LIDAR_REPLAY_FILE through the data callback, frame
