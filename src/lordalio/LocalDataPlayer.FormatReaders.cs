@@ -447,12 +447,12 @@ namespace lordalio
                         return new byte[0];
                     }
                     uint targetLength = (uint)(realCount - ((realCount - 54) % item_size));
-                    uint targetInnoItemNubmer = (uint)((targetLength - 54) / item_size);
+                    uint targetInnoItemNubmer = (targetLength - 54) / item_size;
                     ConvertHex(targetLength).CopyTo(data, 10);
-                    byte[] temp = ConvertHex(targetInnoItemNubmer << 8);
-                    data[38 + 1] = temp[1];
-                    data[38 + 2] = temp[2];
-                    data[38 + 3] = temp[3];
+                    byte[] countBytes = ConvertHex(targetInnoItemNubmer << 8);
+                    data[38 + 1] = countBytes[1];
+                    data[38 + 2] = countBytes[2];
+                    data[38 + 3] = countBytes[3];
                     b = new byte[targetLength];
                     Array.Copy(data, b, targetLength);
                     return b;
@@ -552,7 +552,7 @@ namespace lordalio
                             //没有读到Chunk
                             else
                             {
-                                alreadyLen = (uint)(alreadyLen + (ulong)bag_header.index_pos - 4304);
+                                alreadyLen = (uint)(alreadyLen + bag_header.index_pos - 4304);
                                 fs.Position = (long)alreadyLen;
                                 break;
                             }
@@ -1203,7 +1203,7 @@ namespace lordalio
 
         public long GetIDPPCDStartIndex(string openfile, int frameidx, int framecount)
         {
-            long nextOrigin = new long();
+            long nextOrigin = 0;
             int _length = 0;
             int lineLength = 0;
             using (StreamReader sr = new StreamReader(openfile))
@@ -1221,19 +1221,19 @@ namespace lordalio
                     int index_frame_id = 0;
                     int f;
                     Draverix.pcdElementIndex pcdElementIndex = new Draverix.pcdElementIndex();
-                    byte[] datalength = new byte[10000];
-                    fs.Read(datalength, 0, 10000);
+                    byte[] headerBytes = new byte[10000];
+                    fs.Read(headerBytes, 0, 10000);
                     fs.Seek(0, SeekOrigin.Begin);
                     while (!strRead.ToUpper().StartsWith("DATA"))
                     {
                         strRead = sr.ReadLine();
                         _length += strRead.Length;
                         lineLength++;
-                        if (datalength[_length] == 13 && datalength[_length + 1] == 10)
+                        if (headerBytes[_length] == 13 && headerBytes[_length + 1] == 10)
                         {
                             _length += 2;
                         }
-                        else if (datalength[_length] == 10)
+                        else if (headerBytes[_length] == 10)
                         {
                             _length++;
                         }
@@ -1315,33 +1315,33 @@ namespace lordalio
                             return nextOrigin;
                         }
 
-                        uint wtfframeid = (uint)(frameidx + (long)pStartPosition - 1);
-                        long mark1 = fs.Length;
-                        if (pStartPosition != wtfframeid)
+                        uint targetFrameId = (uint)(frameidx + (long)pStartPosition - 1);
+                        long fileLength = fs.Length;
+                        if (pStartPosition != targetFrameId)
                         {
-                            long firstguessinding = _length;
-                            int jumpbylist1 = 80000 * pt_sz;
+                            long probePosition = _length;
+                            int jump = 80000 * pt_sz;
                             do
                             {
-                                firstguessinding = firstguessinding + jumpbylist1;
-                                if (firstguessinding < mark1)
+                                probePosition = probePosition + jump;
+                                if (probePosition < fileLength)
                                 {
-                                    fs.Seek(firstguessinding, SeekOrigin.Begin);
+                                    fs.Seek(probePosition, SeekOrigin.Begin);
                                     fs.Read(buffer1, 0, pt_sz);
                                     pStartPosition = BitConverter.ToUInt32(buffer1, positonIndex);
                                     bool mark = false;
-                                    if (pStartPosition >= wtfframeid)
+                                    if (pStartPosition >= targetFrameId)
                                     {
                                         do
                                         {
-                                            firstguessinding -= pt_sz;
-                                            fs.Seek(firstguessinding, SeekOrigin.Begin);
+                                            probePosition -= pt_sz;
+                                            fs.Seek(probePosition, SeekOrigin.Begin);
                                             fs.Read(buffer1, 0, pt_sz);
                                             pStartPosition = BitConverter.ToUInt32(buffer1, positonIndex);
                                             //当前指针的帧id小于需要查询的帧id，停止遍历，因为上下两个指针才是正确的位置
-                                            if (pStartPosition < wtfframeid)
+                                            if (pStartPosition < targetFrameId)
                                             {
-                                                nextOrigin = firstguessinding - _length + pt_sz;
+                                                nextOrigin = probePosition - _length + pt_sz;
                                                 //搜索到到位的时候，减去这个值
                                                 //搜到当前位置的时候帧id已经大于所需要的，使用二分法
                                                 mark = true;
@@ -1353,15 +1353,15 @@ namespace lordalio
                                 else
                                 {
                                     //如果猜测的当前的长度大于文件的总长度
-                                    firstguessinding = firstguessinding - jumpbylist1;
-                                    if (jumpbylist1 % (2 * pt_sz) == 0)
+                                    probePosition = probePosition - jump;
+                                    if (jump % (2 * pt_sz) == 0)
                                     {
-                                        jumpbylist1 = jumpbylist1 / 2;
+                                        jump = jump / 2;
                                     }
                                     else
                                     {
-                                        jumpbylist1 = jumpbylist1 - pt_sz;
-                                        if (jumpbylist1 == 0)
+                                        jump = jump - pt_sz;
+                                        if (jump == 0)
                                             break;
                                     }
                                 }
@@ -1369,14 +1369,14 @@ namespace lordalio
 
                             do
                             {
-                                firstguessinding = firstguessinding - pt_sz;
-                                fs.Seek(firstguessinding, SeekOrigin.Begin);
+                                probePosition = probePosition - pt_sz;
+                                fs.Seek(probePosition, SeekOrigin.Begin);
                                 fs.Read(buffer1, 0, pt_sz);
                                 pStartPosition = BitConverter.ToUInt32(buffer1, positonIndex);
-                            } while (pStartPosition == wtfframeid);
-                            nextOrigin = firstguessinding - _length;
+                            } while (pStartPosition == targetFrameId);
+                            nextOrigin = probePosition - _length;
                         }
-                        else if (pStartPosition == wtfframeid)
+                        else if (pStartPosition == targetFrameId)
                         {
                             nextOrigin = 0;
                             return nextOrigin;
@@ -1390,31 +1390,31 @@ namespace lordalio
                             return nextOrigin;
                         }
 
-                        string r1R2 = null;
-                        string[] spliting1;
+                        string separator = null;
+                        string[] values;
 
                         int pStartPosition = 0;
 
                         strRead = sr.ReadLine();
-                        if (r1R2 == null)
+                        if (separator == null)
                         {
-                            string r1R2Spilting = "+-0123456789.";
+                            string numberChars = "+-0123456789.";
 
                             for (int i = 0; i < strRead.Length; i++)
                             {
-                                if (r1R2Spilting.Contains(strRead[i]) == true)
+                                if (numberChars.Contains(strRead[i]) == true)
                                 {
-                                    if (r1R2 != null)
+                                    if (separator != null)
                                         break;
                                 }
                                 else
                                 {
-                                    r1R2 += strRead[i].ToString();
+                                    separator += strRead[i].ToString();
                                 }
                             }
                         }
-                        spliting1 = strRead.Split(r1R2);
-                        pStartPosition = (int)(pcdElementIndex.frame_idIndex == -1 ? 0 : Draverix.Utils.Instance.StringToUintNumber(spliting1[pcdElementIndex.frame_idIndex]));
+                        values = strRead.Split(separator);
+                        pStartPosition = (int)(pcdElementIndex.frame_idIndex == -1 ? 0 : Draverix.Utils.Instance.StringToUintNumber(values[pcdElementIndex.frame_idIndex]));
                         nextOrigin = pStartPosition + frameidx - 1;
                     }
                 }//檢查起始幀
