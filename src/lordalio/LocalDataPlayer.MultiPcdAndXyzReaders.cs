@@ -139,7 +139,7 @@ namespace lordalio
                         // A jump of more than 5 time units between frames is replaced by a fixed
                         // 0.1 s. The 5 is compared in the units of ts_us_start, and the 0.1 is
                         // used directly as seconds.
-                        if (Beltarix_ts_Delta > 5) { Beltarix_ts_Old = Beltarix_ts_Now = cframe.ts_us_start; Beltarix_ts_Delta = 100000 / 1000000d; }
+                        if (Beltarix_ts_Delta > 5) { Beltarix_ts_Old = Beltarix_ts_Now = cframe.ts_us_start; Beltarix_ts_Delta = 0.1; }
                         else
                         {
                             Beltarix_ts_Old = Beltarix_ts_Now = cframe.ts_us_start;
@@ -295,7 +295,7 @@ namespace lordalio
                     {
                         // Only 54 bytes are cleared; a short read can leave stale bytes, but those
                         // are never used because of the length check below.
-                        Array.Clear(innodatapacketheader, 0, 54);
+                        Array.Clear(innodatapacketheader, 0, innodatapacketheadcount);
                         int r = fs.Read(innodatapacketheader, 0, innodatapacketheadcount);
                         offsetPoint += innodatapacketheadcount;
                         // At end of file, the pending frame is emitted only when more than one
@@ -389,7 +389,7 @@ namespace lordalio
                         // 3, 6, 9 and so on are kept.
                         if (LocalDataController.Instance.PlaySpeed >= 2f && frame_id % LocalDataController.Instance.PlaySpeed != 0)
                         {
-                            fs.Seek(fs.Position + subframe_size - 54, SeekOrigin.Begin);
+                            fs.Seek(fs.Position + subframe_size - innodatapacketheadcount, SeekOrigin.Begin);
                             continue;
                         }
 
@@ -467,11 +467,11 @@ namespace lordalio
                                     beltarix_points[itm_index].scan_id = point.scan_id;
                                     beltarix_points[itm_index].scan_idx = point.scan_idx;
                                     beltarix_points[itm_index].flags = point.channel;
-                                    beltarix_points[itm_index].channel = (byte)point.channel;
-                                    beltarix_points[itm_index].facet = (byte)point.facet;
+                                    beltarix_points[itm_index].channel = point.channel;
+                                    beltarix_points[itm_index].facet = point.facet;
                                     beltarix_points[itm_index].is_2nd_return = beltarix_points[itm_index].multi_return = (byte)point.is_2nd_return;
-                                    beltarix_points[itm_index].elongation = (byte)point.elongation;
-                                    beltarix_points[itm_index].in_roi = (byte)point.in_roi;
+                                    beltarix_points[itm_index].elongation = point.elongation;
+                                    beltarix_points[itm_index].in_roi = point.in_roi;
                                     if (point.in_roi == 3)
                                     {
                                         // Flag value 8 marks roi 3 in addition to the channel
@@ -511,7 +511,7 @@ namespace lordalio
                     // uses 10 bits, and refl, intensity and ring_id are separate 16-bit fields.
                     while (true)
                     {
-                        Array.Clear(innodatapacketheader, 0, 70);
+                        Array.Clear(innodatapacketheader, 0, innodatapacketheadcount);
                         int r = fs.Read(innodatapacketheader, 0, innodatapacketheadcount);
                         offsetPoint += innodatapacketheadcount;
                         if (r < innodatapacketheadcount)
@@ -585,7 +585,7 @@ namespace lordalio
                         if (LocalDataController.Instance.PlaySpeed >= 2f && frame_id % LocalDataController.Instance.PlaySpeed != 0)
                         {
                             // The skip distance subtracts the 70 header bytes already read.
-                            fs.Seek(fs.Position + subframe_size - 70, SeekOrigin.Begin);
+                            fs.Seek(fs.Position + subframe_size - innodatapacketheadcount, SeekOrigin.Begin);
                             continue;
                         }
 
@@ -643,11 +643,11 @@ namespace lordalio
                                     beltarix_points[itm_index].scan_id = point.scan_id;
                                     beltarix_points[itm_index].scan_idx = point.scan_idx;
                                     beltarix_points[itm_index].flags = point.channel;
-                                    beltarix_points[itm_index].channel = (byte)point.channel;
-                                    beltarix_points[itm_index].facet = (byte)point.facet;
+                                    beltarix_points[itm_index].channel = point.channel;
+                                    beltarix_points[itm_index].facet = point.facet;
                                     beltarix_points[itm_index].is_2nd_return = beltarix_points[itm_index].multi_return = (byte)point.is_2nd_return;
-                                    beltarix_points[itm_index].elongation = (byte)point.elongation;
-                                    beltarix_points[itm_index].in_roi = (byte)point.in_roi;
+                                    beltarix_points[itm_index].elongation = point.elongation;
+                                    beltarix_points[itm_index].in_roi = point.in_roi;
                                     if (point.in_roi == 3)
                                     {
                                         beltarix_points[itm_index].flags |= 8;       //set ROI_POINT_NOT_REFLECTION_FLAG      
