@@ -24,18 +24,18 @@ namespace lordalio
                     innocframepcd.pcd_cpoints[i].y = cframe.points[i].y;
                     innocframepcd.pcd_cpoints[i].z = cframe.points[i].z;
                     innocframepcd.pcd_cpoints[i].radius = cframe.points[i].radius;
-                    innocframepcd.pcd_cpoints[i].refl = (ushort)cframe.points[i].refl;
-                    innocframepcd.pcd_cpoints[i].intensity = (ushort)cframe.points[i].intensity;
+                    innocframepcd.pcd_cpoints[i].refl = cframe.points[i].refl;
+                    innocframepcd.pcd_cpoints[i].intensity = cframe.points[i].intensity;
                     innocframepcd.pcd_cpoints[i].channel = cframe.points[i].channel;
                     innocframepcd.pcd_cpoints[i].roi = cframe.points[i].in_roi;
                     innocframepcd.pcd_cpoints[i].facet = cframe.points[i].facet;
                     innocframepcd.pcd_cpoints[i].is_2nd_return = cframe.points[i].is_2nd_return;
                     innocframepcd.pcd_cpoints[i].multi_return = cframe.points[i].multi_return;
                     innocframepcd.pcd_cpoints[i].confid_level = cframe.innocframeheaer.conf_level;
-                    innocframepcd.pcd_cpoints[i].flag = (byte)cframe.points[i].flags;
+                    innocframepcd.pcd_cpoints[i].flag = cframe.points[i].flags;
                     innocframepcd.pcd_cpoints[i].elongation = cframe.points[i].elongation;
                     innocframepcd.pcd_cpoints[i].ts_us_start = cframe.points[i].ts_100us;
-                    innocframepcd.pcd_cpoints[i].scan_id = (ushort)cframe.points[i].scan_id;
+                    innocframepcd.pcd_cpoints[i].scan_id = cframe.points[i].scan_id;
                     innocframepcd.pcd_cpoints[i].scan_idx = (ushort)cframe.points[i].scan_idx;
                     innocframepcd.pcd_cpoints[i].frame_id = (uint)cframe.innocframeheaer.idx;
                     innocframepcd.pcd_cpoints[i].ts_us_start = cframe.points[i].ts_us_start;
@@ -54,7 +54,7 @@ namespace lordalio
             uint newFrameID = 0;
             uint item_number = 0;
 
-            float temp;
+            float radius_yz;
             int h_angle;
             int v_angle;
             float temp_radius;
@@ -79,26 +79,26 @@ namespace lordalio
                         uint distance = cframe_tempor.cpoints[i].radius;
                         h_angle = cframe_tempor.cpoints[i].h_angle;
                         v_angle = cframe_tempor.cpoints[i].v_angle;
-                        temp_radius = distance / (float)(1.0f * 100);
+                        temp_radius = distance / 100f;
                         temp_x = temp_radius * (float)System.Math.Sin(v_angle * 0.000383495197);
-                        temp = temp_radius * (float)System.Math.Cos(v_angle * 0.000383495197);
+                        radius_yz = temp_radius * (float)System.Math.Cos(v_angle * 0.000383495197);
 
-                        temp_y = temp * (float)System.Math.Sin(h_angle * 0.000383495197);
-                        temp_z = temp * (float)System.Math.Cos(h_angle * 0.000383495197);
+                        temp_y = radius_yz * (float)System.Math.Sin(h_angle * 0.000383495197);
+                        temp_z = radius_yz * (float)System.Math.Cos(h_angle * 0.000383495197);
                         innocframepcd.pcd_cpoints[i].refl = cframe_tempor.cpoints[i].refl;
                         innocframepcd.pcd_cpoints[i].intensity = cframe_tempor.cpoints[i].intensity;
                         innocframepcd.pcd_cpoints[i].channel = (byte)(cframe_tempor.cpoints[i].flags & 3);
 
-                        int h_angle_idx = v_angle / 512;
-                        int v_angle_idx = h_angle / 512;
-                        h_angle_idx += 6;
-                        v_angle_idx += 22;
-                        h_angle_idx &= 15;
-                        v_angle_idx &= 63;
-                        int offset_distance_tempor = Utils.nps_adjustment_[h_angle_idx, v_angle_idx, innocframepcd.pcd_cpoints[i].channel, 0];
-                        int offset_distance = Utils.nps_adjustment_[h_angle_idx, v_angle_idx, innocframepcd.pcd_cpoints[i].channel, 1];
-                        float offset_x = (float)(offset_distance_tempor * 0.0025);
-                        float offset_z = (float)(offset_distance * 0.0025);
+                        int v_angle_idx = v_angle / 512;
+                        int h_angle_idx = h_angle / 512;
+                        v_angle_idx += 6;
+                        h_angle_idx += 22;
+                        v_angle_idx &= 15;
+                        h_angle_idx &= 63;
+                        int adjust_x = Utils.nps_adjustment_[v_angle_idx, h_angle_idx, innocframepcd.pcd_cpoints[i].channel, 0];
+                        int adjust_z = Utils.nps_adjustment_[v_angle_idx, h_angle_idx, innocframepcd.pcd_cpoints[i].channel, 1];
+                        float offset_x = (float)(adjust_x * 0.0025);
+                        float offset_z = (float)(adjust_z * 0.0025);
                         innocframepcd.pcd_cpoints[i].x = temp_x + offset_x;
                         innocframepcd.pcd_cpoints[i].y = temp_y;
                         innocframepcd.pcd_cpoints[i].z = temp_z + offset_z;
@@ -107,7 +107,7 @@ namespace lordalio
                         innocframepcd.pcd_cpoints[i].is_2nd_return = cframe_tempor.cpoints[i].is_2nd_return;
                         innocframepcd.pcd_cpoints[i].multi_return = cframe_tempor.cpoints[i].multi_return;
                         innocframepcd.pcd_cpoints[i].confid_level = cframe_tempor.cpoints[i].confid_level;
-                        innocframepcd.pcd_cpoints[i].flag = (byte)cframe_tempor.cpoints[i].flags;
+                        innocframepcd.pcd_cpoints[i].flag = cframe_tempor.cpoints[i].flags;
                         innocframepcd.pcd_cpoints[i].elongation = cframe_tempor.cpoints[i].elongation;
                         innocframepcd.pcd_cpoints[i].ts_us_start = cframe_tempor.cpoints[i].ts_100us;
                         innocframepcd.pcd_cpoints[i].scan_id = cframe_tempor.cpoints[i].scan_id;
@@ -296,15 +296,15 @@ namespace lordalio
                                 pointinfo.z = Utils.Instance.Inno_BitConvertToFloat(dstBytes, index + 8);
                                 pointinfo.radius = BitConverter.ToSingle(dstBytes, index + 12);
 
-                                ushort new_byte = (ushort)(dstBytes[index + 18] | (dstBytes[index + 19] << 8));
-                                pointinfo.scan_id = (ushort)(new_byte & 0x3ff);
-                                pointinfo.roi = (byte)((new_byte >> 10) & 0x3);
-                                pointinfo.facet = (byte)((new_byte >> 12) & 0x7);
+                                ushort first_flag = (ushort)(dstBytes[index + 18] | (dstBytes[index + 19] << 8));
+                                pointinfo.scan_id = (ushort)(first_flag & 0x3ff);
+                                pointinfo.roi = (byte)((first_flag >> 10) & 0x3);
+                                pointinfo.facet = (byte)((first_flag >> 12) & 0x7);
                                 pointinfo.multi_return = (byte)((dstBytes[index + 19] >> 7) & 0x1);
 
-                                ushort three = (ushort)(dstBytes[index + 20] | (dstBytes[index + 21] << 8));
-                                pointinfo.scan_idx = (ushort)(three & 0x3fff);
-                                pointinfo.type = (byte)((three >> 14) & 0x3);
+                                ushort second_flag = (ushort)(dstBytes[index + 20] | (dstBytes[index + 21] << 8));
+                                pointinfo.scan_idx = (ushort)(second_flag & 0x3fff);
+                                pointinfo.type = (byte)((second_flag >> 14) & 0x3);
 
                                 pointinfo.refl = Utils.Instance.Inno_BitConvertToUint16(dstBytes, index + 22);
                                 pointinfo.intensity = Utils.Instance.Inno_BitConvertToUint16(dstBytes, index + 24);
@@ -416,8 +416,8 @@ ResetInnopcAttributes();
                 byte[] srcBytes = new byte[0];
                 const int dstBytesLenth = 65535;
                 byte[] dstBytes = new byte[dstBytesLenth];
-                ushort new_byte;
-                uint four_byte;
+                ushort first_flag;
+                uint second_flag;
                 uint item_number = 0;
                 byte lidarType = 0;
 
@@ -426,9 +426,9 @@ ResetInnopcAttributes();
                 fs.Seek(ReadFileOffset, SeekOrigin.Begin);
                 while (canread)
                 {
-                    int readedHeaderLen = fs.Read(headerBytes, 0, 70);
-                    uint total_item_number = readedHeaderLen < 70 ? 0 : Utils.Instance.Inno_BitConvertToUint32(headerBytes, 10);
-                    if (readedHeaderLen < 70 || total_item_number < headerLen || total_item_number > fs.Length - (fs.Position - headerLen))
+                    int readedHeaderLen = fs.Read(headerBytes, 0, headerLen);
+                    uint packetSize = readedHeaderLen < headerLen ? 0 : Utils.Instance.Inno_BitConvertToUint32(headerBytes, 10);
+                    if (readedHeaderLen < headerLen || packetSize < headerLen || packetSize > fs.Length - (fs.Position - headerLen))
                     {
                         canread = false;
                         innocframepcd.item_number = item_number;
@@ -437,8 +437,8 @@ ResetInnopcAttributes();
                         yield return innocframepcd;
                         break;
                     }
-                    srcBytes = new byte[total_item_number];
-                    fs.Seek(fs.Position - 70, SeekOrigin.Begin);
+                    srcBytes = new byte[packetSize];
+                    fs.Seek(fs.Position - headerLen, SeekOrigin.Begin);
                     fs.Read(srcBytes, 0, srcBytes.Length);
                     UDPClient.inno_lidar_convert_to_xyz_pointcloud(srcBytes, dstBytes, dstBytesLenth, false);
                     uint innotek_item_number = Utils.Instance.Inno_BitConvertToUint32(dstBytes, 10);
@@ -475,15 +475,15 @@ ResetInnopcAttributes();
                                 pointinfo.z = Utils.Instance.Inno_BitConvertToFloat(dstBytes, index + 8);
                                 pointinfo.radius = BitConverter.ToSingle(dstBytes, index + 12);
 
-                                new_byte = (ushort)(dstBytes[index + 18] | (dstBytes[index + 19] << 8));
-                                pointinfo.scan_id = (ushort)(new_byte & 0x3ff);
-                                pointinfo.roi = (byte)((new_byte >> 10) & 0x3);
-                                pointinfo.facet = (byte)((new_byte >> 12) & 0x7);
+                                first_flag = (ushort)(dstBytes[index + 18] | (dstBytes[index + 19] << 8));
+                                pointinfo.scan_id = (ushort)(first_flag & 0x3ff);
+                                pointinfo.roi = (byte)((first_flag >> 10) & 0x3);
+                                pointinfo.facet = (byte)((first_flag >> 12) & 0x7);
                                 pointinfo.multi_return = (byte)((dstBytes[index + 19] >> 7) & 0x1);
 
-                                four_byte = (ushort)(dstBytes[index + 20] | (dstBytes[index + 21] << 8));
-                                pointinfo.scan_idx = (ushort)(four_byte & 0x3fff);
-                                pointinfo.type = (byte)((four_byte >> 14) & 0x3);
+                                second_flag = (ushort)(dstBytes[index + 20] | (dstBytes[index + 21] << 8));
+                                pointinfo.scan_idx = (ushort)(second_flag & 0x3fff);
+                                pointinfo.type = (byte)((second_flag >> 14) & 0x3);
 
                                 pointinfo.refl = Utils.Instance.Inno_BitConvertToUint16(dstBytes, index + 22);
                                 pointinfo.intensity = Utils.Instance.Inno_BitConvertToUint16(dstBytes, index + 24);
