@@ -27,7 +27,6 @@ namespace lordalio
                 fs_ReadPcap.Read(pcapHeader_24, 0, pcapHeader_24.Length);
 
                 //linkType一直读取不到==0，需要把seek调到24个字节的最后一个字节才能读取到值
-                int linkType_temp = Draverix.Utils.Instance.Beltarix_BitConvertToint32(pcapHeader_24, 16);
                 // The 32-bit value at offset 20 of the 24-byte global header is the capture's link
                 // type. It decides below whether frames are parsed as Ethernet (1) or as a 16-byte
                 // cooked header (113).

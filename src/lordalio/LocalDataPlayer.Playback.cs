@@ -798,8 +798,7 @@ namespace lordalio
 					    using (System.IO.FileStream fs = new System.IO.FileStream(FilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
 					    {
 						    byte[] bytes = new byte[54];
-						    int ret = fs.Read(bytes, 0, 54);
-						    if (ret < 54) break;
+						    if (fs.Read(bytes, 0, 54) < 54) break;
 						    if (Draverix.Utils.Instance.Beltarix_BitConvertToUint16(bytes, 0) == 0x176A) // first
 						    {
 							    short framedesc = bytes[38];
