@@ -475,7 +475,6 @@ public class MeshesManager : MonoBehaviour
         // Puts the text on the system clipboard through TextEditor's copy.
         TextEditor txt = new TextEditor();
         txt.text = textToCopy;
-        txt.text = textToCopy;
         txt.OnFocus();
         txt.SelectAll();
         txt.Copy();
@@ -493,7 +492,7 @@ public class MeshesManager : MonoBehaviour
 
         string data = "";
         int selected = 0;
-        string x, y, ReflectionIntensity, Row, Col, FrameIndex, Channel, IsROI, dis;
+        string x, y, ReflectionIntensity, Row, Col, z, Channel, IsROI, dis;
         float MaxCount = 0;
         bool isRunning = false;
 
@@ -532,7 +531,7 @@ public class MeshesManager : MonoBehaviour
                             {
                                 x = v.x.ToString("F2");
                                 y = v.y.ToString("F2");
-                                FrameIndex = v.z.ToString("F2");
+                                z = v.z.ToString("F2");
                                 ReflectionIntensity = PointsMeshInstances[i][j].reflectances[k].ToString();
                                 // extra holds four values per point: channel, row, column and ROI.
                                 // For k = 10 it reads extra[40..43], which needs extra_len > 43;
@@ -552,9 +551,8 @@ public class MeshesManager : MonoBehaviour
                                 //存csv
 
                                 dis = Vector3.Distance(Vector3.zero, v).ToString("F2");
-                                // Columns are written as y before x (v.y is the sensor's x), and z
-                                // goes into the FrameIndex column.
-                                CSVRecorder.Add((selected) + "," + y + "," + x + "," + FrameIndex + "," + ReflectionIntensity + "," + PointsMeshInstances[i][j].intensities[k] + "," + Channel + "," + Row + "," + Col + "," + IsROI + "," + dis);
+                                // Columns are written as y before x (v.y is the sensor's x).
+                                CSVRecorder.Add((selected) + "," + y + "," + x + "," + z + "," + ReflectionIntensity + "," + PointsMeshInstances[i][j].intensities[k] + "," + Channel + "," + Row + "," + Col + "," + IsROI + "," + dis);
 
                                 if (selected < 1000) data += CSVRecorder[selected] + "\n";
                                 selected++;
@@ -608,7 +606,7 @@ public class MeshesManager : MonoBehaviour
 
         int selected = 0;
 
-        string x, y, z, intensity, ReflectionIntensity, Row, Col, FrameIndex, Channel, IsROI, dis;
+        string number, x, y, intensity, ReflectionIntensity, Row, Col, z, Channel, IsROI, dis;
         float MaxCount = 0;
 
         CSVRecorder.Clear();
@@ -647,11 +645,11 @@ public class MeshesManager : MonoBehaviour
 
                             if (screenPos.x >= left && screenPos.x <= right && screenPos.y >= down && screenPos.y <= up)
                             {
-                                x = selected.ToString();
-                                y = v.x.ToString("F2");
-                                z = v.y.ToString("F2");
+                                number = selected.ToString();
+                                x = v.x.ToString("F2");
+                                y = v.y.ToString("F2");
                                 
-                                FrameIndex = v.z.ToString("F2");
+                                z = v.z.ToString("F2");
                                 ReflectionIntensity = PointsMeshInstances[i][j].reflectances[k].ToString();
                                 intensity = PointsMeshInstances[i][j].intensities[k].ToString();
                                 if (PointsMeshInstances[i][j].extra == null || (k * 4 + 3) >= PointsMeshInstances[i][j].extra_len)
@@ -680,10 +678,10 @@ public class MeshesManager : MonoBehaviour
                                     }
 
                                     selectedDataList.Add(
-                                        x.PadRight(6) +
-                                        z.PadRight(8) +
+                                        number.PadRight(6) +
                                         y.PadRight(8) +
-                                        FrameIndex.PadRight(8) +
+                                        x.PadRight(8) +
+                                        z.PadRight(8) +
                                         ReflectionIntensity.PadRight(6) +
                                         intensity.PadRight(6) +
                                         Channel.PadRight(4) +
@@ -696,7 +694,7 @@ public class MeshesManager : MonoBehaviour
                                 }
 
                                 //存csv
-                                CSVRecorder.Add(x + "," + z + "," + y + "," + FrameIndex + "," + ReflectionIntensity + "," + intensity + "," + Channel + "," + Row + "," + Col + "," + IsROI + "," + dis);
+                                CSVRecorder.Add(number + "," + y + "," + x + "," + z + "," + ReflectionIntensity + "," + intensity + "," + Channel + "," + Row + "," + Col + "," + IsROI + "," + dis);
 
                                 selected++;
                             }
@@ -836,9 +834,9 @@ public class MeshesManager : MonoBehaviour
 
 
         // Rotates as the points are displayed: 90° about Z, then localRotation.
-        Quaternion rotationY90 = localRotation * InnoRotation;
+        Quaternion combinedRotation = localRotation * InnoRotation;
 
-        Vector3 temp = Vector3.zero,
+        Vector3 point = Vector3.zero,
             camPos = Vector3.zero,
             screenPos = Vector3.zero,
             closestPoint = Vector3.zero;
@@ -856,20 +854,20 @@ public class MeshesManager : MonoBehaviour
                     {
                         for (int k = 0; k < PointsMeshInstances[i][j].pointsNum; k++)
                         {
-                            temp = rotationY90 * PointsMeshInstances[i][j].points[k];
-                            camToPosDir = temp - cam.transform.position;
+                            point = combinedRotation * PointsMeshInstances[i][j].points[k];
+                            camToPosDir = point - cam.transform.position;
                             if (Vector3.Dot(camDir, camToPosDir) < 0)
                             {
                                 continue;
                             }
-                            screenPos = cam.WorldToScreenPoint(temp);
+                            screenPos = cam.WorldToScreenPoint(point);
                             if (screenPos.x >= left && screenPos.x <= right && screenPos.y >= down && screenPos.y <= up)
                             {
                                 // Vector3.zero means nothing has been found yet, and it is also
                                 // what gets returned when the rectangle holds no point.
                                 if (closestPoint == Vector3.zero)
                                 {
-                                    closestPoint = temp;
+                                    closestPoint = point;
                                     SinglePointInformations.SPI_Position = closestPoint;
                                     SinglePointInformations.SPI_Reflectance = PointsMeshInstances[i][j].reflectances[k];
                                     SinglePointInformations.SPI_FrameIndex = PointsMeshInstances[i][j].FrameIndex;
@@ -879,9 +877,9 @@ public class MeshesManager : MonoBehaviour
                                     // Among the points inside the rectangle, the one nearest the
                                     // camera wins, and its reflectance and frame index are stored
                                     // with it.
-                                    if (Vector3.Distance(camPos, temp) < Vector3.Distance(camPos, closestPoint))
+                                    if (Vector3.Distance(camPos, point) < Vector3.Distance(camPos, closestPoint))
                                     {
-                                        closestPoint = temp;
+                                        closestPoint = point;
                                         SinglePointInformations.SPI_Position = closestPoint;
                                         SinglePointInformations.SPI_Reflectance = PointsMeshInstances[i][j].reflectances[k];
                                         SinglePointInformations.SPI_FrameIndex = PointsMeshInstances[i][j].FrameIndex;
@@ -904,10 +902,10 @@ public class MeshesManager : MonoBehaviour
             left = a.x > b.x ? b.x : a.x,
             right = a.x > b.x ? a.x : b.x;
 
-        Quaternion rotationY90 = localRotation * InnoRotation;
+        Quaternion combinedRotation = localRotation * InnoRotation;
 
         int selected = 0;
-        Vector3 temp = Vector3.zero;
+        Vector3 point = Vector3.zero;
         Vector3 screenPos = Vector3.zero;
 
         FitPlane.Instance.Vector3List_RANSAC.Clear();
@@ -939,22 +937,22 @@ public class MeshesManager : MonoBehaviour
                         {
                             for (int k = 0; k < PointsMeshInstances[i][j].pointsNum; k++)
                             {
-                                temp = rotationY90 * PointsMeshInstances[i][j].points[k];
-                                camToPosDir = temp - cam.transform.position;
+                                point = combinedRotation * PointsMeshInstances[i][j].points[k];
+                                camToPosDir = point - cam.transform.position;
                                 if (Vector3.Dot(camDir, camToPosDir) < 0)
                                 {
                                     continue;
                                 }
-                                screenPos = cam.WorldToScreenPoint(temp);
+                                screenPos = cam.WorldToScreenPoint(point);
                                 // At most 5000 points feed the fit.
                                 if (screenPos.x >= left && screenPos.x <= right && screenPos.y >= down && screenPos.y <= up && selected < 5000)
                                 {
 
                                     FinalIntensity.Add(PointsMeshInstances[i][j].Finalintensities[k]);
                                     intensityAvg = intensityAvg + PointsMeshInstances[i][j].Finalintensities[k];
-                                    FitPlane.Instance.Vector3List_RANSAC.Add(temp);
-                                    FitPlane.Instance.Vector3List_OLS.Add(temp);
-                                    PointCloudPerformance.Instance.ARVec3List.Add(temp);
+                                    FitPlane.Instance.Vector3List_RANSAC.Add(point);
+                                    FitPlane.Instance.Vector3List_OLS.Add(point);
+                                    PointCloudPerformance.Instance.ARVec3List.Add(point);
                                     // A frame without extra values gives scanline and index 0, as in the list.
                                     bool noExtra = PointsMeshInstances[i][j].extra == null || (k * 4 + 3) >= PointsMeshInstances[i][j].extra_len;
                                     PointCloudPerformance.Instance.ARScanLineList.Add(noExtra ? 0 : PointsMeshInstances[i][j].extra[k * 4 + 1]);
@@ -1002,17 +1000,17 @@ public class MeshesManager : MonoBehaviour
                         {
                             for (int k = 0; k < PointsMeshInstances[i][j].pointsNum; k++)
                             {
-                                temp = rotationY90 * PointsMeshInstances[i][j].points[k];
-                                camToPosDir = temp - cam.transform.position;
+                                point = combinedRotation * PointsMeshInstances[i][j].points[k];
+                                camToPosDir = point - cam.transform.position;
                                 if (Vector3.Dot(camDir, camToPosDir) < 0)
                                 {
                                     continue;
                                 }
-                                screenPos = cam.WorldToScreenPoint(temp);
+                                screenPos = cam.WorldToScreenPoint(point);
                                 if (screenPos.x >= left && screenPos.x <= right && screenPos.y >= down && screenPos.y <= up && selected < 5000)
                                 {
-                                    FitPlane.Instance.Vector3List_RANSAC.Add(temp);
-                                    FitPlane.Instance.Vector3List_OLS.Add(temp);
+                                    FitPlane.Instance.Vector3List_RANSAC.Add(point);
+                                    FitPlane.Instance.Vector3List_OLS.Add(point);
                                     selected++;
                                 }
 
