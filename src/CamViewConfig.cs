@@ -73,7 +73,7 @@ public class CamViewConfig : MonoBehaviour
     private Rect roi;
     private Queue<Mat> matQueue;
     private bool newCameraMatCreated;
-    private int test;
+    private int undistortedFrameCount;
     private int ShowImageAfterCounter;
     private Vector3 ImageAfterPosition;
     private Quaternion ImageAfterRotation;
@@ -83,7 +83,7 @@ public class CamViewConfig : MonoBehaviour
     private int RunCount;
 
     private bool taskFinish;
-    private Task t;
+    private Task undistortTask;
 
     public GameObject NoOpenCVTip;
     private string OpenCVWindowsURL = "https://downloads.example/opencv/windows";
@@ -313,9 +313,7 @@ public class CamViewConfig : MonoBehaviour
 
     public void UI_UpdateSlider(SliderManager SM)
     {
-        string Slider = SM.name;
-
-        switch (Slider)
+        switch (SM.name)
         {
             case "CamFOVSlider":
                 LiDARCamera.fieldOfView = SM.mainSlider.value;
@@ -354,8 +352,7 @@ public class CamViewConfig : MonoBehaviour
                 break;
 
             case "FiltrationFlyBackSlider":
-                float val = SM.mainSlider.value;
-                switch (val)
+                switch (SM.mainSlider.value)
                 {
                     case 0:
                         FiltrationFlyBack = false;
@@ -429,7 +426,7 @@ public class CamViewConfig : MonoBehaviour
         }
 
         // The undistort loop is started with the first frame handed to it.
-        t ??= Task.Run(UndistortLoop);
+        undistortTask ??= Task.Run(UndistortLoop);
         if (newCameraMatCreated == false)
         {
             Utils.texture2DToMat(CamTexture, CameraMat);
@@ -676,8 +673,7 @@ public class CamViewConfig : MonoBehaviour
         UMP = UMP_New.GetComponent<UniversalMediaPlayer>();
 
         UMP.Path = WebCamLink;
-        GameObject[] objects = { CameraImage.gameObject };
-        UMP.RenderingObjects = objects;
+        UMP.RenderingObjects = new[] { CameraImage.gameObject };
 
         // Network caching is in milliseconds: a 200 ms base plus the delay. Example: 0.3 s gives
         // 500 ms.
@@ -788,9 +784,7 @@ public class CamViewConfig : MonoBehaviour
 
     private cali_fusion ProJsonToObject(string jsonStr)
     {
-        cali_fusion calidata;
-        calidata = JsonMapper.ToObject<cali_fusion>(jsonStr);
-        return calidata;
+        return JsonMapper.ToObject<cali_fusion>(jsonStr);
     }
 
     void onOpenFilesComplete(bool selected, string singleFile, string[] files)
@@ -824,12 +818,12 @@ public class CamViewConfig : MonoBehaviour
             // frame; it waits a millisecond between checks.
             if (CameraMat != null && Global.Instance.ColorMode == 4 && newCameraMatCreated)
             {
-                Mat temp = new Mat(CameraMat.rows(), CameraMat.cols(), CvType.CV_8UC3);
-                Calib3d.undistort(CameraMat, temp, camMatrix, distCoeffs);
+                Mat undistorted = new Mat(CameraMat.rows(), CameraMat.cols(), CvType.CV_8UC3);
+                Calib3d.undistort(CameraMat, undistorted, camMatrix, distCoeffs);
 
-                matQueue.Enqueue(temp);
+                matQueue.Enqueue(undistorted);
                 newCameraMatCreated = false;
-                test++;
+                undistortedFrameCount++;
             }
             System.Threading.Thread.Sleep(1);
         }
@@ -843,7 +837,7 @@ public class CamViewConfig : MonoBehaviour
     void OnTaskFinished(Task task)
     {
         taskFinish = true;
-        t = null;
+        undistortTask = null;
     }
 
     public void NoOpenCV_Download()
@@ -858,13 +852,13 @@ public class CamViewConfig : MonoBehaviour
 
     public void NoOpenCV_Restart()
     {
-        string temp = Application.productName;
-        string temp_currentDirectory = Directory.GetCurrentDirectory();
+        string productName = Application.productName;
+        string currentDirectory = Directory.GetCurrentDirectory();
         
         Application.Quit();
         // The executable path assumes the Linux build name, product name plus ".x86_64", in the
         // working directory.
-        System.Diagnostics.Process.Start(temp_currentDirectory + "/" + temp + ".x86_64");
+        System.Diagnostics.Process.Start(currentDirectory + "/" + productName + ".x86_64");
     }
 
     void DetectOpenCV()
