@@ -55,7 +55,7 @@ public class DirectionMarker : MonoBehaviour
         if (!OrthographicMode)
         {
             A2B = MarkerCamera.transform.position - transform.position;
-            // Angle between the camera-to-gizmo vector and the camera's backward direction, which
+            // Angle between the gizmo-to-camera vector and the camera's backward direction, which
             // is the tilt the gizmo needs.
             angle = Vector3.Angle(A2B, -1 * MarkerCamera.transform.forward);
             // Horizontal vector perpendicular to A2B's XZ projection; rotating about it tilts the

@@ -68,9 +68,9 @@ public class PointCloud : MonoBehaviour {
     /// </summary>
     static private float[] Convert(byte[] input)
     {
-        Converter q = new Converter();
-        q.mybytes = input;
-        return q.myfloats;
+        Converter converter = new Converter();
+        converter.mybytes = input;
+        return converter.myfloats;
     }
  
     // Start is called before the first frame update
@@ -122,7 +122,7 @@ public class PointCloud : MonoBehaviour {
     float colorDistanceDivider = 255;
     public int IntensityUpperLimit = 256;
     Vector2 DefaultUV2 = new Vector2(1, 0);
-    private float PI = 3.1415927f;
+    private float PI = Mathf.PI;
     // Update is called once per frame
     void Update() {
 
@@ -283,7 +283,7 @@ public class PointCloud : MonoBehaviour {
         // A zero range becomes 1 so that equal min and max do not divide by zero.
         if (DistanceRange == 0)
             DistanceRange = 1;
-        CurrentFramePMI.colors[i] = Global.Instance.UniversalColorSpace.Evaluate((float)(extra - StartPoint) / DistanceRange);
+        CurrentFramePMI.colors[i] = Global.Instance.UniversalColorSpace.Evaluate((extra - StartPoint) / DistanceRange);
     }
     GameObject centerPointObj;
     GameObject endPointObj;
@@ -321,7 +321,7 @@ public class PointCloud : MonoBehaviour {
         bool IsPointGroup = topic == 203;
         ppc = numPoints;
         // With the default limit of 256, a final intensity of 128 gives uv.y = 0.5.
-        float float1 = 1.0f / IntensityUpperLimit;
+        float inverseIntensityLimit = 1.0f / IntensityUpperLimit;
         useDistance = Global.Instance.RenderMode == 2;
         p = 0;
         CurrentFramePMI.FrameIndex = FrameIndex;
@@ -367,11 +367,11 @@ public class PointCloud : MonoBehaviour {
                                 PMIUpdate(i);
                                 if (IsStatic)
                                 {
-                                    CurrentFramePMI.uvs[i].y = CurrentFramePMI.Finalintensities[i] * Global.Instance.BackGroundColorIntensity * float1;
+                                    CurrentFramePMI.uvs[i].y = CurrentFramePMI.Finalintensities[i] * Global.Instance.BackGroundColorIntensity * inverseIntensityLimit;
                                 }
                                 else
                                 {
-                                    CurrentFramePMI.uvs[i].y = CurrentFramePMI.Finalintensities[i] * float1;
+                                    CurrentFramePMI.uvs[i].y = CurrentFramePMI.Finalintensities[i] * inverseIntensityLimit;
                                 }
                             }
                         }
@@ -441,7 +441,7 @@ public class PointCloud : MonoBehaviour {
                 {
                     for (int i = 0; i < ppc; ++i)
                     {
-                        hUval = (int)(CurrentFramePMI.extra[i * 4 + 1]);
+                        hUval = CurrentFramePMI.extra[i * 4 + 1];
                         PMIUpdateWithoutIntensity(i, hUval, start, range);
 
                     }
@@ -459,7 +459,7 @@ public class PointCloud : MonoBehaviour {
 
                         if (CurrentFramePMI.extra != null)
                         {
-                            CurrentFramePMI.colors[i] = Global.Instance.UniversalColorSpace.Evaluate((float)(CurrentFramePMI.extra[i * 4 + 1] - start) / range);
+                            CurrentFramePMI.colors[i] = Global.Instance.UniversalColorSpace.Evaluate((CurrentFramePMI.extra[i * 4 + 1] - start) / range);
                         }
                         else
                         {
@@ -487,7 +487,7 @@ public class PointCloud : MonoBehaviour {
                         PMIUpdateWithoutIntensity(i);
                         if (CurrentFramePMI.extra != null)
                         {
-                            CurrentFramePMI.colors[i] = Global.Instance.UniversalColorSpace.Evaluate((float)(CurrentFramePMI.extra[i * 4 + 2] - start) / range);
+                            CurrentFramePMI.colors[i] = Global.Instance.UniversalColorSpace.Evaluate((CurrentFramePMI.extra[i * 4 + 2] - start) / range);
                         }
                         else
                         {
@@ -616,7 +616,7 @@ public class PointCloud : MonoBehaviour {
                             count++;
                         }
                         scanline = CurrentFramePMI.extra[i * 4 + 1];
-                        CurrentFramePMI.colors[i] = Global.Instance.UniversalColorSpace.Evaluate((float)(count - start) / range);
+                        CurrentFramePMI.colors[i] = Global.Instance.UniversalColorSpace.Evaluate((count - start) / range);
                     }
                     else
                     {
@@ -801,7 +801,7 @@ public class PointCloud : MonoBehaviour {
                 }
                 else if (i >= CurrentSlowMotionIndex - l && (i <= CurrentSlowMotionIndex))
                 {
-                    CurrentFramePMI.uv2s[i].x = 0.75f - (float)((i - (CurrentSlowMotionIndex - l)) / ((float)l)) * 1;
+                    CurrentFramePMI.uv2s[i].x = 0.75f - (i - (CurrentSlowMotionIndex - l)) / (float)l;
                 }
                 else
                 {
@@ -1075,7 +1075,7 @@ public class PointCloud : MonoBehaviour {
                 AxisXIcon.color = Color.grey;
                 AxisYIcon.color = Color.grey;
                 AxisZIcon.color = Color_Shift;
-                AxisDebugMode = 2;;
+                AxisDebugMode = 2;
                 break;
         }
     }
@@ -1090,9 +1090,7 @@ public class PointCloud : MonoBehaviour {
         camSpacePoint = new Vector3(camSpacePoint.x * Mathf.Cos(angleY) + camSpacePoint.z * Mathf.Sin(angleY), camSpacePoint.y, camSpacePoint.z * Mathf.Cos(angleY) - camSpacePoint.x * Mathf.Sin(angleY));
 
         // 计算视口比例
-        float pixel_width = camWidth;
-        float pixel_height = camHeight;
-        float camAspectRatio = pixel_width / pixel_height;
+        float camAspectRatio = camWidth / camHeight;
 
         // 将摄影机的FOV从度转换成弧度
         float verticalFOV = camFOV * Mathf.Deg2Rad;
