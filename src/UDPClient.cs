@@ -411,10 +411,10 @@ public class UDPClient : MonoBehaviour
                             Array.Copy(BitConverter.GetBytes(Utils.Instance.Inno_BitConvertToUint16(frameData, 10) - 16), 0, frameData, 10, 4);
                             RecordDataToLocalFile(frameData, 0, 54, "inno_pc");
 
-                            int pointsize = frameData[41] << 16 | frameData[40] << 8 | frameData[39];
-                            int pointpacketsize = Utils.Instance.Inno_BitConvertToUint16(frameData, 42);
-                            if ((long)pointpacketsize * pointsize <= frameData.Length - 70)
-                                RecordDataToLocalFile(frameData, 70, pointpacketsize * pointsize, "inno_pc");
+                            int pointCount = frameData[41] << 16 | frameData[40] << 8 | frameData[39];
+                            int pointSize = Utils.Instance.Inno_BitConvertToUint16(frameData, 42);
+                            if ((long)pointSize * pointCount <= frameData.Length - 70)
+                                RecordDataToLocalFile(frameData, 70, pointSize * pointCount, "inno_pc");
                         }
 
 
@@ -435,10 +435,10 @@ public class UDPClient : MonoBehaviour
                             Array.Copy(BitConverter.GetBytes(Utils.Instance.Inno_BitConvertToUint16(point_Bytes, 10) - 16), 0, point_Bytes, 10, 4);
                             RecordDataToLocalFile(point_Bytes, 0, 54, "inno_pc_xyz");
 
-                            int pointsize = point_Bytes[41] << 16 | point_Bytes[40] << 8 | point_Bytes[39];
-                            int pointpacketsize = Utils.Instance.Inno_BitConvertToUint16(point_Bytes, 42);
-                            if ((long)pointpacketsize * pointsize <= point_Bytes.Length - 70)
-                                RecordDataToLocalFile(point_Bytes, 70, pointpacketsize * pointsize, "inno_pc_xyz");
+                            int pointCount = point_Bytes[41] << 16 | point_Bytes[40] << 8 | point_Bytes[39];
+                            int pointSize = Utils.Instance.Inno_BitConvertToUint16(point_Bytes, 42);
+                            if ((long)pointSize * pointCount <= point_Bytes.Length - 70)
+                                RecordDataToLocalFile(point_Bytes, 70, pointSize * pointCount, "inno_pc_xyz");
                         }
 
                         break;
@@ -468,8 +468,7 @@ public class UDPClient : MonoBehaviour
                 fileRecordTime = 0f;
             }
 
-            // Past the limit nothing is written; Update on the main thread ends the recording (ending it
-            // here too let the record button's toggle see it stopped and start a new one).
+            // Past the limit nothing is written; Update on the main thread ends the recording.
             if (fileRecordTime < recordDataMaxTimes)
             {
                 fs_recordData.Write(data, offset, size);
@@ -781,7 +780,6 @@ public class UDPClient : MonoBehaviour
                 //Frame Parse: the frame's time is its first packet's, in seconds as the local players keep it
                 double packet_ts_us = BitConverter.ToDouble(message_, 16);
                 if (cframepcd_normal.size == 0) cframepcd_normal.ts_us_start = packet_ts_us / 1000000.0;
-                cframepcd_normal.frame_id = (uint)Utils.Instance.Inno_BitConvertToUint64(message_, 26);
                 cframepcd_normal.size += Utils.Instance.Inno_BitConvertToUint16(message_, 10);
                 //Points Parse
                 int head = 70;
@@ -899,12 +897,10 @@ public class UDPClient : MonoBehaviour
     /// <summary>
     /// Find SDK name file
     /// </summary>
-    /// <param name="filePath"></param>
+    /// <param name="folderPath"></param>
     /// <returns></returns>
-    string CheckSDKNameEnv(string filePath)
+    string CheckSDKNameEnv(string folderPath)
     {
-        string folderPath = filePath;
-
         // Specify the pattern to search for
         string searchPattern = "libinnolidarsdkclient.so.*";
 
@@ -1033,9 +1029,9 @@ public class UDPClient : MonoBehaviour
     /// Create Process
     /// </summary>
     /// <param name="args"></param>
-    /// <param name="command"></param>
+    /// <param name="input"></param>
     /// <returns></returns>
-    private Tuple<string, string> CreateProcess(string args = null, string command = null)    
+    private Tuple<string, string> CreateProcess(string args = null, string input = null)    
     {
         using var process = new Process()
         {
@@ -1048,7 +1044,7 @@ public class UDPClient : MonoBehaviour
                           CreateNoWindow = true}
         };
         process.Start();
-        process.StandardInput.WriteLine(command);
+        process.StandardInput.WriteLine(input);
 
         process.StandardInput.Close();
 
