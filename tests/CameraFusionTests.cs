@@ -55,7 +55,7 @@ public class CameraFusionTests
         Host.Do("choose " + path);
     }
 
-    [Fact]
+    [OpenCvFact]
     public void FieldsAndSlidersAreSavedAndRestored()
     {
         string data = Data();
@@ -93,7 +93,7 @@ public class CameraFusionTests
         Assert.Equal(5, view.PointCloudDelay);
     }
 
-    [Fact]
+    [OpenCvFact]
     public void CalibrationFilesFillTheMatrices()
     {
         string data = Data();
